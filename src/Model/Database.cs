@@ -229,6 +229,8 @@ namespace DraviNor.Model
             });
         }
 
+        public string GetStringParameter(string key) => GetStringParameter(key, null);
+
         public string GetStringParameter(string key, string def)
         {
             Parameter parameter = GetParameter(key);

@@ -11,6 +11,15 @@ namespace DraviNor.Model
     /// </summary>
     public class NeoModelExt
     {
+        /// <summary>
+        /// NeoModel.Reason of the threshold replies: thresholds read, and thresholds saved.
+        /// </summary>
+        public static class SiteReasons
+        {
+            public const int NeoThrInfoMessage = 50;
+            public const int NeoThrSaveStatusMessage = 51;
+        }
+
         public byte Reason;//0-push,1-reply
 
         public Thermostat[] Thermostats;
