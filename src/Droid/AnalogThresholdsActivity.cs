@@ -345,7 +345,7 @@ namespace DraviNor.Droid
             {
                 // Failure only goes to the log. The screen then waits with no editors until a
                 // report arrives.
-                Database.Instance.SaveLogItem(new LogItem() { Place = "AnalogThresholdsActivity.OnStart", Type = LogItem.Types.Error, Time = DateTime.Now, Message = ex.Message });
+                Database.Instance.SaveLogItem(new LogItem() { Place = "AnalogThresholdsActivity.OnStart", Type = LogItem.TYPE_ERROR, Time = DateTime.Now, Message = ex.Message });
             }
         }
 
@@ -539,7 +539,7 @@ namespace DraviNor.Droid
                         }
                         catch (Exception ex)
                         {
-                            Database.Instance.SaveLogItem(new LogItem() { Place = "AnalogThresholdsActivity.Threshold.Save", Type = LogItem.Types.Error, Time = DateTime.Now, Message = ex.Message });
+                            Database.Instance.SaveLogItem(new LogItem() { Place = "AnalogThresholdsActivity.Threshold.Save", Type = LogItem.TYPE_ERROR, Time = DateTime.Now, Message = ex.Message });
                         }
                     }
                     return true;
@@ -881,7 +881,7 @@ namespace DraviNor.Droid
                                         }
                                         catch (Exception ex)
                                         {
-                                            Database.Instance.SaveLogItem(new LogItem() { Place = "AnalogThresholdsActivity.AndroidAiB.Save", Type = LogItem.Types.Error, Time = DateTime.Now, Message = ex.Message });
+                                            Database.Instance.SaveLogItem(new LogItem() { Place = "AnalogThresholdsActivity.AndroidAiB.Save", Type = LogItem.TYPE_ERROR, Time = DateTime.Now, Message = ex.Message });
                                         }
                                         Thread thread = new Thread(async () =>
                                         {

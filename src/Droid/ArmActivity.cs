@@ -13,7 +13,7 @@ using Android.Graphics.Drawables;
 using Android.Media;
 using DraviNor.Droid.Views;
 using File = System.IO.File;
-using Log = DraviNor.Model.Log;
+using Log = Android.Util.Log;
 using static Android.Renderscripts.ScriptGroup;
 using Android.Graphics;
 using ZXing;
@@ -126,7 +126,7 @@ namespace DraviNor.Droid
             }
             catch (Exception ex)
             {
-                Database.Instance.SaveLogItem(new LogItem { Place = "ArmActivity.OnCreate", Message = ex.Message, Type = (int)Log.LogItemTypes.Error, Time = DateTime.Now });
+                Database.Instance.SaveLogItem(new LogItem { Place = "ArmActivity.OnCreate", Message = ex.Message, Type = (int)LogItem.TYPE_ERROR, Time = DateTime.Now });
             }
         }
 
@@ -186,7 +186,7 @@ namespace DraviNor.Droid
             }
             catch (Exception ex)
             {
-                Database.Instance.SaveLogItem(new LogItem { Place = "MainActivity.Send", Message = ex.Message, Type = (int)Log.LogItemTypes.Error, Time = DateTime.Now });
+                Database.Instance.SaveLogItem(new LogItem { Place = "MainActivity.Send", Message = ex.Message, Type = (int)LogItem.TYPE_ERROR, Time = DateTime.Now });
             }
         }
 

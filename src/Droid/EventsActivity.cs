@@ -64,7 +64,7 @@ namespace DraviNor.Droid
                         }
                         catch (Exception ex)
                         {
-                            Database.Instance.SaveLogItem(new LogItem { Place = "EventsActivity.ItemClick", Message = ex.Message, Type = (byte)LogType.ERROR, Time = System.DateTime.Now });
+                            Database.Instance.SaveLogItem(new LogItem { Place = "EventsActivity.ItemClick", Message = ex.Message, Type = (byte)LogItem.TYPE_ERROR, Time = System.DateTime.Now });
                         }
                     }
 
@@ -86,7 +86,7 @@ namespace DraviNor.Droid
                     }
                     catch (Exception ex)
                     {
-                        Database.Instance.SaveLogItem(new LogItem { Place = "EventsActivity.EventsMore", Message = ex.Message, Type = (byte)LogType.ERROR, Time = System.DateTime.Now });
+                        Database.Instance.SaveLogItem(new LogItem { Place = "EventsActivity.EventsMore", Message = ex.Message, Type = (byte)LogItem.TYPE_ERROR, Time = System.DateTime.Now });
                     }
                 }
             };
@@ -163,7 +163,7 @@ namespace DraviNor.Droid
             }
             catch (Exception ex)
             {
-                Database.Instance.SaveLogItem(new LogItem { Place = "EventsActivity.OnStart", Message = ex.Message, Type = (byte)LogType.ERROR, Time = System.DateTime.Now });
+                Database.Instance.SaveLogItem(new LogItem { Place = "EventsActivity.OnStart", Message = ex.Message, Type = (byte)LogItem.TYPE_ERROR, Time = System.DateTime.Now });
             }
         }
 
@@ -244,7 +244,7 @@ namespace DraviNor.Droid
                         }
                         catch (Exception ex)
                         {
-                            Database.Instance.SaveLogItem(new LogItem { Place = "EventsActivity.OnScrollStateChanged", Message = ex.Message, Type = (byte)LogType.ERROR, Time = System.DateTime.Now });
+                            Database.Instance.SaveLogItem(new LogItem { Place = "EventsActivity.OnScrollStateChanged", Message = ex.Message, Type = (byte)LogItem.TYPE_ERROR, Time = System.DateTime.Now });
                         }
                     }
                 }

@@ -263,7 +263,7 @@ namespace DraviNor.Droid {
 			} catch (Exception ex) {
 				// A failed request is only logged. The screen stays without pickers until some
 				// reply arrives.
-				Database.Instance.SaveLogItem(new LogItem() { Place = "HumidityThresholdsActivity.OnStart", Type = LogItem.LogTypes.Error, Time = DateTime.Now, Message = ex.Message });
+				Database.Instance.SaveLogItem(new LogItem() { Place = "HumidityThresholdsActivity.OnStart", Type = LogItem.TYPE_ERROR, Time = DateTime.Now, Message = ex.Message });
 			}
 		}
 
@@ -412,7 +412,7 @@ namespace DraviNor.Droid {
 						}
 					}
 				} catch (Exception ex) {
-					Database.Instance.SaveLogItem(new LogItem() { Place = "HumidityThresholdsActivity.ThresholdSave", Type = LogItem.LogTypes.Error, Time = DateTime.Now, Message = ex.Message });
+					Database.Instance.SaveLogItem(new LogItem() { Place = "HumidityThresholdsActivity.ThresholdSave", Type = LogItem.TYPE_ERROR, Time = DateTime.Now, Message = ex.Message });
 				}
 				return true;
 
@@ -568,7 +568,7 @@ namespace DraviNor.Droid {
 
 			RunOnUiThread(delegate () {
 				if (Con.RemoteDeviceType != SiteConnection.RemoteDeviceTypes.Neo64) {
-					if (message.Type == Message.MessageTypes.Reply) {
+					if (message.Type == Message.Types.Virtual) {
 						if (message.Text.StartsWith("*")) {
 							HardwareModel hm = new HardwareModel(message.Text);
 							// The first "*" reply builds the screen. Every later one is treated as
@@ -686,7 +686,7 @@ namespace DraviNor.Droid {
 										try {
 											Con.SmsVirtual("androidhumb", Con.LastStatus.DeviceLang, Con.Site.Code, sensorNo + 1, ThbValue.ToString().Replace(',', '.'));
 										} catch (Exception ex) {
-											Database.Instance.SaveLogItem(new LogItem() { Place = "HumidityThresholdsActivity.AndroidHumB.Save", Type = LogItem.LogTypes.Error, Time = DateTime.Now, Message = ex.Message });
+											Database.Instance.SaveLogItem(new LogItem() { Place = "HumidityThresholdsActivity.AndroidHumB.Save", Type = LogItem.TYPE_ERROR, Time = DateTime.Now, Message = ex.Message });
 										}
 										
 										// This timeout is a single wait, not a poll. After 10

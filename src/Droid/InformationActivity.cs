@@ -49,7 +49,7 @@ namespace DraviNor.Droid
                 {
                     // Only the first two temperature sensors have rows. Any extra entries are
                     // ignored, and with fewer than two the layout's own text stays.
-                    List<Sensor> sensors = DraviNor.Model.Database.Instance.GetSiteSensors(siteId, SensorType.TempSensor).ToList();
+                    List<Sensor> sensors = DraviNor.Model.Database.Instance.GetSiteSensors(siteId, (byte)Sensor.Types.Temperature).ToList();
                     if (sensors != null && sensors.Count > 0)
                     {
                         FindViewById<TextView>(Resource.Id.textView3).Text = sensors[0].Name;

@@ -13,7 +13,7 @@ using ZXing.Mobile;
 using Android.Media;
 using DraviNor.Droid.Views;
 using File = System.IO.File;
-using Log = DraviNor.Model.Log;
+using Log = Android.Util.Log;
 using Newtonsoft.Json;
 using DraviNor.Model.Beans;
 using static Android.Telephony.CarrierConfigManager;
@@ -393,7 +393,7 @@ namespace DraviNor.Droid
             }
             catch (Exception ex)
             {
-                Database.Instance.SaveLogItem(new LogItem { Message = ex.Message, Place = "MainActivity.ScanCode", Type = (int)Log.LogItemTypes.Error, Time = DateTime.Now });
+                Database.Instance.SaveLogItem(new LogItem { Message = ex.Message, Place = "MainActivity.ScanCode", Type = (int)LogItem.TYPE_ERROR, Time = DateTime.Now });
             }
         }
     }

@@ -111,7 +111,7 @@ namespace DraviNor.Droid
                             iconView.SetImageResource(((ButtonWidget)widget).GetIcon());
 
 
-                            messageView.Text = !string.IsNullOrEmpty(item.Name) ? item.Name : item.TypeName;
+                            messageView.Text = !string.IsNullOrEmpty(item.Name) ? item.Name : widget.TypeName;
                             if (item.Type == Model.Constants.MenuItemUser)
                             {
                                 // For a user menu item, the child items stored under it become the

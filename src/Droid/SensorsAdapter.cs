@@ -40,32 +40,32 @@ namespace DraviNor.Droid {
 			var imageView = view.FindViewById<ImageView>(Resource.Id.sensor_type);
 
 			switch (context.Type) {
-				case Model.NeoModel.SENSORTEMPERATURE:
+				case (byte)Model.Beans.Sensor.Types.Temperature:
 					imageView.SetImageResource(Resource.Drawable.sensor_temperature);
 					break;
-				case Model.NeoModel.SENSORHUMIDITY:
+				case (byte)Model.Beans.Sensor.Types.Humidity:
 					imageView.SetImageResource(Resource.Drawable.sensor_humidity);
 					break;
-				case Model.NeoModel.SENSORCO2:
+				case (byte)Model.Beans.Sensor.Types.Co2:
 					imageView.SetImageResource(Resource.Drawable.sensor_co2);
 					break;
-				case Model.NeoModel.SENSORTVOC:
+				case (byte)Model.Beans.Sensor.Types.Hvoc:
 					imageView.SetImageResource(Resource.Drawable.sensor_tvoc);
 					break;
-				case Model.NeoModel.SENSORPM10:
+				case (byte)Model.Beans.Sensor.Types.Pm10:
 					imageView.SetImageResource(Resource.Drawable.sensor_pm10);
 					break;
-				case Model.NeoModel.SENSORPM2P5:
+				case (byte)Model.Beans.Sensor.Types.Pm25:
 					imageView.SetImageResource(Resource.Drawable.sensor_pm10);
 					break;
 			}
 
 			// Absent sensors get a gray placeholder instead of a value.
-			if (sensors[position].State != (byte)Model.NeoModel.SENSORSTATE.SENSORSTATE_ABSENT) {
+			if (sensors[position].State != (byte)Model.Beans.Sensor.States.Absence) {
 				view.FindViewById<TextView>(Resource.Id.sensor_value).SetTextColor(Android.Graphics.Color.White);
 				var x = view.FindViewById<TextView>(Resource.Id.sensor_value);
 				switch (context.Type) {
-					case Model.NeoModel.SENSORTEMPERATURE:
+					case (byte)Model.Beans.Sensor.Types.Temperature:
 						// At or below -273 the placeholder is shown instead of a number. Otherwise
 						// NoOfDecimalPlaces builds the format: with 1, "{0:N1} °C" turns 21.456
 						// into "21.5 °C", with the separator taken from the current culture.
@@ -74,19 +74,19 @@ namespace DraviNor.Droid {
 						else
 							x.Text = context.GetString(Resource.String.cursor_);
 						break;
-					case Model.NeoModel.SENSORHUMIDITY:
+					case (byte)Model.Beans.Sensor.Types.Humidity:
 						if (sensors[position].Value > -999.0F)
 							x.Text = string.Format("{0:N" + context.Item.NoOfDecimalPlaces + "} %", sensors[position].Value);
 						else
 							x.Text = context.GetString(Resource.String.cursor_);
 						break;
-					case Model.NeoModel.SENSORCO2:
+					case (byte)Model.Beans.Sensor.Types.Co2:
 						x.Text = string.Format("{0:N" + context.Item.NoOfDecimalPlaces + "} ppm", sensors[position].Value); break;
-					case Model.NeoModel.SENSORTVOC:
+					case (byte)Model.Beans.Sensor.Types.Hvoc:
 						x.Text = string.Format("{0:N" + context.Item.NoOfDecimalPlaces + "} ppb", sensors[position].Value); break;
-					case Model.NeoModel.SENSORPM2P5:
+					case (byte)Model.Beans.Sensor.Types.Pm25:
 						x.Text = string.Format("{0:N" + context.Item.NoOfDecimalPlaces + "} µg/m3", sensors[position].Value); break;
-					case Model.NeoModel.SENSORPM10:
+					case (byte)Model.Beans.Sensor.Types.Pm10:
 						x.Text = string.Format("{0:N" + context.Item.NoOfDecimalPlaces + "} µg/m3", sensors[position].Value); break;
 				}
 			}

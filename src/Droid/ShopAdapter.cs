@@ -177,7 +177,7 @@ namespace DraviNor.Droid
                     {
                         Place = "ShopAdapter.PurchaseItem",
                         Message = purchaseEx.Message,
-                        Type   = (int)Model.Beans.LogItem.LogTypeEnum.ERROR,
+                        Type   = (int)Model.Beans.LogItem.TYPE_ERROR,
                         Time = DateTime.Now
                     });
                 }
@@ -193,7 +193,7 @@ namespace DraviNor.Droid
                 {
                     Place = "ShopAdapter.PurchaseItem",
                     Message = purchaseEx.Message,
-                    Type = (int)Model.Beans.LogItem.LogTypeEnum.ERROR,
+                    Type = (int)Model.Beans.LogItem.TYPE_ERROR,
                     Time = DateTime.Now
                 });
 

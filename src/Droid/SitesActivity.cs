@@ -83,7 +83,7 @@ namespace DraviNor.Droid
                         {
                             // The widget may have a page item, a menu item, both or neither; each
                             // one that exists gets the chosen site.
-                            var pageItem = Database.Instance.GetPageItem(0, (int)PageItem.PageItemType.WIDGET, widgetId);
+                            var pageItem = Database.Instance.GetPageItem(0, (int)PlaceType.DesktopWidget, widgetId);
                             if (pageItem != null)
                             {
                                 pageItem.Site = site.Id;

@@ -254,7 +254,7 @@ namespace DraviNor.Droid
             }
             catch (Exception ex)
             {
-                Model.Database.Instance.SaveLogItem(new LogItem() { Place = "TempThresholdsActivity.OnStart", Type = (int)Model.Database.LogType.Error, Time = DateTime.Now, Message = ex.Message });
+                Model.Database.Instance.SaveLogItem(new LogItem() { Place = "TempThresholdsActivity.OnStart", Type = (int)Model.Beans.LogItem.TYPE_ERROR, Time = DateTime.Now, Message = ex.Message });
             }
         }
 
@@ -443,7 +443,7 @@ namespace DraviNor.Droid
                     }
                     catch (Exception ex)
                     {
-                        Model.Database.Instance.SaveLogItem(new LogItem() { Place = "TempThresholdsActivity.ThresholdSave", Type = (int)Model.Database.LogType.Error, Time = DateTime.Now, Message = ex.Message });
+                        Model.Database.Instance.SaveLogItem(new LogItem() { Place = "TempThresholdsActivity.ThresholdSave", Type = (int)Model.Beans.LogItem.TYPE_ERROR, Time = DateTime.Now, Message = ex.Message });
                     }
                     return true;
             }
@@ -811,7 +811,7 @@ namespace DraviNor.Droid
                                         }
                                         catch (Exception ex)
                                         {
-                                            Model.Database.Instance.SaveLogItem(new LogItem() { Place = "TempThresholdsActivity.AndroidTempB.Save", Type = (int)Model.Database.LogType.Error, Time = DateTime.Now, Message = ex.Message });
+                                            Model.Database.Instance.SaveLogItem(new LogItem() { Place = "TempThresholdsActivity.AndroidTempB.Save", Type = (int)Model.Beans.LogItem.TYPE_ERROR, Time = DateTime.Now, Message = ex.Message });
                                         }
 
                                         // This checks once after 10 seconds instead of polling.

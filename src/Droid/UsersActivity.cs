@@ -49,7 +49,7 @@ namespace DraviNor.Droid {
 				SiteConnection.Instance.ReadUserNames();
 			}
 			catch (Exception ex) {
-				Model.Database.Instance.SaveLogItem(new Model.Beans.LogItem() { Type = Model.Beans.LogItem.ERROR, Time = DateTime.Now, Message = ex.Message, Place = "UsersActivity.OnStart" });
+				Model.Database.Instance.SaveLogItem(new Model.Beans.LogItem() { Type = Model.Beans.LogItem.TYPE_ERROR, Time = DateTime.Now, Message = ex.Message, Place = "UsersActivity.OnStart" });
 			}
 		}
 
@@ -82,7 +82,7 @@ namespace DraviNor.Droid {
 						// Deletion is sent only after confirmation. The result arrives later in
 						// OnStatus as reason 32.
 						new AlertDialog.Builder(this)
-					.SetPositiveButton(GetString(Resource.String.ok), (sender, args) => { try { SiteConnection.Instance.DeleteUserCodes(mask); } catch (Exception ex) { Model.Database.Instance.SaveLogItem(new Model.Beans.LogItem() { Place = "UsersActivity.DeleteUserCodes", Type = Model.Beans.LogItem.ERROR, Time = DateTime.Now, Message = ex.Message }); } })
+					.SetPositiveButton(GetString(Resource.String.ok), (sender, args) => { try { SiteConnection.Instance.DeleteUserCodes(mask); } catch (Exception ex) { Model.Database.Instance.SaveLogItem(new Model.Beans.LogItem() { Place = "UsersActivity.DeleteUserCodes", Type = Model.Beans.LogItem.TYPE_ERROR, Time = DateTime.Now, Message = ex.Message }); } })
 					.SetNegativeButton(GetString(Resource.String.no), (sender, args) => { })
 					.SetMessage(string.Format(GetString(Resource.String.ask_if_delete_codes)))
 					.SetTitle(GetString(Resource.String.users_activity_title))

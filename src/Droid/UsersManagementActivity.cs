@@ -253,7 +253,7 @@ namespace DraviNor.Droid
         protected override void OnMessage(Model.Site site, Model.Beans.Message message)
         {
             base.OnMessage(site, message);
-            if(message.Type == MessageType.CONNECTED_DEVICES)
+            if(message.Type == Model.Beans.Message.Types.Virtual)
             {
                 RunOnUiThread(() =>
                 {

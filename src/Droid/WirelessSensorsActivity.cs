@@ -50,12 +50,12 @@ namespace DraviNor.Droid
             {
                 sensors = new List<WirelessSensor>();
 
-                foreach(Sensor tem in Database.Instance.GetSetSensors(siteId, item.TempSensorSetId, (int)WirelessSensor.WirelessSensorTypes.Temperature).ToList())
+                foreach(Sensor tem in Database.Instance.GetSetSensors(siteId, item.TempSensorSetId, (int)Sensor.Types.Temperature).ToList())
                 {
                     sensors.Add(new WirelessSensor() { Site = siteId, Type = tem.Type, Name = tem.Name, No = tem.No, Selected = false });
                 }
 
-                foreach(Sensor hum in Database.Instance.GetSetSensors(siteId, item.HumiditySensorSetId, (int)WirelessSensor.WirelessSensorTypes.Humidity).ToList())
+                foreach(Sensor hum in Database.Instance.GetSetSensors(siteId, item.HumiditySensorSetId, (int)Sensor.Types.Humidity).ToList())
                 {
                     // A humidity sensor whose No already appears among the temperature entries is
                     // not added, so each No appears at most once and the temperature entry wins.
@@ -140,7 +140,7 @@ namespace DraviNor.Droid
                         {
                             temp.Temperature = s.Value;
 
-                            if(s.State == (int)Sensor.SensorStates.SensorError || s.State == (int)Sensor.SensorStates.OffLine)
+                            if(s.State == (int)Sensor.States.Absence || s.State == (int)Sensor.States.Fail)
                             {
                                 // -273 is the "no temperature" marker; the adapter treats anything
                                 // at or below it as no reading.
@@ -152,12 +152,12 @@ namespace DraviNor.Droid
                             // OnExtStatus changes it.
                             if(!temp.Available)
                             {
-                                temp.Available = !(s.State == (int)Sensor.SensorStates.SensorError);
+                                temp.Available = !(s.State == (int)Sensor.States.Absence);
                             }
 
                             if(!temp.Connected)
                             {
-                                temp.Connected = !(s.State == (int)Sensor.SensorStates.SensorError || s.State == (int)Sensor.SensorStates.OffLine || s.Value <= -273);
+                                temp.Connected = !(s.State == (int)Sensor.States.Absence || s.State == (int)Sensor.States.Fail || s.Value <= -273);
                             }
                         }
                     }
@@ -188,10 +188,10 @@ namespace DraviNor.Droid
                                 {
                                     // OffLine still counts as available but not connected; both
                                     // cases fall into the marker reset below.
-                                    temp.Available = s.State == (int)Sensor.SensorStates.OK || s.State == (int)Sensor.SensorStates.OffLine;
-                                    temp.Connected = s.State == (int)Sensor.SensorStates.OK;
+                                    temp.Available = s.State == (int)Sensor.States.Ok || s.State == (int)Sensor.States.Fail;
+                                    temp.Connected = s.State == (int)Sensor.States.Ok;
 
-                                    if (s.Type == (int)WirelessSensor.WirelessSensorTypes.Temperature)
+                                    if (s.Type == (int)Sensor.Types.Temperature)
                                     {
                                         temp.Temperature = s.Value;
                                     }
@@ -231,10 +231,10 @@ namespace DraviNor.Droid
 
                                 if (temp != null)
                                 {
-                                    temp.Available = s.State == (int)Sensor.SensorStates.OK || s.State == (int)Sensor.SensorStates.OffLine;
-                                    temp.Connected = s.State == (int)Sensor.SensorStates.OK;
+                                    temp.Available = s.State == (int)Sensor.States.Ok || s.State == (int)Sensor.States.Fail;
+                                    temp.Connected = s.State == (int)Sensor.States.Ok;
 
-                                    if (s.Type == (int)WirelessSensor.WirelessSensorTypes.Humidity)
+                                    if (s.Type == (int)Sensor.Types.Humidity)
                                     {
                                         temp.Humidity = (byte)s.Value;
                                     }

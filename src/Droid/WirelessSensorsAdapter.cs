@@ -71,7 +71,7 @@ namespace DraviNor.Droid
 
                 // Each Neo64 row shows a single value chosen by Type; anything other than
                 // temperature is drawn as humidity.
-                if (sensors[position].Type == (int)Sensor.SensorTypes.Temperature)
+                if (sensors[position].Type == (int)Sensor.Types.Temperature)
                 {
                     value_icon.SetImageResource(Resource.Drawable.temperature);
 

@@ -47,7 +47,7 @@ namespace DraviNor.Droid.Views
 			// grid.
 			int width = Util.DisplayWidth(context as Activity)-Util.DpiToPixels(context as Activity,40);
 
-			SiteStatus lastStatus = null;
+			Model.NeoModel lastStatus = null;
 
 			lastStatus = SiteConnection.Instance.LastStatus;
 

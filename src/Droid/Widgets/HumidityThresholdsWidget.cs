@@ -37,7 +37,7 @@ namespace DraviNor.Droid.Widgets
                     // The sensor is read from the last extended status, not fetched fresh.
                     // HumiditySensorNo must be within HumiditySensors.
                     var humSensor = Con.LastExtStatus.HumiditySensors[Item.HumiditySensorNo];
-                    if (humSensor.State == (byte)HumiditySensor.States.On)
+                    if (humSensor.State == (byte)Sensor.States.Ok)
                     {
                         // Only the Neo64 path passes sensorNo. The other path passes only
                         // thresholdNo, which already implies the sensor.
@@ -49,7 +49,7 @@ namespace DraviNor.Droid.Widgets
 
                         Ctx.StartActivity(intent);
                     }
-                    else if (humSensor.State == (byte)HumiditySensor.States.TempError)
+                    else if (humSensor.State == (byte)Sensor.States.Fail)
                     {
                         // The TempError state reuses the temperature error message.
                         new Builder(Context).SetPositiveButton(Ctx.GetString(Resource.String.lbl_ok),

@@ -126,7 +126,7 @@ namespace DraviNor.Droid.Widgets
                     var intent = new Intent(Ctx, typeof(SensorsActivity));
                     intent.PutExtra("menuItemId", Item.Id);
                     intent.PutExtra("siteId", Item.Site);
-                    intent.PutExtra("type", (int)SensorInfo.SensorTypes.Humidity);
+                    intent.PutExtra("type", (int)Sensor.Types.Humidity);
                     Ctx.StartActivity(intent);
                     
                 }

@@ -192,7 +192,7 @@ namespace DraviNor.Droid.Widgets
                 {
                     Place = "OutputWidget.ProcessClick",
                     Message = e.Message,
-                    Type = LogItem.ENTRY_TYPE_ERROR,
+                    Type = LogItem.TYPE_ERROR,
                     Time = DateTime.Now
                 });
             }

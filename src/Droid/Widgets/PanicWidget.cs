@@ -37,7 +37,7 @@ namespace DraviNor.Droid.Widgets
                     {
                         Place = "PanicWidget.OnClick",
                         Message = e.Message,
-                        Type = LogItem.ENTRY_TYPE_ERROR,
+                        Type = LogItem.TYPE_ERROR,
                         Time = DateTime.Now
                     });
                 }

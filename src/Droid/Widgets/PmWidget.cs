@@ -347,7 +347,7 @@ namespace DraviNor.Droid.Widgets
 					var intent = new Intent(this.Ctx, typeof(SensorsActivity));
 					intent.PutExtra("menuItemId", this.Item.Id);
 					intent.PutExtra("siteId", this.Item.Site);
-					intent.PutExtra("type", (int)Controller.SensorType.Pm);
+					intent.PutExtra("type", (int)Sensor.Types.Pm25);
 					Ctx.StartActivity(intent);
                 }
 			}

@@ -278,7 +278,7 @@ namespace DraviNor.Droid.Widgets
                         // Control type 0 targets individual shutters through a mask. Nothing is
                         // sent when no set is configured.
                         if (Item.RollerShutterSet != null)
-                            Con.SetRollerShutter(RollerShutterConnection.RegulationTypes.Position, Item.RollerShutterAction, 0, Item.RollerShutterValue, Item.RollerShutterSet.GetMask());
+                            Con.SetRollerShutter(NeoModel.RollerShutterControlType.Composed, Item.RollerShutterAction, 0, Item.RollerShutterValue, Item.RollerShutterSet.GetMask());
                     }
                     else if (Item.RollerShutterControlType == 1)
                     {
@@ -286,11 +286,11 @@ namespace DraviNor.Droid.Widgets
                         // indices 0 to 3 only.
                         for (var i = 0; i < 4; i++)
                             if (Item.RollerShutterGroupSet != null && Item.RollerShutterGroupSet.Get(i))
-                                Con.SetRollerShutter(RollerShutterConnection.RegulationTypes.SuperClosed, Item.RollerShutterAction, (byte)i, Item.RollerShutterValue);
+                                Con.SetRollerShutter(NeoModel.RollerShutterControlType.Group, Item.RollerShutterAction, (byte)i, Item.RollerShutterValue);
                     }
                     else if (Item.RollerShutterControlType == 2)
                     {
-                        Con.SetRollerShutter(RollerShutterConnection.RegulationTypes.All, Item.RollerShutterAction, 0, Item.RollerShutterValue);
+                        Con.SetRollerShutter(NeoModel.RollerShutterControlType.Common, Item.RollerShutterAction, 0, Item.RollerShutterValue);
                     }
 
                 }

@@ -274,7 +274,7 @@ namespace DraviNor.Droid.Widgets
                 // NeoType remote uses the wireless sensor set, and any other uses the separate
                 // temperature and humidity sets.
                 case 36:
-                    if (SiteConnection.Instance.RemoteDeviceType == NeoType.Instance)
+                    if (SiteConnection.Instance.RemoteDeviceType == SiteConnection.RemoteDeviceTypes.Neo)
                     {
                         if (item.WirelessSensorSetId > 0)
                         {
