@@ -161,7 +161,7 @@ namespace DraviNor.Droid
 
                             progressDialog = ProgressDialog.Show(this, GetString(Resource.String.global_warning_title), GetString(Resource.String.global_msg_wait), true);
 
-                            // Timeout watcher. If no CONNECTED_DEVICES reply has bumped actionNo
+                            // Timeout watcher. If no Virtual reply has bumped actionNo
                             // within 15 seconds, it drops the wait dialog and shows the SMS
                             // message, as long as the activity is still created and in front.
                             new System.Threading.Thread(async () => {
@@ -247,7 +247,7 @@ namespace DraviNor.Droid
         }
 
         /// <summary>
-        /// A CONNECTED_DEVICES message is the panel's reply to the code change. It ends the wait
+        /// A Virtual (type 90) message is the panel's reply to the code change. It ends the wait
         /// and adopts the new code.
         /// </summary>
         protected override void OnMessage(Model.Site site, Model.Beans.Message message)

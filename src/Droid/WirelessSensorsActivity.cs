@@ -186,7 +186,7 @@ namespace DraviNor.Droid
 
                                 if (temp != null)
                                 {
-                                    // OffLine still counts as available but not connected; both
+                                    // Fail still counts as available but not connected; both
                                     // cases fall into the marker reset below.
                                     temp.Available = s.State == (int)Sensor.States.Ok || s.State == (int)Sensor.States.Fail;
                                     temp.Connected = s.State == (int)Sensor.States.Ok;

@@ -51,7 +51,7 @@ namespace DraviNor.Droid.Widgets
                     }
                     else if (humSensor.State == (byte)Sensor.States.Fail)
                     {
-                        // The TempError state reuses the temperature error message.
+                        // The Fail state reuses the temperature error message.
                         new Builder(Context).SetPositiveButton(Ctx.GetString(Resource.String.lbl_ok),
                         (s, a) =>
                         {

@@ -271,7 +271,7 @@ namespace DraviNor.Droid.Widgets
                     result = new OutputGroupOffWidget(activity, item);
                     break;
                 // The sensor tile reads a different set depending on the connected device: a
-                // NeoType remote uses the wireless sensor set, and any other uses the separate
+                // Neo remote uses the wireless sensor set, and any other uses the separate
                 // temperature and humidity sets.
                 case 36:
                     if (SiteConnection.Instance.RemoteDeviceType == SiteConnection.RemoteDeviceTypes.Neo)
