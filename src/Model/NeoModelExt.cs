@@ -130,7 +130,7 @@ namespace DraviNor.Model
                         // The eight hex digits are the raw IEEE bit pattern of the set point, not
                         // a number, so "41A00000" gives 20.0.
                         long i = Int64.Parse(content.Substring(index, 8), NumberStyles.HexNumber);
-                        Thermostats[0].ThermostatSetPoint = BitConverter.ToSingle(BitConverter.GetBytes(Convert.ToInt32(i)), 0);
+                        Thermostats[0].ThermostatSetPoint = BitConverter.ToSingle(BitConverter.GetBytes(unchecked((int)i)), 0);
                         index += 8;
                         Thermostats[0].ThermostatMode = Byte.Parse(content.Substring(index++, 1));
                         Thermostats[0].ThermostatRealState = content[index++] == '1';

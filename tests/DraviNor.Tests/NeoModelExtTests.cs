@@ -11,9 +11,9 @@ namespace DraviNor.Tests
     public class NeoModelExtTests
     {
         /// <summary>
-        /// Record '1': set point bits, mode, real state, window, 24 histogram bytes.
+        /// Record '1': set point bits (-10.0), mode, real state, window, 24 histogram bytes.
         /// </summary>
-        const string Thermostat = "141A00000" + "3" + "1" + "0" + "0102030405060708090A0B0C0D0E0F101112131415161718";
+        const string Thermostat = "1C1200000" + "3" + "1" + "0" + "0102030405060708090A0B0C0D0E0F101112131415161718";
 
         /// <summary>
         /// Record '2': four wireless sensors (available, connected, temperature tenths, humidity,
@@ -36,7 +36,7 @@ namespace DraviNor.Tests
         {
             var ext = new NeoModelExt("!7" + Thermostat + Wireless);
 
-            Assert.Equal(20.0f, ext.Thermostats[0].ThermostatSetPoint);
+            Assert.Equal(-10.0f, ext.Thermostats[0].ThermostatSetPoint);
             Assert.Equal(3, ext.Thermostats[0].ThermostatMode);
             Assert.True(ext.Thermostats[0].ThermostatRealState);
             Assert.False(ext.Thermostats[0].ThermostatWindowOpened);
