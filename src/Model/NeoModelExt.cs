@@ -11,6 +11,15 @@ namespace DraviNor.Model
     /// </summary>
     public class NeoModelExt
     {
+        /// <summary>
+        /// NeoModel.Reason of the threshold replies: thresholds read, and thresholds saved.
+        /// </summary>
+        public static class SiteReasons
+        {
+            public const int NeoThrInfoMessage = 50;
+            public const int NeoThrSaveStatusMessage = 51;
+        }
+
         public byte Reason;//0-push,1-reply
 
         public Thermostat[] Thermostats;
@@ -121,7 +130,7 @@ namespace DraviNor.Model
                         // The eight hex digits are the raw IEEE bit pattern of the set point, not
                         // a number, so "41A00000" gives 20.0.
                         long i = Int64.Parse(content.Substring(index, 8), NumberStyles.HexNumber);
-                        Thermostats[0].ThermostatSetPoint = BitConverter.ToSingle(BitConverter.GetBytes(Convert.ToInt32(i)), 0);
+                        Thermostats[0].ThermostatSetPoint = BitConverter.ToSingle(BitConverter.GetBytes(unchecked((int)i)), 0);
                         index += 8;
                         Thermostats[0].ThermostatMode = Byte.Parse(content.Substring(index++, 1));
                         Thermostats[0].ThermostatRealState = content[index++] == '1';
