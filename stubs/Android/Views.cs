@@ -1,0 +1,1169 @@
+// Stand-in for Android (Mono.Android): Android.Views (the view tree, events, touch and key input,
+// windows, menus, layout inflation) and Android.Views.InputMethods.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Xml;
+using System.Xml.Linq;
+using Android.App;
+using Android.Content;
+using Android.Content.Res;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using Android.Host;
+using Android.OS;
+using Android.Runtime;
+using Android.Widget;
+
+namespace Android.Views
+{
+    public class ContextThemeWrapper : ContextWrapper
+    {
+    }
+
+    public enum ViewStates
+    {
+        Visible = 0,
+        Invisible = 4,
+        Gone = 8
+    }
+
+    [Flags]
+    public enum GravityFlags
+    {
+        NoGravity = 0,
+        CenterHorizontal = 1,
+        Left = 3,
+        Right = 5,
+        CenterVertical = 16,
+        Top = 48,
+        Bottom = 80,
+        Center = 17,
+        Start = 8388611,
+        End = 8388613
+    }
+
+    public enum SoundEffects
+    {
+        Click = 0
+    }
+
+    public enum WindowFeatures
+    {
+        NoTitle = 1
+    }
+
+    public interface IViewParent : IJavaObject
+    {
+        void RequestDisallowInterceptTouchEvent(bool disallowIntercept);
+    }
+
+    public interface IViewManager : IJavaObject
+    {
+        void AddView(View view, ViewGroup.LayoutParams @params);
+
+        void RemoveView(View view);
+    }
+
+    /// <summary>A node of the view tree: state the app sets and reads back, and its input events.</summary>
+    public class View : Java.Lang.Object
+    {
+        static View focused;
+        IOnClickListener clickListener;
+        IOnTouchListener touchListener;
+        IOnLongClickListener longClickListener;
+        bool pressed;
+
+        public View(Context context)
+        {
+            Context = context;
+        }
+
+        public virtual Context Context { get; }
+
+        public virtual Resources Resources => Resources.Shared;
+
+        public virtual int Id { get; set; } = -1;
+
+        public virtual Java.Lang.Object Tag { get; set; }
+
+        public virtual ViewStates Visibility { get; set; }
+
+        public virtual bool Enabled { get; set; } = true;
+
+        public virtual bool Clickable { get; set; }
+
+        public virtual bool Focusable { get; set; }
+
+        public virtual IViewParent Parent { get; internal set; }
+
+        public virtual ViewGroup.LayoutParams LayoutParameters { get; set; }
+
+        public virtual Drawable Background { get; set; }
+
+        /// <summary>The drawable resource last given to SetBackgroundResource (0 if none), for the host to show.</summary>
+        public int BackgroundResourceId { get; private set; }
+
+        public virtual int LabelFor { get; set; } = -1;
+
+        public virtual bool SoundEffectsEnabled { get; set; } = true;
+
+        public virtual float ScaleX { get; set; } = 1;
+
+        public virtual float ScaleY { get; set; } = 1;
+
+        public virtual float Alpha { get; set; } = 1;
+
+        public virtual int Top => 0;
+
+        public virtual int Width => 0;
+
+        public virtual int Height => 0;
+
+        public virtual bool IsFocused => focused == this;
+
+        public virtual IBinder WindowToken => RootView is Window.Decor decor ? decor.Token : null;
+
+        public virtual View RootView
+        {
+            get
+            {
+                var view = this;
+                while (view.Parent is View parent)
+                    view = parent;
+                return view;
+            }
+        }
+
+        public event EventHandler Click;
+
+        public event EventHandler<LongClickEventArgs> LongClick;
+
+        public event EventHandler<TouchEventArgs> Touch;
+
+        public event EventHandler<KeyEventArgs> KeyPress;
+
+        internal bool HasClickHandler => Click != null || clickListener != null;
+
+        internal bool HasKeyHandler => KeyPress != null;
+
+        public virtual void SetOnClickListener(IOnClickListener l)
+        {
+            clickListener = l;
+        }
+
+        public virtual void SetOnTouchListener(IOnTouchListener l)
+        {
+            touchListener = l;
+        }
+
+        public virtual void SetOnLongClickListener(IOnLongClickListener l)
+        {
+            longClickListener = l;
+        }
+
+        /// <summary>Runs the click listener and the Click handlers; false when there are none.</summary>
+        public virtual bool PerformClick()
+        {
+            bool handled = false;
+            if (clickListener != null)
+            {
+                clickListener.OnClick(this);
+                handled = true;
+            }
+            if (Click != null)
+            {
+                Click(this, EventArgs.Empty);
+                handled = true;
+            }
+            return handled;
+        }
+
+        public virtual bool PerformLongClick()
+        {
+            if (longClickListener != null && longClickListener.OnLongClick(this))
+                return true;
+            if (LongClick == null)
+                return false;
+            var args = new LongClickEventArgs(true);
+            LongClick(this, args);
+            return args.Handled;
+        }
+
+        /// <summary>The touch listener, then the Touch handlers, then OnTouchEvent (click on release).</summary>
+        public virtual bool DispatchTouchEvent(MotionEvent e)
+        {
+            if (Enabled && touchListener != null && touchListener.OnTouch(this, e))
+                return true;
+            if (Enabled && Touch != null)
+            {
+                var args = new TouchEventArgs(true, e);
+                Touch(this, args);
+                if (args.Handled)
+                    return true;
+            }
+            return OnTouchEvent(e);
+        }
+
+        public virtual bool OnTouchEvent(MotionEvent e)
+        {
+            bool clickable = Clickable || HasClickHandler;
+            if (!clickable)
+                return false;
+            if (e.Action == MotionEventActions.Down)
+                pressed = true;
+            else if (e.Action == MotionEventActions.Up && pressed)
+            {
+                pressed = false;
+                if (Enabled)
+                    PerformClick();
+            }
+            return true;
+        }
+
+        /// <summary>The KeyPress handlers, then the view's own key handling (text editing).</summary>
+        public virtual bool DispatchKeyEvent(KeyEvent e)
+        {
+            if (Enabled && KeyPress != null)
+            {
+                var args = new KeyEventArgs(true, e.KeyCode, e);
+                KeyPress(this, args);
+                if (args.Handled)
+                    return true;
+            }
+            return e.Action == KeyEventActions.Down ? OnKeyDown(e.KeyCode, e) : OnKeyUp(e.KeyCode, e);
+        }
+
+        public virtual bool OnKeyDown([GeneratedEnum] Keycode keyCode, KeyEvent e) => false;
+
+        public virtual bool OnKeyUp([GeneratedEnum] Keycode keyCode, KeyEvent e) => false;
+
+        public virtual bool RequestFocus()
+        {
+            focused = this;
+            return true;
+        }
+
+        public virtual void ClearFocus()
+        {
+            if (focused == this)
+                focused = null;
+        }
+
+        static View touchTarget;
+
+        internal static View TouchedRow;
+
+        /// <summary>A touch aimed at a view: the first of it and its parents to take the down gets the rest.</summary>
+        internal static bool Deliver(MotionEvent e)
+        {
+            if (e.Action == MotionEventActions.Down)
+            {
+                touchTarget = TouchedRow = null;
+                for (var v = e.Target; v != null; v = v.Parent as View)
+                {
+                    if (v.Parent is AdapterView)
+                        TouchedRow = v;
+                    if (v.DispatchTouchEvent(e))
+                    {
+                        touchTarget = v;
+                        return true;
+                    }
+                }
+                return false;
+            }
+            var target = touchTarget;
+            if (e.Action != MotionEventActions.Move)
+                touchTarget = null;
+            return target != null && target.DispatchTouchEvent(e);
+        }
+
+        internal static View FocusIn(View root)
+        {
+            var view = focused;
+            for (var v = view; v != null; v = v.Parent as View)
+                if (v == root)
+                    return view;
+            return null;
+        }
+
+        public virtual View FindViewById(int id) => id == -1 ? null : FindViewTraversal(id);
+
+        public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
+
+        internal virtual View FindViewTraversal(int id) => Id == id ? this : null;
+
+        public virtual void SetBackgroundResource(int resid)
+        {
+            BackgroundResourceId = resid;
+            Background = new ResourceDrawable(resid);
+        }
+
+        public virtual void SetBackgroundColor(Color color)
+        {
+            BackgroundResourceId = 0;
+            Background = new ColorDrawable(color);
+        }
+
+        public virtual void SetPadding(int left, int top, int right, int bottom)
+        {
+        }
+
+        public virtual void SetPaddingRelative(int start, int top, int end, int bottom)
+        {
+        }
+
+        public virtual void SetMinimumHeight(int minHeight)
+        {
+        }
+
+        public virtual void SetMinimumWidth(int minWidth)
+        {
+        }
+
+        public virtual void Invalidate()
+        {
+        }
+
+        public virtual void RequestLayout()
+        {
+        }
+
+        public virtual void PlaySoundEffect(SoundEffects soundConstant)
+        {
+        }
+
+        public virtual bool CanScrollVertically(int direction) => false;
+
+        public virtual void GetWindowVisibleDisplayFrame(Rect outRect)
+        {
+            var metrics = Android.Util.DisplayMetrics.Current;
+            outRect.Set(0, 0, metrics.WidthPixels, metrics.HeightPixels);
+        }
+
+        public bool Post(Action action)
+        {
+            UiThread.Post(action);
+            return true;
+        }
+
+        public bool PostDelayed(Action action, long delayMillis)
+        {
+            Task.Delay((int)delayMillis).ContinueWith(t => UiThread.Post(action));
+            return true;
+        }
+
+        public interface IOnClickListener : IJavaObject
+        {
+            void OnClick(View v);
+        }
+
+        public interface IOnLongClickListener : IJavaObject
+        {
+            bool OnLongClick(View v);
+        }
+
+        public interface IOnTouchListener : IJavaObject
+        {
+            bool OnTouch(View v, MotionEvent e);
+        }
+
+        public class KeyEventArgs : EventArgs
+        {
+            public KeyEventArgs(bool handled, Keycode keyCode, KeyEvent e)
+            {
+                Handled = handled;
+                KeyCode = keyCode;
+                Event = e;
+            }
+
+            public bool Handled { get; set; }
+
+            public Keycode KeyCode { get; }
+
+            public KeyEvent Event { get; }
+        }
+
+        public class LongClickEventArgs : EventArgs
+        {
+            public LongClickEventArgs(bool handled)
+            {
+                Handled = handled;
+            }
+
+            public bool Handled { get; set; }
+        }
+
+        public class TouchEventArgs : EventArgs
+        {
+            public TouchEventArgs(bool handled, MotionEvent e)
+            {
+                Handled = handled;
+                Event = e;
+            }
+
+            public bool Handled { get; set; }
+
+            public MotionEvent Event { get; }
+        }
+    }
+
+    /// <summary>A view that holds children in order.</summary>
+    public abstract class ViewGroup : View, IViewParent, IViewManager
+    {
+        internal readonly List<View> Children = new List<View>();
+
+        protected ViewGroup(Context context) : base(context)
+        {
+        }
+
+        public virtual int ChildCount => Children.Count;
+
+        public virtual View GetChildAt(int index) => index >= 0 && index < ChildCount ? Children[index] : null;
+
+        public virtual int IndexOfChild(View child) => Children.IndexOf(child);
+
+        public virtual void AddView(View child)
+        {
+            AddView(child, -1);
+        }
+
+        public virtual void AddView(View child, int positionInParent)
+        {
+            AddView(child, positionInParent, child.LayoutParameters ?? GenerateDefaultLayoutParams());
+        }
+
+        public virtual void AddView(View child, int width, int height)
+        {
+            AddView(child, -1, GenerateLayoutParams(width, height, 0));
+        }
+
+        public virtual void AddView(View child, LayoutParams @params)
+        {
+            AddView(child, -1, @params);
+        }
+
+        public virtual void AddView(View child, int index, LayoutParams @params)
+        {
+            if (child.Parent != null)
+                throw new Java.Lang.IllegalStateException("The specified child already has a parent. You must call removeView() on the child's parent first.");
+            child.LayoutParameters = @params;
+            if (index < 0 || index > Children.Count)
+                Children.Add(child);
+            else
+                Children.Insert(index, child);
+            child.Parent = this;
+        }
+
+        public virtual void RemoveView(View view)
+        {
+            if (Children.Remove(view))
+                view.Parent = null;
+        }
+
+        public virtual void RemoveViewAt(int index)
+        {
+            RemoveView(Children[index]);
+        }
+
+        public virtual void RemoveAllViews()
+        {
+            foreach (var child in Children)
+                child.Parent = null;
+            Children.Clear();
+        }
+
+        public virtual void RequestDisallowInterceptTouchEvent(bool disallowIntercept)
+        {
+        }
+
+        protected virtual LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
+
+        /// <summary>The layout params a child of this group gets from layout XML.</summary>
+        internal virtual LayoutParams GenerateLayoutParams(int width, int height, float weight) => new MarginLayoutParams(width, height);
+
+        internal override View FindViewTraversal(int id)
+        {
+            if (Id == id)
+                return this;
+            for (int i = 0; i < ChildCount; i++)
+            {
+                var found = GetChildAt(i)?.FindViewTraversal(id);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        public class LayoutParams : Java.Lang.Object
+        {
+            public const int MatchParent = -1;
+            public const int FillParent = -1;
+            public const int WrapContent = -2;
+
+            public LayoutParams(int width, int height)
+            {
+                Width = width;
+                Height = height;
+            }
+
+            public int Width { get; set; }
+
+            public int Height { get; set; }
+        }
+
+        public class MarginLayoutParams : LayoutParams
+        {
+            public MarginLayoutParams(int width, int height) : base(width, height)
+            {
+            }
+
+            public int LeftMargin { get; set; }
+
+            public int TopMargin { get; set; }
+
+            public int RightMargin { get; set; }
+
+            public int BottomMargin { get; set; }
+
+            public virtual void SetMargins(int left, int top, int right, int bottom)
+            {
+                LeftMargin = left;
+                TopMargin = top;
+                RightMargin = right;
+                BottomMargin = bottom;
+            }
+        }
+    }
+
+    public enum MotionEventActions
+    {
+        Down = 0,
+        Up = 1,
+        Move = 2,
+        Cancel = 3
+    }
+
+    /// <summary>A touch at a point; the host aims it at a view (Target) and sends it through the activity.</summary>
+    public sealed class MotionEvent : Java.Lang.Object
+    {
+        float x, y;
+
+        public MotionEventActions Action { get; private set; }
+
+        public MotionEventActions ActionMasked => Action;
+
+        public long DownTime { get; private set; }
+
+        public long EventTime { get; private set; }
+
+        public float RawX => x;
+
+        public float RawY => y;
+
+        public int PointerCount => 1;
+
+        internal View Target { get; set; }
+
+        public float GetX() => x;
+
+        public float GetY() => y;
+
+        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) =>
+            new MotionEvent { DownTime = downTime, EventTime = eventTime, Action = action, x = x, y = y };
+
+        public void Recycle()
+        {
+        }
+    }
+
+    public enum KeyEventActions
+    {
+        Down = 0,
+        Up = 1
+    }
+
+    public enum Keycode
+    {
+        Unknown = 0, Back = 4, Num0 = 7, Num1 = 8, Num2 = 9, Num3 = 10, Num4 = 11, Num5 = 12, Num6 = 13,
+        Num7 = 14, Num8 = 15, Num9 = 16, Star = 17, Pound = 18, A = 29, B = 30, C = 31, D = 32, E = 33,
+        F = 34, G = 35, H = 36, I = 37, J = 38, K = 39, L = 40, M = 41, N = 42, O = 43, P = 44, Q = 45,
+        R = 46, S = 47, T = 48, U = 49, V = 50, W = 51, X = 52, Y = 53, Z = 54, Comma = 55, Period = 56,
+        Space = 62, Enter = 66, Del = 67, Minus = 69, Menu = 82, Plus = 81
+    }
+
+    public class KeyEvent : Java.Lang.Object
+    {
+        public KeyEvent(KeyEventActions action, Keycode code)
+        {
+            Action = action;
+            KeyCode = code;
+        }
+
+        public KeyEventActions Action { get; }
+
+        public Keycode KeyCode { get; }
+
+        public int RepeatCount => 0;
+
+        /// <summary>The character a key types, 0 for none.</summary>
+        public int UnicodeChar
+        {
+            get
+            {
+                if (KeyCode >= Keycode.Num0 && KeyCode <= Keycode.Num9)
+                    return '0' + (KeyCode - Keycode.Num0);
+                if (KeyCode >= Keycode.A && KeyCode <= Keycode.Z)
+                    return 'a' + (KeyCode - Keycode.A);
+                switch (KeyCode)
+                {
+                    case Keycode.Space: return ' ';
+                    case Keycode.Period: return '.';
+                    case Keycode.Comma: return ',';
+                    case Keycode.Minus: return '-';
+                    case Keycode.Plus: return '+';
+                    case Keycode.Star: return '*';
+                    case Keycode.Pound: return '#';
+                    default: return 0;
+                }
+            }
+        }
+
+        /// <summary>The key that types a character (digits, letters, a few signs), Unknown for others.</summary>
+        internal static Keycode For(char c)
+        {
+            c = char.ToLowerInvariant(c);
+            if (c >= '0' && c <= '9')
+                return Keycode.Num0 + (c - '0');
+            if (c >= 'a' && c <= 'z')
+                return Keycode.A + (c - 'a');
+            if (c == '\n')
+                return Keycode.Enter;
+            foreach (Keycode k in Enum.GetValues(typeof(Keycode)))
+                if (new KeyEvent(KeyEventActions.Down, k).UnicodeChar == c)
+                    return k;
+            return Keycode.Unknown;
+        }
+    }
+
+    /// <summary>Turns touch sequences into taps, scrolls and flings.</summary>
+    public class GestureDetector : Java.Lang.Object
+    {
+        const float Slop = 16, MinFlingVelocity = 100;
+        readonly IOnGestureListener listener;
+        MotionEvent down, last;
+        bool moved;
+
+        public GestureDetector(Context context, IOnGestureListener listener)
+        {
+            this.listener = listener;
+        }
+
+        public GestureDetector(IOnGestureListener listener) : this(null, listener)
+        {
+        }
+
+        static float Distance(MotionEvent a, MotionEvent b) => Math.Max(Math.Abs(a.GetX() - b.GetX()), Math.Abs(a.GetY() - b.GetY()));
+
+        public virtual bool OnTouchEvent(MotionEvent ev)
+        {
+            switch (ev.Action)
+            {
+                case MotionEventActions.Down:
+                    down = last = ev;
+                    moved = false;
+                    return listener.OnDown(ev);
+                case MotionEventActions.Move:
+                    if (down == null)
+                        return false;
+                    moved |= Distance(down, ev) > Slop;
+                    if (!moved)
+                        return false;
+                    var scrolled = listener.OnScroll(down, ev, last.GetX() - ev.GetX(), last.GetY() - ev.GetY());
+                    last = ev;
+                    return scrolled;
+                case MotionEventActions.Up:
+                    if (down == null)
+                        return false;
+                    var start = down;
+                    down = null;
+                    if (!moved && Distance(start, ev) <= Slop)
+                        return listener.OnSingleTapUp(ev);
+                    float seconds = Math.Max(1, ev.EventTime - start.EventTime) / 1000f;
+                    float vx = (ev.GetX() - start.GetX()) / seconds, vy = (ev.GetY() - start.GetY()) / seconds;
+                    if (Math.Abs(vx) > MinFlingVelocity || Math.Abs(vy) > MinFlingVelocity)
+                        return listener.OnFling(start, ev, vx, vy);
+                    return false;
+            }
+            return false;
+        }
+
+        public interface IOnGestureListener : IJavaObject
+        {
+            bool OnDown(MotionEvent e);
+            bool OnFling(MotionEvent e1, MotionEvent e2, float velocityX, float velocityY);
+            void OnLongPress(MotionEvent e);
+            bool OnScroll(MotionEvent e1, MotionEvent e2, float distanceX, float distanceY);
+            void OnShowPress(MotionEvent e);
+            bool OnSingleTapUp(MotionEvent e);
+        }
+
+        public class SimpleOnGestureListener : Java.Lang.Object, IOnGestureListener
+        {
+            public virtual bool OnDown(MotionEvent e) => false;
+
+            public virtual bool OnFling(MotionEvent e1, MotionEvent e2, float velocityX, float velocityY) => false;
+
+            public virtual void OnLongPress(MotionEvent e)
+            {
+            }
+
+            public virtual bool OnScroll(MotionEvent e1, MotionEvent e2, float distanceX, float distanceY) => false;
+
+            public virtual void OnShowPress(MotionEvent e)
+            {
+            }
+
+            public virtual bool OnSingleTapUp(MotionEvent e) => false;
+        }
+    }
+
+    [Flags]
+    public enum WindowManagerFlags
+    {
+        KeepScreenOn = 128,
+        Fullscreen = 1024
+    }
+
+    /// <summary>An activity's or dialog's window: a decor view holding the content frame (android.R.id.content).</summary>
+    public class Window : Java.Lang.Object
+    {
+        readonly Activity owner;
+
+        internal Window(Context context, Activity owner)
+        {
+            this.owner = owner;
+            Root = new Decor(context);
+            ContentParent = new FrameLayout(context) { Id = Android.Resource.Id.Content };
+            Root.AddView(ContentParent, new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
+        }
+
+        internal Decor Root { get; }
+
+        internal FrameLayout ContentParent { get; }
+
+        /// <summary>The window title (for an activity also shown in its action bar).</summary>
+        public string Title { get; private set; }
+
+        public virtual View DecorView => Root;
+
+        public virtual void SetTitle(string title)
+        {
+            Title = title;
+            if (owner != null)
+                owner.ActionBar.Title = title;
+        }
+
+        public virtual View FindViewById(int id) => Root.FindViewById(id);
+
+        public virtual void AddFlags(WindowManagerFlags flags)
+        {
+        }
+
+        public virtual void ClearFlags(WindowManagerFlags flags)
+        {
+        }
+
+        internal sealed class Decor : FrameLayout
+        {
+            internal readonly Binder Token = new Binder();
+
+            internal Decor(Context context) : base(context)
+            {
+            }
+        }
+    }
+
+    public class InflateException : Java.Lang.RuntimeException
+    {
+        public InflateException(string message) : base(message)
+        {
+        }
+    }
+
+    /// <summary>Builds views from the layout XML files of the app's resources.</summary>
+    public class LayoutInflater : Java.Lang.Object
+    {
+        internal static readonly XNamespace Ns = "http://schemas.android.com/apk/res/android";
+
+        internal LayoutInflater(Context context)
+        {
+            Context = context;
+        }
+
+        public virtual Context Context { get; }
+
+        public static LayoutInflater From(Context context) => new LayoutInflater(context);
+
+        public virtual View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
+
+        public virtual View Inflate(int resource, ViewGroup root, bool attachToRoot)
+        {
+            var view = Build(Context, AppResources.Xml("layout", resource), root);
+            if (root == null || !attachToRoot)
+                return view;
+            root.AddView(view);
+            return root;
+        }
+
+        static View Build(Context context, XElement e, ViewGroup parent)
+        {
+            View view;
+            if (e.Name.LocalName == "include")
+                view = Build(context, AppResources.Xml("layout", AppResources.Ref((string)e.Attribute("layout"))), null);
+            else
+            {
+                view = Create(context, e);
+                if (view is ViewGroup group)
+                    foreach (var child in e.Elements().Where(c => c.Name.LocalName != "requestFocus"))
+                        group.AddView(Build(context, child, group));
+            }
+            Apply(view, e);
+            if (parent != null)
+                view.LayoutParameters = parent.GenerateLayoutParams(Size((string)e.Attribute(Ns + "layout_width")), Size((string)e.Attribute(Ns + "layout_height")),
+                    float.TryParse((string)e.Attribute(Ns + "layout_weight"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var weight) ? weight : 0);
+            return view;
+        }
+
+        static int Size(string value)
+        {
+            if (value == null || value == "wrap_content")
+                return ViewGroup.LayoutParams.WrapContent;
+            if (value == "match_parent" || value == "fill_parent")
+                return ViewGroup.LayoutParams.MatchParent;
+            var digits = new string(value.TakeWhile(c => char.IsDigit(c) || c == '.').ToArray());
+            return double.TryParse(digits, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var n) ? (int)n : ViewGroup.LayoutParams.WrapContent;
+        }
+
+        /// <summary>The framework class a tag names (plain, android.widget./android.view. prefixed) or a custom view by full name.</summary>
+        static View Create(Context context, XElement e)
+        {
+            var name = e.Name.LocalName;
+            foreach (var prefix in new[] { "android.widget.", "android.view." })
+                if (name.StartsWith(prefix))
+                    name = name.Substring(prefix.Length);
+            var own = typeof(View).Assembly;
+            var type = name.Contains('.')
+                ? own.GetTypes().Concat(ActivityStack.AppTypes()).FirstOrDefault(t => string.Equals(t.FullName, name, StringComparison.OrdinalIgnoreCase))
+                : own.GetType("Android.Widget." + name) ?? own.GetType("Android.Views." + name);
+            if (type != null && !type.IsAbstract && typeof(View).IsAssignableFrom(type))
+            {
+                try
+                {
+                    return (View)Activator.CreateInstance(type, context);
+                }
+                catch (MissingMethodException)
+                {
+                }
+            }
+            throw new InflateException("Binary XML file line #" + ((IXmlLineInfo)e).LineNumber + ": Error inflating class " + e.Name.LocalName);
+        }
+
+        static bool? Bool(string value) => bool.TryParse(value, out var b) ? b : (bool?)null;
+
+        /// <summary>Reads id, text, hint, checked, enabled, visibility, orientation, src, background, columnCount, rowCount.</summary>
+        static void Apply(View view, XElement e)
+        {
+            foreach (var a in e.Attributes().Where(a => a.Name.Namespace == Ns))
+            {
+                var value = a.Value;
+                switch (a.Name.LocalName)
+                {
+                    case "id":
+                        view.Id = AppResources.Ref(value);
+                        break;
+                    case "text" when view is TextView text:
+                        text.Text = AppResources.Text(value);
+                        break;
+                    case "hint" when view is TextView hint:
+                        hint.Hint = AppResources.Text(value);
+                        break;
+                    case "checked" when view is CompoundButton button && Bool(value) != null:
+                        button.Checked = Bool(value).Value;
+                        break;
+                    case "enabled" when Bool(value) != null:
+                        view.Enabled = Bool(value).Value;
+                        break;
+                    case "visibility":
+                        view.Visibility = value == "gone" ? ViewStates.Gone : value == "invisible" ? ViewStates.Invisible : ViewStates.Visible;
+                        break;
+                    case "orientation" when view is LinearLayout linear:
+                        linear.Orientation = value == "vertical" ? Orientation.Vertical : Orientation.Horizontal;
+                        break;
+                    case "src" when view is ImageView image && (value.StartsWith("@drawable/") || value.StartsWith("@mipmap/")):
+                        image.SetImageResource(AppResources.Ref(value));
+                        break;
+                    case "background" when value.StartsWith("@drawable/") || value.StartsWith("@mipmap/"):
+                        view.SetBackgroundResource(AppResources.Ref(value));
+                        break;
+                    case "columnCount" when view is GridLayout grid && int.TryParse(value, out var columns):
+                        grid.ColumnCount = columns;
+                        break;
+                    case "rowCount" when view is GridLayout grid && int.TryParse(value, out var rows):
+                        grid.RowCount = rows;
+                        break;
+                }
+            }
+        }
+    }
+
+    public interface IMenu : IJavaObject
+    {
+        IMenuItem FindItem(int id);
+
+        IMenuItem Add(string title);
+
+        IMenuItem Add(int groupId, int itemId, int order, string title);
+
+        IMenuItem GetItem(int index);
+
+        int Size();
+
+        void Clear();
+
+        void RemoveItem(int id);
+    }
+
+    public interface ISubMenu : IMenu
+    {
+    }
+
+    public interface IMenuItem : IJavaObject
+    {
+        int ItemId { get; }
+
+        bool IsVisible { get; }
+
+        bool IsEnabled { get; }
+
+        bool IsChecked { get; }
+
+        bool HasSubMenu { get; }
+
+        ISubMenu SubMenu { get; }
+
+        IMenuItem SetVisible(bool visible);
+
+        IMenuItem SetEnabled(bool enabled);
+
+        IMenuItem SetChecked(bool @checked);
+
+        IMenuItem SetIcon(int iconRes);
+
+        IMenuItem SetTitle(string title);
+    }
+
+    /// <summary>The menu behind options menus and popup menus; its items are readable by the host.</summary>
+    public sealed class MenuBuilder : Java.Lang.Object, ISubMenu
+    {
+        readonly Context context;
+        readonly Activity activity;
+
+        internal MenuBuilder(Context context, Activity activity = null)
+        {
+            this.context = context;
+            this.activity = activity ?? context as Activity;
+        }
+
+        public List<MenuItemImpl> Items { get; } = new List<MenuItemImpl>();
+
+        public IMenuItem FindItem(int id)
+        {
+            foreach (var item in Items)
+            {
+                if (item.ItemId == id)
+                    return item;
+                var found = item.SubMenu?.FindItem(id);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        public IMenuItem Add(string title) => Add(0, 0, 0, title);
+
+        public IMenuItem Add(int groupId, int itemId, int order, string title)
+        {
+            var item = new MenuItemImpl(itemId, title);
+            Items.Add(item);
+            return item;
+        }
+
+        public IMenuItem GetItem(int index) => Items[index];
+
+        public int Size() => Items.Count;
+
+        public void Clear() => Items.Clear();
+
+        public void RemoveItem(int id) => Items.RemoveAll(i => i.ItemId == id);
+
+        internal MenuBuilder NewSubMenu() => new MenuBuilder(context, activity);
+
+        /// <summary>An action-bar item as a view (as Android shows items with showAsAction); a click selects the item.</summary>
+        internal View ActionView(int id)
+        {
+            var item = Items.FirstOrDefault(i => i.ItemId == id && i.ShowAsAction);
+            if (item == null || activity == null)
+                return null;
+            if (item.View == null)
+            {
+                item.View = new View(activity) { Id = id };
+                item.View.Click += (s, e) => activity.SelectMenuItem(item);
+            }
+            return item.View;
+        }
+    }
+
+    public sealed class MenuItemImpl : Java.Lang.Object, IMenuItem
+    {
+        internal MenuItemImpl(int id, string title)
+        {
+            ItemId = id;
+            Title = title;
+        }
+
+        internal View View;
+
+        public int ItemId { get; }
+
+        public string Title { get; private set; }
+
+        public int IconId { get; private set; }
+
+        public bool ShowAsAction { get; internal set; }
+
+        public bool IsVisible { get; private set; } = true;
+
+        public bool IsEnabled { get; private set; } = true;
+
+        public bool IsChecked { get; private set; }
+
+        public bool HasSubMenu => SubMenu != null;
+
+        public ISubMenu SubMenu { get; internal set; }
+
+        public IMenuItem SetVisible(bool visible)
+        {
+            IsVisible = visible;
+            return this;
+        }
+
+        public IMenuItem SetEnabled(bool enabled)
+        {
+            IsEnabled = enabled;
+            return this;
+        }
+
+        public IMenuItem SetChecked(bool @checked)
+        {
+            IsChecked = @checked;
+            return this;
+        }
+
+        public IMenuItem SetIcon(int iconRes)
+        {
+            IconId = iconRes;
+            return this;
+        }
+
+        public IMenuItem SetTitle(string title)
+        {
+            Title = title;
+            return this;
+        }
+    }
+
+    /// <summary>Fills a menu from the menu XML files of the app's resources.</summary>
+    public class MenuInflater : Java.Lang.Object
+    {
+        internal MenuInflater(Context context)
+        {
+        }
+
+        public virtual void Inflate(int menuRes, IMenu menu)
+        {
+            Fill((MenuBuilder)menu, AppResources.Xml("menu", menuRes));
+        }
+
+        static string Attr(XElement e, string name) => e.Attributes().FirstOrDefault(a => a.Name.LocalName == name)?.Value;
+
+        static void Fill(MenuBuilder menu, XElement e)
+        {
+            foreach (var c in e.Elements())
+            {
+                if (c.Name.LocalName == "group")
+                {
+                    Fill(menu, c);
+                    continue;
+                }
+                if (c.Name.LocalName != "item")
+                    continue;
+                var id = Attr(c, "id");
+                var item = (MenuItemImpl)menu.Add(0, id == null ? 0 : AppResources.Ref(id), 0, Attr(c, "title") == null ? null : AppResources.Text(Attr(c, "title")));
+                var icon = Attr(c, "icon");
+                if (icon != null)
+                    item.SetIcon(AppResources.Ref(icon));
+                item.SetVisible(Attr(c, "visible") != "false");
+                item.SetEnabled(Attr(c, "enabled") != "false");
+                item.SetChecked(Attr(c, "checked") == "true");
+                var show = Attr(c, "showAsAction") ?? "";
+                item.ShowAsAction = show.Contains("always") || show.Contains("ifRoom");
+                var sub = c.Elements().FirstOrDefault(s => s.Name.LocalName == "menu");
+                if (sub != null)
+                {
+                    var subMenu = menu.NewSubMenu();
+                    Fill(subMenu, sub);
+                    item.SubMenu = subMenu;
+                }
+            }
+        }
+    }
+}
+
+namespace Android.Views.Animations
+{
+    public class Animation : Java.Lang.Object
+    {
+    }
+}
+
+namespace Android.Views.InputMethods
+{
+    [Flags]
+    public enum HideSoftInputFlags
+    {
+        None = 0,
+        ImplicitOnly = 1,
+        NotAlways = 2
+    }
+
+    [Flags]
+    public enum ShowFlags
+    {
+        Implicit = 1,
+        Forced = 2
+    }
+
+    /// <summary>There is no soft keyboard; the host types into views directly.</summary>
+    public sealed class InputMethodManager : Java.Lang.Object
+    {
+        public bool HideSoftInputFromWindow(IBinder windowToken, HideSoftInputFlags flags) => windowToken != null;
+
+        public bool ShowSoftInput(View view, ShowFlags flags) => true;
+
+        public void ToggleSoftInput(ShowFlags showFlags, HideSoftInputFlags hideFlags)
+        {
+        }
+    }
+}
