@@ -41,7 +41,7 @@ namespace Android.App
             actionBar = new ActionBar();
             var attribute = (ActivityAttribute)Attribute.GetCustomAttribute(GetType(), typeof(ActivityAttribute));
             Orientation = attribute?.ScreenOrientation ?? ScreenOrientation.Unspecified;
-            title = attribute?.Label != null ? Android.Content.Res.AppResources.Text(attribute.Label) : AndroidHost.PackageName;
+            title = attribute?.Label != null ? Android.Content.Res.AppResources.Label(attribute.Label) : AndroidHost.PackageName;
             actionBar.Title = title;
         }
 
@@ -333,7 +333,9 @@ namespace Android.App
             }
         }
 
-        internal static Type FindAppType(string name) => name == null ? null : AppTypes().FirstOrDefault(t => t.FullName == name || t.Name == name);
+        /// <summary>An app class by full name, short name or manifest name ([Activity(Name = ...)]).</summary>
+        internal static Type FindAppType(string name) => name == null ? null : AppTypes().FirstOrDefault(t =>
+            t.FullName == name || t.Name == name || (Attribute.GetCustomAttribute(t, typeof(ActivityAttribute)) as ActivityAttribute)?.Name == name);
 
         internal static IEnumerable<Type> AppTypes()
         {
@@ -868,7 +870,7 @@ namespace Android.App
         internal int checkedItem = -1;
         internal EventHandler<DialogClickEventArgs> itemsHandler;
         readonly SortedDictionary<int, Tuple<string, EventHandler<DialogClickEventArgs>>> buttons = new SortedDictionary<int, Tuple<string, EventHandler<DialogClickEventArgs>>>();
-        TextView messageView;
+        TextView titleView, messageView;
 
         protected internal AlertDialog(Context context) : base(context)
         {
@@ -877,6 +879,11 @@ namespace Android.App
         public override void SetTitle(string title)
         {
             this.title = title;
+            if (titleView != null)
+            {
+                titleView.Text = title;
+                titleView.Visibility = ViewStates.Visible;
+            }
             base.SetTitle(title);
         }
 
@@ -884,7 +891,10 @@ namespace Android.App
         {
             this.message = message;
             if (messageView != null)
+            {
                 messageView.Text = message;
+                messageView.Visibility = ViewStates.Visible;
+            }
         }
 
         public void SetView(View view)
@@ -905,18 +915,20 @@ namespace Android.App
         {
             base.OnCreate(savedInstanceState);
             var root = new LinearLayout(Context) { Orientation = Orientation.Vertical };
-            if (title != null)
-                root.AddView(new TextView(Context) { Id = Android.Resource.Id.Title, Text = title });
+            titleView = new TextView(Context) { Id = Android.Resource.Id.Title, Text = title, Visibility = title == null ? ViewStates.Gone : ViewStates.Visible };
+            root.AddView(titleView);
             messageView = new TextView(Context) { Id = Android.Resource.Id.Message, Text = message, Visibility = message == null ? ViewStates.Gone : ViewStates.Visible };
             root.AddView(messageView);
             if (items != null)
             {
                 var list = new ListView(Context) { Id = Android.Resource.Id.List };
                 list.Adapter = new ArrayAdapter<string>(Context, Android.Resource.Layout.SimpleListItem1, items);
+                if (checkedItem >= 0)
+                    list.SetSelection(checkedItem);
                 list.ItemClick += (s, e) =>
                 {
                     if (checkedItem >= 0)
-                        checkedItem = e.Position;
+                        list.SetSelection(checkedItem = e.Position);
                     itemsHandler?.Invoke(this, new DialogClickEventArgs(e.Position));
                     if (checkedItem < 0)
                         Dismiss();

@@ -122,16 +122,18 @@ namespace Android.Host
         /// <summary>The options menu the top activity created (null if none).</summary>
         public static MenuBuilder OptionsMenu => TopActivity?.OptionsMenu;
 
+        /// <summary>Shown windows over the top activity (its dialogs and popups, and those of no activity), the last on top.</summary>
         static List<object> Windows()
         {
+            var top = TopActivity;
             lock (WindowStack.Windows)
-                return WindowStack.Windows.ToList();
+                return WindowStack.Windows.Where(w => (w is Dialog d ? d.Owner : ((PopupMenu)w).Owner) is Activity owner ? owner == top : true).ToList();
         }
 
-        /// <summary>Shown dialogs, the last on top.</summary>
+        /// <summary>Shown dialogs over the top activity, the last on top.</summary>
         public static IReadOnlyList<Dialog> Dialogs => Windows().OfType<Dialog>().ToList();
 
-        /// <summary>Shown popup menus, the last on top.</summary>
+        /// <summary>Shown popup menus over the top activity, the last on top.</summary>
         public static IReadOnlyList<PopupMenu> PopupMenus => Windows().OfType<PopupMenu>().ToList();
 
         /// <summary>The content of what is on top: the last shown dialog, else the top activity.</summary>
@@ -234,6 +236,8 @@ namespace Android.Host
         /// <summary>Types into a text field: as key presses where the app listens to keys (paced as a person types), else sets the text.</summary>
         public static void Type(View view, string text)
         {
+            if (!view.Enabled || !Shown(view))
+                return;
             if (!view.HasKeyHandler)
             {
                 Run(() => ((TextView)view).Text = text);
@@ -247,10 +251,16 @@ namespace Android.Host
             }
         }
 
+        /// <summary>A key pressed and released on a view; the release is lost if the press closed its window.</summary>
         public static void Key(View view, Keycode key)
         {
             Run(() => view.DispatchKeyEvent(new KeyEvent(KeyEventActions.Down, key)));
-            Run(() => view.DispatchKeyEvent(new KeyEvent(KeyEventActions.Up, key)));
+            Run(() =>
+            {
+                var root = view.RootView;
+                if (Dialogs.Any(d => d.Window.DecorView == root) || TopActivity?.Window.DecorView == root)
+                    view.DispatchKeyEvent(new KeyEvent(KeyEventActions.Up, key));
+            });
             WaitForIdle();
         }
 
@@ -406,7 +416,10 @@ namespace Android.Host
             WaitForIdle();
             Run(() =>
             {
-                foreach (var window in Windows())
+                List<object> all;
+                lock (WindowStack.Windows)
+                    all = WindowStack.Windows.ToList();
+                foreach (var window in all)
                     (window as Dialog)?.Dismiss();
                 lock (WindowStack.Windows)
                     WindowStack.Windows.Clear();
@@ -417,7 +430,12 @@ namespace Android.Host
             });
             OtherApps.Waiting = null;
             lock (ZXing.Mobile.MobileBarcodeScanner.Codes)
+            {
                 ZXing.Mobile.MobileBarcodeScanner.Codes.Clear();
+                ZXing.Mobile.MobileBarcodeScanner.Waiting = null;
+            }
+            lock (NotificationManager.Posted)
+                NotificationManager.Posted.Clear();
             lock (Plugin.InAppBilling.CrossInAppBilling.Purchases)
                 Plugin.InAppBilling.CrossInAppBilling.Purchases.Clear();
             lock (AppWidgetManager.Placed)

@@ -158,12 +158,21 @@ namespace Firebase
 
 namespace Firebase.Iid
 {
-    /// <summary>The device's push token: a random id made once per run.</summary>
+    /// <summary>The device's push token: a random id made once and kept in the device's storage.</summary>
     public class FirebaseInstanceId : Java.Lang.Object
     {
         public static FirebaseInstanceId Instance { get; } = new FirebaseInstanceId();
 
-        public virtual string Token { get; } = Guid.NewGuid().ToString("N") + Guid.NewGuid().ToString("N");
+        public virtual string Token
+        {
+            get
+            {
+                var path = System.IO.Path.Combine(Android.OS.Environment.Folder(null).Path, ".push-token");
+                if (!System.IO.File.Exists(path))
+                    System.IO.File.WriteAllText(path, Guid.NewGuid().ToString("N") + Guid.NewGuid().ToString("N"));
+                return System.IO.File.ReadAllText(path);
+            }
+        }
     }
 
     public class FirebaseInstanceIdService : Service

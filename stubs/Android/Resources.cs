@@ -208,6 +208,19 @@ namespace Android.Content.Res
             return value.StartsWith("@") ? value : Unescape(value);
         }
 
+        /// <summary>A manifest label: its string, or its name when the strings lack it.</summary>
+        internal static string Label(string value)
+        {
+            try
+            {
+                return Text(value);
+            }
+            catch (Resources.NotFoundException)
+            {
+                return value.Substring(value.IndexOf('/') + 1);
+            }
+        }
+
         /// <summary>Android's string syntax: quotes keep spaces, backslash escapes, runs of spaces collapse.</summary>
         static string Unescape(string raw)
         {
