@@ -170,6 +170,7 @@ namespace Android.Host
         /// <summary>A visible view in the top window whose text is that text.</summary>
         public static View FindViewByText(string text) => Run(() => Descendants(TopView).FirstOrDefault(v => v is TextView t && t.Text == text && Shown(v)));
 
+        /// <summary>Whether the view and all its parents are visible.</summary>
         public static bool Shown(View view)
         {
             for (var v = view; v != null; v = v.Parent as View)
