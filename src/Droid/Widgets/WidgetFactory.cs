@@ -271,10 +271,10 @@ namespace DraviNor.Droid.Widgets
                     result = new OutputGroupOffWidget(activity, item);
                     break;
                 // The sensor tile reads a different set depending on the connected device: a
-                // NeoType remote uses the wireless sensor set, and any other uses the separate
+                // Neo remote uses the wireless sensor set, and any other uses the separate
                 // temperature and humidity sets.
                 case 36:
-                    if (SiteConnection.Instance.RemoteDeviceType == NeoType.Instance)
+                    if (SiteConnection.Instance.RemoteDeviceType == SiteConnection.RemoteDeviceTypes.Neo)
                     {
                         if (item.WirelessSensorSetId > 0)
                         {
