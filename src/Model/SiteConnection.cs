@@ -347,21 +347,25 @@ namespace DraviNor.Model
             }
             catch (Exception)
             {
-                if (client == tcp)
+                if (client == tcp && Logged)
                 {
                     Close(CloseTypes.Error);
                 }
             }
         }
 
+        /// <summary>
+        /// Reads one frame. After bytes that do not start a frame, whatever is buffered is
+        /// dropped and reading resumes with the next frame.
+        /// </summary>
         private static Op ReadFrame(ITcpClient client, out byte[] payload)
         {
             var header = new byte[4];
             client.Read(header, 0, 4);
-            if (header[0] != Magic)
+            while (header[0] != Magic)
             {
                 client.ClearReadBuffer();
-                throw new IOException("Bad frame");
+                client.Read(header, 0, 4);
             }
             payload = new byte[header[2] | header[3] << 8];
             client.Read(payload, 0, payload.Length);
@@ -540,18 +544,20 @@ namespace DraviNor.Model
         /// </summary>
         public void Logout()
         {
+            if (!Logged)
+            {
+                return;
+            }
+            // Cleared first, so the reader does not take the controller's hang-up for a fault.
+            Logged = false;
             try
             {
-                if (Logged)
-                {
-                    Send(Op.Logout, new byte[0]);
-                }
+                Send(Op.Logout, new byte[0]);
             }
             catch (Exception)
             {
                 // The link is already gone.
             }
-            Logged = false;
         }
 
         /// <summary>

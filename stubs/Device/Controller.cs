@@ -86,7 +86,7 @@ namespace DraviNor.Device
 
         public void Stop()
         {
-            Registry.TryRemove(State.DeviceId, out _);
+            Registry.TryRemove(new KeyValuePair<string, Controller>(State.DeviceId, this));
             timer?.Dispose();
             foreach (var l in listeners)
             {

@@ -40,7 +40,7 @@ namespace DraviNor.Device
     {
         public string Name;
         public int Zone;
-        public bool Used, Open, Locked;
+        public bool Used, Locked;
     }
 
     public class OutputState
@@ -797,11 +797,11 @@ namespace DraviNor.Device
         }
 
         /// <summary>
-        /// Input state codes: 11 unused, 4 locked, 1 open, 0 armed, 3 closed.
+        /// Input state codes: 11 unused, 4 locked, 0 armed, 3 closed (the inputs stay closed).
         /// </summary>
         public byte InputCode(InputState i)
         {
-            return (byte)(!i.Used ? 11 : i.Locked ? 4 : i.Open ? 1 : Zones[i.Zone].Armed ? 0 : 3);
+            return (byte)(!i.Used ? 11 : i.Locked ? 4 : Zones[i.Zone].Armed ? 0 : 3);
         }
 
         /// <summary>
