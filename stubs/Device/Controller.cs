@@ -403,21 +403,18 @@ namespace DraviNor.Device
             new Timer(_ => action(), null, seconds * 1000, Timeout.Infinite);
         }
 
+        /// <summary>
+        /// Sent under the state lock, so statuses leave in the order of the changes.
+        /// </summary>
         private void SendStatus(Session s, bool ext)
         {
-            byte[] status, extStatus = null;
             lock (State)
             {
-                status = Replies.Status(State);
+                s.Send(Frame.Status, Replies.Status(State));
                 if (ext)
                 {
-                    extStatus = Replies.ExtStatus(State);
+                    s.Send(Frame.ExtStatus, Replies.ExtStatus(State));
                 }
-            }
-            s.Send(Frame.Status, status);
-            if (extStatus != null)
-            {
-                s.Send(Frame.ExtStatus, extStatus);
             }
         }
 

@@ -212,7 +212,7 @@ namespace DraviNor.Device
                 return new byte[] { 1, (byte)text.Length, (byte)(text.Length >> 8) }.Concat(packed).ToArray();
             }
             var th = s.Thermostats[0];
-            sb.Append("!7").Append('1').Append(BitConverter.SingleToInt32Bits(Math.Max(0f, th.SetPoint)).ToString("X8"))
+            sb.Append("!7").Append('1').Append(BitConverter.SingleToInt32Bits(th.SetPoint).ToString("X8"))
                 .Append(th.Mode).Append(s.Heating(th) ? '1' : '0').Append('0');
             foreach (var seconds in th.HeatingSeconds)
             {
