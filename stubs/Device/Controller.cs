@@ -400,7 +400,7 @@ namespace DraviNor.Device
 
         private static void Later(int seconds, Action action)
         {
-            new Timer(_ => action(), null, seconds * 1000, Timeout.Infinite);
+            System.Threading.Tasks.Task.Delay(seconds * 1000).ContinueWith(_ => action());
         }
 
         /// <summary>
