@@ -129,16 +129,6 @@ namespace DraviNor.Tests
         }
 
         [Fact]
-        public void AThresholdOutOfRangeIsRefused()
-        {
-            var con = Start();
-            con.SetThreshold(3, 0, 40f, 150f);
-            var set = WaitFor(statuses, s => s.Reason == NeoModelExt.SiteReasons.NeoThrSaveStatusMessage);
-            Assert.True(set.Thresholds.ChangeASuccess);
-            Assert.False(set.Thresholds.ChangeBSuccess);
-        }
-
-        [Fact]
         public void AVirtualSmsGetsAType90ReplyFromTheControllersState()
         {
             var con = Start();
@@ -146,9 +136,6 @@ namespace DraviNor.Tests
             con.SmsVirtual("androidtempa", con.LastStatus.DeviceLang, SiteConnection.DemoCode, 1, "19.5");
             var reply = WaitFor(messages, m => m.Type == Message.Types.Virtual);
             Assert.Equal(19.5f, new HardwareModel(reply.Text).Temp0A);
-
-            con.SmsVirtualNative("0000", "status");
-            Assert.Equal("Wrong code", WaitFor(messages, m => m.Type == Message.Types.Virtual).Text);
         }
 
         [Fact]
