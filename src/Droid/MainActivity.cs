@@ -1375,6 +1375,7 @@ namespace DraviNor.Droid
                                     new AlertDialog.Builder(this)
                                     .SetPositiveButton(GetString(Resource.String.button_ok), delegate (object sender, DialogClickEventArgs args)
                                     {
+                                        StartActivity(new Intent(this, typeof(ShopActivity)));
                                     })
                                     .SetMessage(string.Format(GetString(Resource.String.message_login_licence_missing)))
                                     .SetTitle(GetString(Resource.String.button_login))
