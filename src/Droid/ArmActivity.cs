@@ -19,7 +19,6 @@ using Android.Graphics;
 using ZXing;
 using ZXing.Mobile;
 using System.Timers;
-using System.Diagnostics;
 
 namespace DraviNor.Droid
 {
@@ -266,7 +265,7 @@ namespace DraviNor.Droid
             this.zones = zones;
             if (NeoApplication.Orientation == ScreenOrientation.Landscape || NeoApplication.Orientation == ScreenOrientation.ReverseLandscape)
             {
-                var ds = context.GetDensity();
+                var ds = Util.GetDensity(context);
                 switch (ds)
                 {
                     case 0.75F:

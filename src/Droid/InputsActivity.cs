@@ -11,6 +11,7 @@ using Android.Views;
 using Android.Widget;
 using System.Text;
 using System.Threading.Tasks;
+using DraviNor.Model;
 
 namespace DraviNor.Droid
 {

@@ -10,7 +10,6 @@ namespace DraviNor.Droid
     using System.Collections.Generic;
     using System.IO;
     using System.Text;
-    using DraviNor.Services;
     using DraviNor.Model;
     using DraviNor.Model.Beans;
     using Newtonsoft.Json;

@@ -958,8 +958,8 @@ namespace DraviNor.Droid
 
                                 var menuWidget = WidgetFactory.GetWidget(this, menuItem);
                                 menuWidget.LayoutParameters = new FrameLayout.LayoutParams(width, height);
-                                menuWidget.Con = this.Con;
-                                menuWidget.Site = this.Con.Site;
+                                menuWidget.Con = Con;
+                                menuWidget.Site = Con.Site;
                                 menuGridLayout.AddView(menuWidget);
                             }
                         }
@@ -1968,7 +1968,7 @@ namespace DraviNor.Droid
                     return true;
                 case Resource.Id.menu_messages:
                     var msgIntent = new Intent(this, typeof(MessagesActivity));
-                    msgIntent.PutExtra("siteId", this.Con.Site.Id);
+                    msgIntent.PutExtra("siteId", Con.Site.Id);
                     msgIntent.PutExtra("type", 0);
                     StartActivity(msgIntent);
                     return true;
@@ -1989,7 +1989,7 @@ namespace DraviNor.Droid
                         popup.Menu.FindItem(Resource.Id.site_menu_module_activation).SetVisible(false);
                         popup.Menu.FindItem(Resource.Id.site_menu_reset_database).SetVisible(false);
 
-                        if (this.Con.Site.CanEditMenu)
+                        if (Con.Site.CanEditMenu)
                         {
                             if (this.MenuDefining)
                             {

@@ -3,7 +3,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using DraviNor.Droid.Helpers;
 using DraviNor.Model;
 using DraviNor.Model.Beans;
 using System;

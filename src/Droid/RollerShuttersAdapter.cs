@@ -57,7 +57,7 @@ namespace DraviNor.Droid
             view.FindViewById<TextView>(Resource.Id.item_preset2).Text = rollers[position].Preset2.ToString();
             view.FindViewById<TextView>(Resource.Id.item_preset3).Text = rollers[position].Preset3.ToString();
 
-            var lrvalue = view.FindViewById<LinearLayout>(Resource.Id.item_value);
+            var lrvalue = view.FindViewById<TextView>(Resource.Id.item_value);
             var lrpresets = view.FindViewById<LinearLayout>(Resource.Id.item_presets);
             // Position and presets rows are both shown or both hidden by ShowInfo.
             if (rollers[position].ShowInfo)

@@ -160,7 +160,7 @@ namespace DraviNor.Droid
                                 }).SetMessage(GetString(Resource.String.import_settings_error_pass_short)).SetTitle(GetString(Resource.String.import_settings_error_dialog_title)).Show();
                                 return;
                             }
-                            else if (!BCrypt.Net.BCrypt.CheckPassword(pass.Text, settings.Key))
+                            else if (!BCrypt.Net.BCrypt.Verify(pass.Text, settings.Key))
                             {
                                 new AlertDialog.Builder(this).SetPositiveButton(GetString(Resource.String.common_dialog_ok), (sender, args) =>
                                 {

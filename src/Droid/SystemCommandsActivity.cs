@@ -12,6 +12,7 @@ using Android.Text;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using System.Timers;
+using Android.Content;
 
 namespace DraviNor.Droid
 {

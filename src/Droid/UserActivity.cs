@@ -12,7 +12,6 @@ using Android.Webkit;
 using Android.Media;
 using DraviNor.Model;
 using DraviNor.Model.Beans;
-using DraviNor.Model.Settings;
 
 namespace DraviNor.Droid
 {

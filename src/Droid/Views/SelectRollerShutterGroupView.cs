@@ -4,6 +4,7 @@ using Android.Content;
 using Android.Widget;
 using DraviNor.Model.Beans;
 using DraviNor.Droid.Views;
+using DraviNor.Model;
 
 namespace DraviNor.Droid.Views
 {

@@ -5,6 +5,7 @@ using Android.Widget;
 using Android.Views;
 using DraviNor.Model.Beans;
 using DraviNor.Droid.Views;
+using DraviNor.Model;
 
 namespace DraviNor.Droid.Views
 {

@@ -4,7 +4,6 @@ using Android.Content;
 using Android.Graphics;
 using Android.Views;
 using Android.Widget;
-using DraviNor.Droid.Adapters;
 using DraviNor.Model.Beans;
 
 namespace DraviNor.Droid.Widgets
@@ -18,7 +17,7 @@ namespace DraviNor.Droid.Widgets
         /// Read-only tile showing one analog input's value and unit; taps do nothing.
         /// </summary>
         public override string TypeName => Resources.GetString(Resource.String.widget_type_analog);
-        public override (int BackgroundResource, int InformerResource, int SettingsResource)[] Icons => new[]
+        public override (int, int, int)[] Icons => new[]
         {
             (Resource.Drawable.button_analog, Resource.Drawable.button_analog_informer, Resource.Drawable.button_analog_settings)
         };

@@ -29,7 +29,7 @@ namespace DraviNor.Droid.Widgets
         /// </summary>
         protected int SatelliteSize => (int)((double)ImageSize * 0.15);
 
-        public override (int iconOff, int iconOn, int click)[] Icons => new(int, int, int)[] { (Resource.Drawable.widget_button_night_on_sel, Resource.Drawable.widget_button_night_on, Resource.Drawable.widget_button_night_sel) };
+        public override (int, int, int)[] Icons => new(int, int, int)[] { (Resource.Drawable.widget_button_night_on_sel, Resource.Drawable.widget_button_night_on, Resource.Drawable.widget_button_night_sel) };
 
         /// <summary>
         /// Zones picked by the last arm request; the send-progress countdown reads this list.

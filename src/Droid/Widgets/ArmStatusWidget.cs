@@ -14,7 +14,7 @@ namespace DraviNor.Droid.Widgets
     {
         public override string TypeName => this.Resources.GetString(Resource.String.types_ArmStatus);
 
-        public override (int iconOff, int iconOn, int click)[] Icons => new(int, int, int)[] { (Resource.Drawable.widget_arm_status_off, Resource.Drawable.widget_arm_status_partial, Resource.Drawable.widget_arm_status_on) };
+        public override (int, int, int)[] Icons => new(int, int, int)[] { (Resource.Drawable.widget_arm_status_off, Resource.Drawable.widget_arm_status_partial, Resource.Drawable.widget_arm_status_on) };
 
         private ImageView zone1;
         private ImageView zone2;

@@ -33,7 +33,7 @@ namespace DraviNor.Droid.Widgets
         private bool onTimeColor = true;
         private readonly ImageView notReadyImage;
 
-        public override (int image, int bgOn, int bgOff)[] Icons => new[]
+        public override (int, int, int)[] Icons => new[]
         {
             (Resource.Drawable.lock_green, Resource.Drawable.round_shape_golden, Resource.Drawable.round_shape_golden_off)
         };
@@ -294,7 +294,7 @@ namespace DraviNor.Droid.Widgets
             if (Item.ShowZoneScreen)
             {
                 var intent = new Intent(Context, typeof(ArmActivity));
-                intent.PutExtra("ctx", (int)NeoActivity.CtxTypes.Arm);
+                intent.PutExtra("ctx", (int)ArmActivity.Ctx.Arm);
                 intent.PutExtra("setId", Item.ZoneSetId);
                 Context.StartActivity(intent);
             }

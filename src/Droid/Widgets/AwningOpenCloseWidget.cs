@@ -13,7 +13,7 @@ namespace DraviNor.Droid.Widgets
     {
         public override string TypeName => this.Resources.GetString(Resource.String.types_AwningOpenClose);
 
-        public override (int iconOff, int iconOn, int click)[] Icons => new(int, int, int)[] { (Resource.Drawable.widget_awning_open_close_on, Resource.Drawable.widget_awning_open_close_on_sel, Resource.Drawable.widget_awning_open_close_sel) };
+        public override (int, int, int)[] Icons => new(int, int, int)[] { (Resource.Drawable.widget_awning_open_close_on, Resource.Drawable.widget_awning_open_close_on_sel, Resource.Drawable.widget_awning_open_close_sel) };
 
         public AwningOpenCloseWidget(Context context, MenuItem item) : base(context, item) { }
     }

@@ -14,9 +14,9 @@ namespace DraviNor.Droid.Widgets
     {
         public override string TypeName => this.Resources.GetString(Resource.String.types_AwningOpen);
 
-        public override (int iconOff, int iconOn, int click)[] Icons => new(int, int, int)[] { (Resource.Drawable.widget_awning_open_off, Resource.Drawable.widget_awning_open_off_sel, Resource.Drawable.widget_awning_open_sel) };
+        public override (int, int, int)[] Icons => new(int, int, int)[] { (Resource.Drawable.widget_awning_open_off, Resource.Drawable.widget_awning_open_off_sel, Resource.Drawable.widget_awning_open_sel) };
 
-        public override (int iconOff, int iconOn, int click)[] IconsOff => new(int, int, int)[] { (Resource.Drawable.widget_awning_close_on, Resource.Drawable.widget_awning_close_on_sel, Resource.Drawable.widget_awning_close_sel) };
+        public override (int, int, int)[] IconsOff => new(int, int, int)[] { (Resource.Drawable.widget_awning_close_on, Resource.Drawable.widget_awning_close_on_sel, Resource.Drawable.widget_awning_close_sel) };
 
         protected override void SetIcon()
         {
@@ -25,10 +25,10 @@ namespace DraviNor.Droid.Widgets
                 if (Item.Image != null)
                 {
                     int iconNo = Convert.ToInt32(Item.Image);
-                    button.SetBackgroundResource(Icons[iconNo].iconOff);
+                    button.SetBackgroundResource(Icons[iconNo].Item1);
                 }
                 else
-                    button.SetBackgroundResource(Icons[0].iconOff);
+                    button.SetBackgroundResource(Icons[0].Item1);
             }
             else
             {
@@ -38,16 +38,16 @@ namespace DraviNor.Droid.Widgets
                     // The branches are the reverse of the close tile's: input on shows IconsOff,
                     // and input off shows Icons.
                     if (IsInputOn == 1 || IconsOff.Length == 0)
-                        button.SetBackgroundResource(IconsOff[iconNo].iconOff);
+                        button.SetBackgroundResource(IconsOff[iconNo].Item1);
                     else
-                        button.SetBackgroundResource(Icons[iconNo].iconOff);
+                        button.SetBackgroundResource(Icons[iconNo].Item1);
                 }
                 else
                 {
                     if (IsInputOn == 1 || IconsOff.Length == 0)
-                        button.SetBackgroundResource(IconsOff[0].iconOff);
+                        button.SetBackgroundResource(IconsOff[0].Item1);
                     else
-                        button.SetBackgroundResource(Icons[0].iconOff);
+                        button.SetBackgroundResource(Icons[0].Item1);
                 }
             }
         }
@@ -59,10 +59,10 @@ namespace DraviNor.Droid.Widgets
                 if (Item.Image != null)
                 {
                     int iconNo = Convert.ToInt32(Item.Image);
-                    button.SetBackgroundResource(Icons[iconNo].iconOn);
+                    button.SetBackgroundResource(Icons[iconNo].Item2);
                 }
                 else
-                    button.SetBackgroundResource(Icons[0].iconOn);
+                    button.SetBackgroundResource(Icons[0].Item2);
             }
             else
             {
@@ -71,16 +71,16 @@ namespace DraviNor.Droid.Widgets
                     int iconNo = Convert.ToInt32(Item.Image);
                     // Pressed-state images, chosen by the same reversed rules as SetIcon.
                     if (IsInputOn == 1 || IconsOff.Length == 0)
-                        button.SetBackgroundResource(IconsOff[iconNo].iconOn);
+                        button.SetBackgroundResource(IconsOff[iconNo].Item2);
                     else
-                        button.SetBackgroundResource(Icons[iconNo].iconOn);
+                        button.SetBackgroundResource(Icons[iconNo].Item2);
                 }
                 else
                 {
                     if (IsInputOn == 1 || IconsOff.Length == 0)
-                        button.SetBackgroundResource(IconsOff[0].iconOn);
+                        button.SetBackgroundResource(IconsOff[0].Item2);
                     else
-                        button.SetBackgroundResource(Icons[0].iconOn);
+                        button.SetBackgroundResource(Icons[0].Item2);
                 }
             }
         }

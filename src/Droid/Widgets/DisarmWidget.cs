@@ -27,7 +27,7 @@ namespace DraviNor.Droid.Widgets
         private readonly ImageView onTimeImage;
         private bool onTimeColor = true;
 
-        public override (int image, int bgOn, int bgOff)[] Icons => new[]
+        public override (int, int, int)[] Icons => new[]
         {
             (Resource.Drawable.unlock_golden, Resource.Drawable.round_shape_green, Resource.Drawable.unlock_golden)
         };
@@ -254,7 +254,7 @@ namespace DraviNor.Droid.Widgets
             if (Item.ShowZoneScreen)
             {
                 var intent = new Intent(Context, typeof(ArmActivity));
-                intent.PutExtra("ctx", (int)NeoActivity.CtxTypes.Disarm);
+                intent.PutExtra("ctx", (int)ArmActivity.Ctx.Disarm);
                 intent.PutExtra("setId", Item.ZoneSetId);
                 Context.StartActivity(intent);
             }

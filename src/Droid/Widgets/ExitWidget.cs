@@ -1,6 +1,7 @@
 using System.Threading;
 using DraviNor.Model.Beans;
 using Android.Content;
+using DraviNor.Model;
 
 namespace DraviNor.Droid.Widgets
 {
@@ -12,7 +13,7 @@ namespace DraviNor.Droid.Widgets
     {
         public override string TypeName => Resources.GetString(Resource.String.widget_exit);
         
-        public override (int image, int bgOn, int bgOff)[] Icons => new[]
+        public override (int, int, int)[] Icons => new[]
         {
             (Resource.Drawable.icon, Resource.Drawable.small_round_shape_green, Resource.Drawable.small_round_shape_green_off)
         };

@@ -116,14 +116,14 @@ namespace DraviNor.Droid.Widgets
         {
             if (Ctx is WidgetEditActivity)
             {
-                ((Context as Activity).RunOnUiThread(() =>
+                (Context as Activity).RunOnUiThread(() =>
                 {
                     if (button != null)
                     {
                         button.Background.ClearColorFilter();
                         button.Invalidate();
                     }
-                }));
+                });
 
                 return;
             }
@@ -132,7 +132,7 @@ namespace DraviNor.Droid.Widgets
             // Nothing is done when the panel reports no wired sensors, so the previous tint stays.
             if (model.WiredHumSensors.Count > 0)
             {
-                ((Ctx as Activity).RunOnUiThread(() =>
+                (Ctx as Activity).RunOnUiThread(() =>
                 {
                     // This uses the same threshold-to-sensor mapping as OnClick and reads
                     // Con.LastStatus, not the model passed in.
@@ -160,7 +160,7 @@ namespace DraviNor.Droid.Widgets
                             button.Invalidate();
                         }
                     }
-                }));
+                });
             }
         }
     }

@@ -167,7 +167,7 @@ namespace DraviNor.Droid.Widgets
             // The editor shows a fixed sample of 60 % instead of live data.
             if (Context is WidgetEditActivity)
             {
-                ((Context as Activity).RunOnUiThread(() =>
+                (Context as Activity).RunOnUiThread(() =>
                 {
                     if (humidity != null)
                     {
@@ -176,7 +176,7 @@ namespace DraviNor.Droid.Widgets
                         humidity.SetTextColor(Color.White);
                         SetTextSize();
                     }
-                }));
+                });
 
                 return;
             }
@@ -332,7 +332,7 @@ namespace DraviNor.Droid.Widgets
         {
             if (Context is WidgetEditActivity)
             {
-                ((Context as Activity).RunOnUiThread(() =>
+                (Context as Activity).RunOnUiThread(() =>
                 {
                     if (humidity != null)
                     {
@@ -341,7 +341,7 @@ namespace DraviNor.Droid.Widgets
                         humidity.SetTextColor(Color.White);
                         SetTextSize();
                     }
-                }));
+                });
 
                 return;
             }

@@ -1,5 +1,4 @@
 using Android.Content;
-using DraviNor.Droid.Adapters;
 using DraviNor.Model.Beans;
 
 namespace DraviNor.Droid.Widgets
@@ -13,7 +12,7 @@ namespace DraviNor.Droid.Widgets
         /// Tile that opens the site information screen; it has a single icon set.
         /// </summary>
         public override string TypeName => Resources.GetString(Resource.String.widget_type_info);
-        public override (int BackgroundResource, int InformerResource, int SettingsResource)[] Icons => new[]
+        public override (int, int, int)[] Icons => new[]
         {
             (Resource.Drawable.button_info, Resource.Drawable.button_info_informer, Resource.Drawable.button_info_settings)
         };

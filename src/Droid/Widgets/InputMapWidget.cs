@@ -3,7 +3,6 @@ using Android.Content;
 using Android.Widget;
 using DraviNor.Model;
 using DraviNor.Model.Beans;
-using DraviNor.Protocol;
 using ImageButton = Android.Widget.ImageButton;
 using MenuItem = DraviNor.Model.Beans.MenuItem;
 

@@ -10,7 +10,7 @@ namespace DraviNor.Droid.Widgets
     {
         public override string TypeName => Resources.GetString(Resource.String.widget_inputs);
         
-        public override (int image, int bgOn, int bgOff)[] Icons => new[]
+        public override (int, int, int)[] Icons => new[]
         {
             (Resource.Drawable.input, Resource.Drawable.round_shape_teal, Resource.Drawable.round_shape_teal_off)
         };

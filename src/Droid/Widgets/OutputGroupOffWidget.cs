@@ -6,8 +6,6 @@ using Android.Hardware.Biometrics;
 using Android.Views;
 using Android.Widget;
 using Plugin.InAppBilling;
-using DraviNor.Droid.Adapters;
-using DraviNor.Droid.Const;
 using DraviNor.Droid.Views;
 using DraviNor.Model.Beans;
 
@@ -23,7 +21,7 @@ namespace DraviNor.Droid.Widgets
         /// sets to choose from.
         /// </summary>
         public override string TypeName => Resources.GetString(Resource.String.widget_type_groupoff);
-        public override (int BackgroundResource, int InformerResource, int SettingsResource)[] Icons => new[]
+        public override (int, int, int)[] Icons => new[]
         {
             (2131231047, 2131231048, 2131231049),
             (2131231273, 2131231274, 2131231275),

@@ -6,8 +6,6 @@ using Android.Hardware.Biometrics;
 using Android.Views;
 using Android.Widget;
 using Plugin.InAppBilling;
-using DraviNor.Droid.Adapters;
-using DraviNor.Droid.Const;
 using DraviNor.Droid.Views;
 using DraviNor.Model.Beans;
 
@@ -23,7 +21,7 @@ namespace DraviNor.Droid.Widgets
         /// sets as the off tile, in a different order.
         /// </summary>
         public override string TypeName => Resources.GetString(Resource.String.widget_type_groupon);
-        public override (int BackgroundResource, int InformerResource, int SettingsResource)[] Icons => new[]
+        public override (int, int, int)[] Icons => new[]
         {
             (2131231293, 2131231294, 2131231295),
             (2131231290, 2131231291, 2131231292),

@@ -5,8 +5,6 @@ using Android.Widget;
 using Newtonsoft.Json.Linq;
 using DraviNor.Model;
 using DraviNor.Model.Beans;
-using DraviNor.Model.Db;
-using RTI;
 using System;
 using static Android.Views.View;
 
@@ -33,7 +31,7 @@ namespace DraviNor.Droid.Widgets
 		/// </summary>
 		protected int TextMargin => (int)(ImageSize * 0.1);
 
-		public override (int normalIc, int clickIc, int nichtVeridburIc)[] Icons => new (int normalIc, int clickIc, int nichtVeridburIc)[]
+		public override (int, int, int)[] Icons => new (int normalIc, int clickIc, int nichtVeridburIc)[]
 		{
 			(Resource.Drawable.btn_stacija, Resource.Drawable.btn_stacija1, Resource.Drawable.btn_stacija2),
 			(Resource.Drawable.pm_sensor_unknown, Resource.Drawable.pm_sensor_unknown_clicked, Resource.Drawable.pm_sensor_unknown_clicked)

@@ -1,6 +1,5 @@
 using Android.Content;
 using DraviNor.Model.Beans;
-using RTI;
 using System;
 using System.Text;
 
@@ -14,7 +13,7 @@ namespace DraviNor.Droid.Widgets
     {
         public override string TypeName => this.Resources.GetString(Resource.String.menu_odvod);
 
-        public override (int normalIc, int clickIc, int nichtVeridburIc)[] Icons => new (int normalIc, int clickIc, int nichtVeridburIc)[]
+        public override (int, int, int)[] Icons => new (int normalIc, int clickIc, int nichtVeridburIc)[]
         {
             (Resource.Drawable.btn_odvod, Resource.Drawable.btn_odvod1, Resource.Drawable.btn_odvod2)
         };
@@ -23,7 +22,7 @@ namespace DraviNor.Droid.Widgets
         /// Icons shown when the output is off. Each row must match the row at the same index in
         /// Icons.
         /// </summary>
-        public override (int normalIc, int clickIc, int nichtVeridburIc)[] IconsOff => new (int normalIc, int clickIc, int nichtVeridburIc)[]
+        public override (int, int, int)[] IconsOff => new (int normalIc, int clickIc, int nichtVeridburIc)[]
         {
             (Resource.Drawable.btn_odvod_off, Resource.Drawable.btn_odvod_off1, Resource.Drawable.btn_odvod_off2)
         };

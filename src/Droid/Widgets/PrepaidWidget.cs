@@ -16,7 +16,7 @@ namespace DraviNor.Droid.Widgets
         /// <summary>
         /// The three rows are the icon choices that ChangeIcons moves through in settings.
         /// </summary>
-        public override (int normalIc, int clickIc, int nichtVeridburIc)[] Icons => new (int normalIc, int clickIc, int nichtVeridburIc)[]
+        public override (int, int, int)[] Icons => new (int normalIc, int clickIc, int nichtVeridburIc)[]
         {
             (Resource.Drawable.btn_prepaid, Resource.Drawable.btn_prepaid1, Resource.Drawable.btn_prepaid2),
             (Resource.Drawable.btn_saldo, Resource.Drawable.btn_saldo1, Resource.Drawable.btn_saldo2),

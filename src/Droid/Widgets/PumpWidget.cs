@@ -1,5 +1,4 @@
 using DraviNor.Model.Beans;
-using RTI;
 using System;
 using System.Text;
 
@@ -12,7 +11,7 @@ namespace DraviNor.Droid.Widgets
     {
         public override string TypeName => this.Resources.GetString(Resource.String.menu_crpalka);
 
-        public override (int normalIc, int clickIc, int nichtVeridburIc)[] Icons => new (int normalIc, int clickIc, int nichtVeridburIc)[]
+        public override (int, int, int)[] Icons => new (int normalIc, int clickIc, int nichtVeridburIc)[]
         {
             (Resource.Drawable.btn_crpalka, Resource.Drawable.btn_crpalka1, Resource.Drawable.btn_crpalka2)
         };
@@ -20,7 +19,7 @@ namespace DraviNor.Droid.Widgets
         /// <summary>
         /// Icons shown when the pump is off. Rows must match the rows in Icons at the same index.
         /// </summary>
-        public override (int normalIc, int clickIc, int nichtVeridburIc)[] IconsOff => new (int normalIc, int clickIc, int nichtVeridburIc)[]
+        public override (int, int, int)[] IconsOff => new (int normalIc, int clickIc, int nichtVeridburIc)[]
         {
             (Resource.Drawable.btn_crpalka_off, Resource.Drawable.btn_crpalka_off1, Resource.Drawable.btn_crpalka_off2)
         };

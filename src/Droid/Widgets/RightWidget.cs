@@ -12,7 +12,7 @@ namespace DraviNor.Droid.Widgets
     {
         public override string TypeName => this.Resources.GetString(Resource.String.menu_right);
 
-        public override (int normalIc, int clickIc, int nichtVeridburIc)[] Icons => new (int normalIc, int clickIc, int nichtVeridburIc)[]
+        public override (int, int, int)[] Icons => new (int normalIc, int clickIc, int nichtVeridburIc)[]
         {
             (Resource.Drawable.btn_right, Resource.Drawable.btn_right1, Resource.Drawable.btn_right2)
         };

@@ -1,5 +1,4 @@
 using Android.Content;
-using DraviNor.Droid.Adapters;
 using DraviNor.Model.Beans;
 
 namespace DraviNor.Droid.Widgets
@@ -13,7 +12,7 @@ namespace DraviNor.Droid.Widgets
         /// Tile that opens the settings screen; it has a single icon set.
         /// </summary>
         public override string TypeName => Resources.GetString(Resource.String.widget_type_settings);
-        public override (int BackgroundResource, int InformerResource, int SettingsResource)[] Icons => new[]
+        public override (int, int, int)[] Icons => new[]
         {
             (Resource.Drawable.button_settings, Resource.Drawable.button_settings_informer, Resource.Drawable.button_settings_settings)
         };

@@ -5,7 +5,6 @@ using Android.Content;
 using Android.Graphics;
 using Android.Views;
 using Android.Widget;
-using DraviNor.Droid.Adapters;
 using DraviNor.Model.Beans;
 using static DraviNor.Model.NeoModelExt;
 
@@ -27,7 +26,7 @@ namespace DraviNor.Droid.Widgets
 
         protected int SatelliteSize => (int) (ImageSize * 0.15);
 
-        public override (int BackgroundResource, int InformerResource, int SettingsResource)[] Icons => new[]
+        public override (int, int, int)[] Icons => new[]
         {
             (Resource.Drawable.button_thermo, Resource.Drawable.button_thermo_informer, Resource.Drawable.button_thermo_settings)
         };

@@ -11,7 +11,7 @@ namespace DraviNor.Droid.Widgets
     {
         public override string TypeName => Resources.GetString(Resource.String.WIND_GATE_CLOSE);
 
-        public override (int icon, int iconClick, int iconWidth)[] Icons
+        public override (int, int, int)[] Icons
         {
             get
             {
@@ -19,7 +19,7 @@ namespace DraviNor.Droid.Widgets
             }
         }
 
-        public override (int icon, int iconClick, int iconWidth)[] IconsOff
+        public override (int, int, int)[] IconsOff
         {
             get
             {
@@ -41,11 +41,11 @@ namespace DraviNor.Droid.Widgets
                     // than 0 throws IndexOutOfRangeException, and a non-numeric string throws
                     // FormatException.
                     var index = Convert.ToInt32(Item.Image);
-                    button.SetBackgroundResource(Icons[index].icon);
+                    button.SetBackgroundResource(Icons[index].Item1);
                 }
                 else
                 {
-                    button.SetBackgroundResource(Icons[0].icon);
+                    button.SetBackgroundResource(Icons[0].Item1);
                 }
             }
             else
@@ -57,22 +57,22 @@ namespace DraviNor.Droid.Widgets
                     // instead of indexing out of range.
                     if (IsInputOn == 1 || IconsOff.Length == 0)
                     {
-                        button.SetBackgroundResource(Icons[index].icon);
+                        button.SetBackgroundResource(Icons[index].Item1);
                     }
                     else
                     {
-                        button.SetBackgroundResource(IconsOff[index].icon);
+                        button.SetBackgroundResource(IconsOff[index].Item1);
                     }
                 }
                 else
                 {
                     if (IsInputOn == 1 || IconsOff.Length == 0)
                     {
-                        button.SetBackgroundResource(Icons[0].icon);
+                        button.SetBackgroundResource(Icons[0].Item1);
                     }
                     else
                     {
-                        button.SetBackgroundResource(IconsOff[0].icon);
+                        button.SetBackgroundResource(IconsOff[0].Item1);
                     }
                 }
             }
@@ -88,11 +88,11 @@ namespace DraviNor.Droid.Widgets
                 if (Item.Image != null)
                 {
                     var index = Convert.ToInt32(Item.Image);
-                    button.SetBackgroundResource(Icons[index].iconClick);
+                    button.SetBackgroundResource(Icons[index].Item2);
                 }
                 else
                 {
-                    button.SetBackgroundResource(Icons[0].iconClick);
+                    button.SetBackgroundResource(Icons[0].Item2);
                 }
             }
             else
@@ -102,22 +102,22 @@ namespace DraviNor.Droid.Widgets
                     var index = Convert.ToInt32(Item.Image);
                     if (IsInputOn == 1 || IconsOff.Length == 0)
                     {
-                        button.SetBackgroundResource(Icons[index].iconClick);
+                        button.SetBackgroundResource(Icons[index].Item2);
                     }
                     else
                     {
-                        button.SetBackgroundResource(IconsOff[index].iconClick);
+                        button.SetBackgroundResource(IconsOff[index].Item2);
                     }
                 }
                 else
                 {
                     if (IsInputOn == 1 || IconsOff.Length == 0)
                     {
-                        button.SetBackgroundResource(Icons[0].iconClick);
+                        button.SetBackgroundResource(Icons[0].Item2);
                     }
                     else
                     {
-                        button.SetBackgroundResource(IconsOff[0].iconClick);
+                        button.SetBackgroundResource(IconsOff[0].Item2);
                     }
                 }
             }

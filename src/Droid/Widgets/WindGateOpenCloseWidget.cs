@@ -11,7 +11,7 @@ namespace DraviNor.Droid.Widgets
     {
         public override string TypeName => Resources.GetString(Resource.String.WIND_GATE_OPEN_CLOSED);
 
-        public override (int icon, int iconClick, int iconWidth)[] Icons
+        public override (int, int, int)[] Icons
         {
             get
             {

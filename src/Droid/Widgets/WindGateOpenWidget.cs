@@ -11,7 +11,7 @@ namespace DraviNor.Droid.Widgets
     {
         public override string TypeName => Resources.GetString(Resource.String.WIND_GATE_OPEN);
 
-        public override (int icon, int iconClick, int iconWidth)[] Icons
+        public override (int, int, int)[] Icons
         {
             get
             {
@@ -19,7 +19,7 @@ namespace DraviNor.Droid.Widgets
             }
         }
 
-        public override (int icon, int iconClick, int iconWidth)[] IconsOff
+        public override (int, int, int)[] IconsOff
         {
             get
             {
@@ -38,11 +38,11 @@ namespace DraviNor.Droid.Widgets
                 if (Item.Image != null)
                 {
                     var index = Convert.ToInt32(Item.Image);
-                    button.SetBackgroundResource(Icons[index].icon);
+                    button.SetBackgroundResource(Icons[index].Item1);
                 }
                 else
                 {
-                    button.SetBackgroundResource(Icons[0].icon);
+                    button.SetBackgroundResource(Icons[0].Item1);
                 }
             }
             else
@@ -54,22 +54,22 @@ namespace DraviNor.Droid.Widgets
                     // IconsOff here; Item.Image must still be 0 because each array has one entry.
                     if (IsInputOn == 1 || IconsOff.Length == 0)
                     {
-                        button.SetBackgroundResource(IconsOff[index].icon);
+                        button.SetBackgroundResource(IconsOff[index].Item1);
                     }
                     else
                     {
-                        button.SetBackgroundResource(Icons[index].icon);
+                        button.SetBackgroundResource(Icons[index].Item1);
                     }
                 }
                 else
                 {
                     if (IsInputOn == 1 || IconsOff.Length == 0)
                     {
-                        button.SetBackgroundResource(IconsOff[0].icon);
+                        button.SetBackgroundResource(IconsOff[0].Item1);
                     }
                     else
                     {
-                        button.SetBackgroundResource(Icons[0].icon);
+                        button.SetBackgroundResource(Icons[0].Item1);
                     }
                 }
             }
@@ -85,11 +85,11 @@ namespace DraviNor.Droid.Widgets
                 if (Item.Image != null)
                 {
                     var index = Convert.ToInt32(Item.Image);
-                    button.SetBackgroundResource(Icons[index].iconClick);
+                    button.SetBackgroundResource(Icons[index].Item2);
                 }
                 else
                 {
-                    button.SetBackgroundResource(Icons[0].iconClick);
+                    button.SetBackgroundResource(Icons[0].Item2);
                 }
             }
             else
@@ -99,22 +99,22 @@ namespace DraviNor.Droid.Widgets
                     var index = Convert.ToInt32(Item.Image);
                     if (IsInputOn == 1 || IconsOff.Length == 0)
                     {
-                        button.SetBackgroundResource(IconsOff[index].iconClick);
+                        button.SetBackgroundResource(IconsOff[index].Item2);
                     }
                     else
                     {
-                        button.SetBackgroundResource(Icons[index].iconClick);
+                        button.SetBackgroundResource(Icons[index].Item2);
                     }
                 }
                 else
                 {
                     if (IsInputOn == 1 || IconsOff.Length == 0)
                     {
-                        button.SetBackgroundResource(IconsOff[0].iconClick);
+                        button.SetBackgroundResource(IconsOff[0].Item2);
                     }
                     else
                     {
-                        button.SetBackgroundResource(Icons[0].iconClick);
+                        button.SetBackgroundResource(Icons[0].Item2);
                     }
                 }
             }

@@ -10,7 +10,7 @@ namespace DraviNor.Droid.Widgets
     {
         public override string TypeName => Resources.GetString(Resource.String.WIRELESS_SENSOR);
 
-        public override (int icon, int iconClick, int iconWidth)[] Icons
+        public override (int, int, int)[] Icons
         {
             get
             {
