@@ -187,14 +187,17 @@ namespace Android.Host
         }
 
         /// <summary>A finger tap: down and up through the top activity to the view (Touch handlers, then click, or a list's item click).</summary>
-        public static bool Click(View view)
+        public static bool Click(View view) => Touch(view, 30);
+
+        /// <summary>A finger held on the view for holdMs, then lifted: as Click, the view's Touch handlers tell a tap from a long press.</summary>
+        public static bool Touch(View view, int holdMs)
         {
             if (!Shown(view))
                 return false;
             long down = Environment.TickCount64;
             var activity = TopActivity;
             bool handled = Run(() => activity?.DispatchTouchEvent(Event(MotionEventActions.Down, 10, 10, down, view)) ?? View.Deliver(Event(MotionEventActions.Down, 10, 10, down, view)));
-            Thread.Sleep(30);
+            Thread.Sleep(holdMs);
             Run(() => activity?.DispatchTouchEvent(Event(MotionEventActions.Up, 10, 10, down, view)) ?? View.Deliver(Event(MotionEventActions.Up, 10, 10, down, view)));
             WaitForIdle();
             return handled;
@@ -383,6 +386,9 @@ namespace Android.Host
             lock (AppWidgetManager.Placed)
                 return AppWidgetManager.Views.TryGetValue(appWidgetId, out var views) ? views : null;
         }
+
+        /// <summary>The ids of a widget's views that take a tap (none before its first update).</summary>
+        public static IReadOnlyList<int> WidgetClickViews(int appWidgetId) => Widget(appWidgetId)?.Clicks.Keys.ToList() ?? new List<int>();
 
         /// <summary>A tap on a widget's view: sends its click PendingIntent.</summary>
         public static bool ClickWidget(int appWidgetId, int viewId)
