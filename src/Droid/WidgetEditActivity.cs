@@ -82,6 +82,10 @@ namespace DraviNor.Droid
             typeText = FindViewById<TextView>(Resource.Id.widgetEditType);
 
             item = (widgetId > 0 ? Database.Instance.GetMenuItem(widgetId) : null) ?? new MenuItem { Site = siteId > 0 ? siteId : Con.Site.Id };
+            // A home-screen widget is edited without a current site; the pickers then read the
+            // widget's site.
+            if (Con.Site == null)
+                Con.Site = Database.Instance.GetSite(item.Site);
             nameText.Text = item.Name;
             typeIndex = Array.IndexOf(types, item.Type);
             if (typeIndex < 0)
