@@ -67,17 +67,19 @@ namespace DraviNor.Launcher
                     case "screen":
                         break;
                     case "click":
-                        if (!AndroidHost.Click(Target(rest)))
+                        if (!Tap(Target(rest), AndroidHost.Click))
                             Say("nothing took the tap");
                         break;
                     case "longclick":
-                        if (!AndroidHost.LongClick(Target(rest)))
+                        if (!Tap(Target(rest), AndroidHost.LongClick))
                             Say("nothing took the long press");
                         break;
                     case "touch":
                         {
                             var (target, ms) = Split(rest);
-                            AndroidHost.Touch(Target(int.TryParse(ms, out _) ? target : rest), int.TryParse(ms, out var hold) ? hold : 100);
+                            int hold = int.TryParse(ms, out var given) ? given : 100;
+                            if (!Tap(Target(int.TryParse(ms, out _) ? target : rest), v => AndroidHost.Touch(v, hold)))
+                                Say("nothing took the touch");
                             break;
                         }
                     case "swipe":
@@ -215,6 +217,21 @@ namespace DraviNor.Launcher
             }
             lock (output)
                 output.Write(screen);
+        }
+
+        /// <summary>
+        /// A finger on the view; if neither it nor its parents take it, the views beneath it in a
+        /// FrameLayout (whose children lie on one another) get it, as on the phone's screen.
+        /// </summary>
+        static bool Tap(View view, Func<View, bool> tap)
+        {
+            if (tap(view))
+                return true;
+            if (view.Parent is FrameLayout frame)
+                for (int i = frame.IndexOfChild(view) - 1; i >= 0; i--)
+                    if (AndroidHost.Shown(frame.GetChildAt(i)) && tap(frame.GetChildAt(i)))
+                        return true;
+            return false;
         }
 
         /// <summary>A shown view by "#n" (its line on the screen), id name, or text; else an action-bar item.</summary>

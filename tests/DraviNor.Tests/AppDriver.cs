@@ -1,0 +1,139 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Android.Host;
+using Android.Views;
+using DraviNor.Device;
+using DraviNor.Droid;
+using DraviNor.Launcher;
+using DraviNor.Model;
+using DraviNor.Model.Beans;
+using Xunit;
+
+namespace DraviNor.Tests
+{
+    /// <summary>
+    /// Runs the app as the launcher does, against the controller stand-in (and its Bridge relay)
+    /// started on free loopback ports, with the app's data emptied first. Actions are the
+    /// launcher's action lines; waits poll a condition until a time-out, never a fixed sleep.
+    /// </summary>
+    public sealed class AppDriver : IDisposable
+    {
+        private readonly StringWriter log = new StringWriter();
+        private readonly TextWriter output;
+
+        /// <summary>
+        /// Starts the controller stand-in (exit delay 1 s, off the LAN port) and the Bridge, points
+        /// the app's demo and Bridge settings at them and empties the app's database.
+        /// The app itself starts with Launch.
+        /// </summary>
+        public AppDriver(DeviceType type = DeviceType.Neo64)
+        {
+            AndroidHost.Reset();
+            output = TextWriter.Synchronized(log);
+            AndroidHost.Output = output;
+            Controller = new Controller(type, exitDelay: 1) { UseLanPort = false };
+            Controller.Start(0);
+            Bridge = new Bridge();
+            Bridge.Start(0);
+            SiteConnection.DemoHost = "127.0.0.1";
+            SiteConnection.DemoPort = Controller.Port;
+            SiteConnection.BridgeHost = "127.0.0.1";
+            SiteConnection.BridgePort = Bridge.Port;
+            Common.ResetDatabase();
+            Session = new Session(output) { SettleMs = 0 };
+        }
+
+        public Controller Controller { get; }
+
+        public Bridge Bridge { get; }
+
+        /// <summary>The launcher's session that runs the action lines.</summary>
+        public Session Session { get; }
+
+        /// <summary>All that was printed so far: screens, toasts, intents, notifications, crashes.</summary>
+        public string Log => log.ToString();
+
+        /// <summary>The screen now, as the launcher prints it.</summary>
+        public string Screen => ScreenText.Render();
+
+        /// <summary>The top activity.</summary>
+        public Android.App.Activity Top => AndroidHost.TopActivity;
+
+        /// <summary>
+        /// Saves a site that points straight at the controller stand-in and makes it the start site.
+        /// </summary>
+        public Site AddSite(string code = null, bool saveCode = false)
+        {
+            var site = new Site { Name = "Test site", Ip = "127.0.0.1", Port = Controller.Port, TcpCode = SiteConnection.DemoTcpCode, DeviceId = SiteConnection.DemoDeviceId, Code = code, SaveCode = saveCode };
+            site.Id = Database.Instance.SaveSite(site);
+            Database.Instance.SaveIntParameter("start.site.id", site.Id);
+            return site;
+        }
+
+        /// <summary>Starts the app as Android does (Application, then the MainLauncher activity).</summary>
+        public AppDriver Launch()
+        {
+            Session.Start(typeof(NeoApplication).Assembly);
+            return this;
+        }
+
+        /// <summary>Runs one of the launcher's action lines; fails if the app crashed on it.</summary>
+        public AppDriver Do(string action)
+        {
+            Session.Execute(action);
+            Assert.Empty(AndroidHost.Crashes);
+            return this;
+        }
+
+        /// <summary>Waits until the condition holds, checked on the UI thread; fails with the screen on time-out.</summary>
+        public void WaitFor(Func<bool> condition, string what, int timeoutMs = 15000)
+        {
+            var until = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+            while (!AndroidHost.Run(condition))
+            {
+                if (DateTime.UtcNow > until)
+                {
+                    throw new TimeoutException("Waited for " + what + "; the screen:\n" + Screen + "\nprinted:\n" + Log);
+                }
+                Thread.Sleep(50);
+            }
+        }
+
+        /// <summary>Waits until the top activity shows the view of that id name; returns it.</summary>
+        public View WaitForView(string idName, int timeoutMs = 15000)
+        {
+            WaitFor(() => AndroidHost.FindView(idName) != null, "view " + idName, timeoutMs);
+            return AndroidHost.FindView(idName);
+        }
+
+        /// <summary>Waits until the screen has a line with that text; returns the screen.</summary>
+        public string WaitForScreen(string text, int timeoutMs = 15000)
+        {
+            WaitFor(() => ScreenText.Render().Contains(text), "\"" + text + "\" on the screen", timeoutMs);
+            return Screen;
+        }
+
+        /// <summary>The text of the top dialog's message, once a dialog with a message shows.</summary>
+        public string WaitForDialogMessage(int timeoutMs = 15000)
+        {
+            string message = null;
+            WaitFor(() => (message = (AndroidHost.Dialogs.LastOrDefault()?.FindViewById(Android.Resource.Id.Message) as Android.Widget.TextView)?.Text) != null
+                && !(AndroidHost.Dialogs.Last() is Android.App.ProgressDialog), "a dialog with a message", timeoutMs);
+            return message;
+        }
+
+        /// <summary>A string of the app's resources.</summary>
+        public static string Text(int id) => Android.App.Application.Context.GetString(id);
+
+        /// <summary>Ends the app (its activities log out) and stops the stand-ins.</summary>
+        public void Dispose()
+        {
+            AndroidHost.Reset();
+            AndroidHost.Output = Console.Out;
+            Bridge.Stop();
+            Controller.Stop();
+        }
+    }
+}
