@@ -79,6 +79,17 @@ namespace DraviNor.Tests
             return this;
         }
 
+        /// <summary>Launches the app, taps the Start view's demo button and waits for the dashboard's first page.</summary>
+        public AppDriver LogInToDemo()
+        {
+            Launch();
+            WaitForView("startDemo");
+            Do("click startDemo");
+            WaitForView("gridLayout");
+            WaitForScreen("\"Arm\"");
+            return this;
+        }
+
         /// <summary>Runs one of the launcher's action lines; fails if the app crashed on it.</summary>
         public AppDriver Do(string action)
         {
@@ -95,7 +106,8 @@ namespace DraviNor.Tests
             {
                 if (DateTime.UtcNow > until)
                 {
-                    throw new TimeoutException("Waited for " + what + "; the screen:\n" + Screen + "\nprinted:\n" + Log);
+                    var log = Log;
+                    throw new TimeoutException("Waited for " + what + "; the screen:\n" + Screen + "\nlast printed:\n" + log.Substring(Math.Max(0, log.Length - 3000)));
                 }
                 Thread.Sleep(50);
             }

@@ -20,16 +20,6 @@ namespace DraviNor.Tests
 
         public void Dispose() => app.Dispose();
 
-        private AppDriver LoggedInToDemo()
-        {
-            app.Launch();
-            app.WaitForView("startDemo");
-            app.Do("click startDemo");
-            app.WaitForView("gridLayout");
-            app.WaitForScreen("\"Arm\"");
-            return app;
-        }
-
         [Fact]
         public void LaunchShowsTheSplashThenTheStartViewWhenThereAreNoSites()
         {
@@ -84,7 +74,7 @@ namespace DraviNor.Tests
         [Fact]
         public void TheDemoButtonCreatesTheDemoSiteAndShowsTheDashboardFromTheControllersConfig()
         {
-            LoggedInToDemo();
+            app.LogInToDemo();
             var site = Database.Instance.GetSiteDemo();
             Assert.True(site.IsDemo);
             Assert.Equal(app.Controller.Port, site.Port);
@@ -125,7 +115,7 @@ namespace DraviNor.Tests
         [Fact]
         public void TheDashboardPagesAndFollowsTheControllersStatus()
         {
-            LoggedInToDemo();
+            app.LogInToDemo();
             app.Do("swipe left");
             app.WaitForScreen("\"Exit\"");
             Assert.DoesNotContain("\"Arm\"", app.Screen);
@@ -150,7 +140,7 @@ namespace DraviNor.Tests
         [Fact]
         public void DisconnectReturnsToTheLoginViewAndTheExitTileLeaves()
         {
-            LoggedInToDemo();
+            app.LogInToDemo();
             app.Do("click menu_site").Do("menu site_menu_disconnect");
             app.WaitForView("loginButton");
 
