@@ -958,8 +958,8 @@ namespace DraviNor.Droid
 
                                 var menuWidget = WidgetFactory.GetWidget(this, menuItem);
                                 menuWidget.LayoutParameters = new FrameLayout.LayoutParams(width, height);
-                                menuWidget.Con = this.Con;
-                                menuWidget.Site = this.Con.Site;
+                                menuWidget.Con = Con;
+                                menuWidget.Site = Con.Site;
                                 menuGridLayout.AddView(menuWidget);
                             }
                         }
@@ -1375,6 +1375,7 @@ namespace DraviNor.Droid
                                     new AlertDialog.Builder(this)
                                     .SetPositiveButton(GetString(Resource.String.button_ok), delegate (object sender, DialogClickEventArgs args)
                                     {
+                                        StartActivity(new Intent(this, typeof(ShopActivity)));
                                     })
                                     .SetMessage(string.Format(GetString(Resource.String.message_login_licence_missing)))
                                     .SetTitle(GetString(Resource.String.button_login))
@@ -1968,7 +1969,7 @@ namespace DraviNor.Droid
                     return true;
                 case Resource.Id.menu_messages:
                     var msgIntent = new Intent(this, typeof(MessagesActivity));
-                    msgIntent.PutExtra("siteId", this.Con.Site.Id);
+                    msgIntent.PutExtra("siteId", Con.Site.Id);
                     msgIntent.PutExtra("type", 0);
                     StartActivity(msgIntent);
                     return true;
@@ -1989,7 +1990,7 @@ namespace DraviNor.Droid
                         popup.Menu.FindItem(Resource.Id.site_menu_module_activation).SetVisible(false);
                         popup.Menu.FindItem(Resource.Id.site_menu_reset_database).SetVisible(false);
 
-                        if (this.Con.Site.CanEditMenu)
+                        if (Con.Site.CanEditMenu)
                         {
                             if (this.MenuDefining)
                             {
