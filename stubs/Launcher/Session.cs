@@ -17,7 +17,7 @@ namespace DraviNor.Launcher
 {
     /// <summary>
     /// A person at the phone: starts the app as Android does, then takes actions one a line
-    /// ("click startDemo", "type etCode 1234", "back" ...) and prints the screen after each.
+    /// ("click startDemo", "type loginSiteCode 1234", "back" ...) and prints the screen after each.
     /// The action words are listed in Help.
     /// </summary>
     public class Session
