@@ -201,7 +201,10 @@ namespace DraviNor.Launcher
                 output.WriteLine("-- " + text);
         }
 
-        /// <summary>Waits for the UI thread and for the screen to stop changing (at most SettleMs), then prints it.</summary>
+        /// <summary>
+        /// Waits for the UI thread and for the screen to stop changing and show no progress dialog
+        /// (at most SettleMs), then prints it.
+        /// </summary>
         void Print(bool withMenu)
         {
             AndroidHost.WaitForIdle();
@@ -211,7 +214,7 @@ namespace DraviNor.Launcher
                 Thread.Sleep(250);
                 AndroidHost.WaitForIdle();
                 var now = ScreenText.Render(withMenu);
-                if (now == screen)
+                if (now == screen && !(AndroidHost.Dialogs.LastOrDefault() is ProgressDialog))
                     break;
                 screen = now;
             }
