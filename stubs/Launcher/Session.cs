@@ -17,7 +17,7 @@ namespace DraviNor.Launcher
 {
     /// <summary>
     /// A person at the phone: starts the app as Android does, then takes actions one a line
-    /// ("click startDemo", "type etCode 1234", "back" ...) and prints the screen after each.
+    /// ("click startDemo", "type loginSiteCode 1234", "back" ...) and prints the screen after each.
     /// The action words are listed in Help.
     /// </summary>
     public class Session
@@ -201,7 +201,10 @@ namespace DraviNor.Launcher
                 output.WriteLine("-- " + text);
         }
 
-        /// <summary>Waits for the UI thread and for the screen to stop changing (at most SettleMs), then prints it.</summary>
+        /// <summary>
+        /// Waits for the UI thread and for the screen to stop changing and show no progress dialog
+        /// (at most SettleMs), then prints it.
+        /// </summary>
         void Print(bool withMenu)
         {
             AndroidHost.WaitForIdle();
@@ -211,7 +214,7 @@ namespace DraviNor.Launcher
                 Thread.Sleep(250);
                 AndroidHost.WaitForIdle();
                 var now = ScreenText.Render(withMenu);
-                if (now == screen)
+                if (now == screen && !(AndroidHost.Dialogs.LastOrDefault() is ProgressDialog))
                     break;
                 screen = now;
             }
