@@ -264,6 +264,7 @@ namespace DraviNor.Droid
                     macro = new MacroView(this, item, NeoApplication.OrientationHorizontally);
                     settings.AddView(macro);
                     AddCodeRequired();
+                    AddVoiceSequence();
                     break;
                 case MacroControlWidget _:
                     AddNumber(Resource.String.hint_macro_no, item.MacroControlNo, n => item.MacroControlNo = (byte)n);
@@ -374,6 +375,17 @@ namespace DraviNor.Droid
         private void AddCodeRequired()
         {
             AddCheck(Resource.String.label_code_required, item.CodeRequired, v => item.CodeRequired = v);
+        }
+
+        /// <summary>
+        /// The phrase that runs the macro by voice control, kept in lower case as voice control
+        /// compares the recognised phrase; none when empty.
+        /// </summary>
+        private void AddVoiceSequence()
+        {
+            var voice = new EditText(this) { Hint = GetString(Resource.String.hint_voice_sequence), Text = item.VoiceSequence };
+            settings.AddView(voice);
+            savers.Add(() => item.VoiceSequence = voice.Text.Trim().Length > 0 ? voice.Text.Trim().ToLower() : null);
         }
 
         private void AddCheck(int text, bool value, Action<bool> save)

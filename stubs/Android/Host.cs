@@ -48,7 +48,7 @@ namespace Android.Host
         }
 
         /// <summary>Actions of implicit intents that other apps take; others throw ActivityNotFoundException.</summary>
-        public static ISet<string> ExternalActions { get; } = new HashSet<string> { Intent.ActionView, Intent.ActionSend, Intent.ActionSendto, Intent.ActionDial, Intent.ActionCall, Intent.ActionChooser };
+        public static ISet<string> ExternalActions { get; } = new HashSet<string> { Intent.ActionView, Intent.ActionSend, Intent.ActionSendto, Intent.ActionDial, Intent.ActionCall, Intent.ActionChooser, Android.Speech.RecognizerIntent.ActionRecognizeSpeech };
 
         /// <summary>Exceptions that escaped work on the UI thread (the app would have crashed).</summary>
         public static List<Exception> Crashes { get; } = new List<Exception>();
@@ -250,8 +250,9 @@ namespace Android.Host
             }
             foreach (var c in text)
             {
-                Key(view, KeyEvent.For(c));
+                // A person's finger reaches each key a moment after the field (or the last key) appears.
                 Thread.Sleep(80);
+                Key(view, KeyEvent.For(c));
             }
         }
 
@@ -369,6 +370,10 @@ namespace Android.Host
             WaitForIdle();
             return delivered;
         }
+
+        /// <summary>What the speech recognizer heard: the result (RecognizerIntent's results extra) of the recognizer the app started; false if none waits.</summary>
+        public static bool DeliverSpeech(string phrase) =>
+            DeliverActivityResult(Result.Ok, new Intent().PutStringArrayListExtra(Android.Speech.RecognizerIntent.ExtraResults, new List<string> { phrase }));
 
         /// <summary>Places a home-screen widget of that provider and sends it APPWIDGET_UPDATE; returns its id.</summary>
         public static int PlaceWidget(Type provider)

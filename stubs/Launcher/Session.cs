@@ -27,7 +27,7 @@ namespace DraviNor.Launcher
             "screen | click <id|#n|text> | longclick <id|#n|text> | touch <id|#n|text> [ms] | swipe left|right | " +
             "type <id|#n> <text> | check <id|#n> [on|off] | select <spinner id> <position> | item <list id> <position> | " +
             "menu [<item id>|up] | dialog <button or item text> | back | sms <from> <text> | " +
-            "push <deviceId> <class> <title> <body> | scan <text> | widget add|tap <widget id> | " +
+            "push <deviceId> <class> <title> <body> | scan <text> | speech <phrase> | widget add|tap <widget id> | " +
             "result ok|cancel [<data uri>] | wait <ms> | start <activity> [--es|--ei|--ez|--el <key> <value>]... [-a <action>] [-d <uri>] | help | quit";
 
         readonly TextWriter output;
@@ -88,7 +88,7 @@ namespace DraviNor.Launcher
                     case "type":
                         {
                             var (target, text) = First(rest);
-                            AndroidHost.Type(Target(target), Unquote(text));
+                            AndroidHost.Type(Target(target), Unquote(text).Replace("\\n", "\n"));
                             break;
                         }
                     case "check":
@@ -162,6 +162,10 @@ namespace DraviNor.Launcher
                                 Say("no screen of another app waits for a result");
                             break;
                         }
+                    case "speech":
+                        if (!AndroidHost.DeliverSpeech(Unquote(rest)))
+                            Say("no speech recognizer listens");
+                        break;
                     case "wait":
                         Thread.Sleep(int.Parse(rest));
                         AndroidHost.WaitForIdle();

@@ -1718,6 +1718,7 @@ namespace DraviNor.Droid
 			public const int hint_site_port = 0x7f1102f5;
 			public const int hint_site_tcp_code = 0x7f1102f9;
 			public const int hint_sleep_time = 0x7f11031c;
+			public const int hint_voice_sequence = 0x7f110320;
 			public const int humidity = 0x7f110095;
 			public const int humidity_sensors_name = 0x7f110096;
 			public const int humidity_thresholds_activity_title = 0x7f110097;
