@@ -499,7 +499,7 @@ namespace Android.Appwidget
         public virtual void UpdateAppWidget(int appWidgetId, RemoteViews views)
         {
             lock (Placed)
-                Views[appWidgetId] = views;
+                Views[appWidgetId] = views.AppliedOn(Views.TryGetValue(appWidgetId, out var shown) ? shown : null);
             AndroidHost.Print("[widget " + appWidgetId + "] " + views);
         }
     }

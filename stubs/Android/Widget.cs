@@ -1057,6 +1057,27 @@ namespace Android.Widget
             Clicks[viewId] = pendingIntent;
         }
 
+        /// <summary>
+        /// The views as the home screen holds them after this update: a copy (the update is
+        /// parcelled), applied onto the shown views when they have the same layout, as the home
+        /// screen reapplies an update onto the views it shows, so what the update leaves unset
+        /// (e.g. a click intent) stays.
+        /// </summary>
+        internal RemoteViews AppliedOn(RemoteViews shown)
+        {
+            var views = new RemoteViews(null, LayoutId);
+            foreach (var source in shown != null && shown.LayoutId == LayoutId ? new[] { shown, this } : new[] { this })
+            {
+                foreach (var p in source.Texts)
+                    views.Texts[p.Key] = p.Value;
+                foreach (var p in source.Images)
+                    views.Images[p.Key] = p.Value;
+                foreach (var p in source.Clicks)
+                    views.Clicks[p.Key] = p.Value;
+            }
+            return views;
+        }
+
         public override string ToString() =>
             string.Join(", ", Texts.Select(p => Android.Content.Res.AppResources.IdName(p.Key) + "=\"" + p.Value + "\"")
                 .Concat(Images.Select(p => Android.Content.Res.AppResources.IdName(p.Key) + "=@" + Android.Content.Res.AppResources.IdName(p.Value))));
