@@ -143,6 +143,7 @@ namespace DraviNor.Tests
             app.WaitForView("speechButton");
             app.Do("click speechButton").Do("speech good night");
             WaitForSpeech(string.Format(Text(Resource.String.message_voice_execute), "Evening"));
+            app.WaitFor(() => !NeoActivity.Con.Logged, "the macro's connection closed");
             lock (app.Controller.State)
                 Assert.Contains(app.Controller.State.Events, e => e.Name.StartsWith("Wicket opened"));
         }
