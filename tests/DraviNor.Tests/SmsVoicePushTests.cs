@@ -112,6 +112,21 @@ namespace DraviNor.Tests
         }
 
         [Fact]
+        public void AStatusPhraseSpeaksTheStateOfTheZones()
+        {
+            AddSiteWithPhone(SiteConnection.DemoCode, true);
+            Database.Instance.SaveIntParameter("voice.control", 2);
+            lock (app.Controller.State)
+                app.Controller.State.Zones[1].Armed = true;
+            app.Launch();
+            WaitForListening();
+            app.Do("speech " + Text(Resource.String.message_voice_on_1).ToLower());
+            WaitForSpeech(Text(Resource.String.message_voice_zone1_disarmed) + Text(Resource.String.message_voice_zone2_armed)
+                + Text(Resource.String.message_voice_zone3_disarmed) + Text(Resource.String.message_voice_zone4_disarmed));
+            app.WaitFor(() => AndroidHost.Activities.Count == 0, "the app to close");
+        }
+
+        [Fact]
         public void AMacroRunsWhenItsVoiceCommandIsSaid()
         {
             Database.Instance.SaveIntParameter("voice.control", 1);
