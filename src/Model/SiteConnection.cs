@@ -244,7 +244,7 @@ namespace DraviNor.Model
         /// Logs in with the site's codes and waits for the answer (10 s). Returns 0, the
         /// controller's or the Bridge's refusal code, or Constants.ErrorWrongLogin when no answer
         /// comes. After 0, Access, RemoteDeviceType and SettingsCrc are known; the push token is
-        /// sent when the site's notification settings changed.
+        /// sent when the site's notification settings changed, and the site's LastLoginLocal is stored.
         /// </summary>
         public int Login(bool useLocalAddress)
         {
@@ -271,6 +271,13 @@ namespace DraviNor.Model
                 Access = reply["access"].ToObject<Access>();
                 SettingsCrc = (int)reply["settingsCrc"];
                 Logged = true;
+                Site.LastLoginLocal = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
+                var known = Database.Instance.GetSite(Site.Id);
+                if (known != null)
+                {
+                    known.LastLoginLocal = Site.LastLoginLocal;
+                    Database.Instance.SaveSite(known);
+                }
                 if (Site.NotificationCfgChanged)
                 {
                     Site.NotificationCfgChanged = false;

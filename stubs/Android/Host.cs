@@ -50,6 +50,9 @@ namespace Android.Host
         /// <summary>Actions of implicit intents that other apps take; others throw ActivityNotFoundException.</summary>
         public static ISet<string> ExternalActions { get; } = new HashSet<string> { Intent.ActionView, Intent.ActionSend, Intent.ActionSendto, Intent.ActionDial, Intent.ActionCall, Intent.ActionChooser };
 
+        /// <summary>The phone's Wi-Fi address, in 127.0.0.0/8 so LAN searches stay on this machine; null when Wi-Fi is off.</summary>
+        public static string WifiAddress { get; set; } = "127.0.0.1";
+
         /// <summary>Exceptions that escaped work on the UI thread (the app would have crashed).</summary>
         public static List<Exception> Crashes { get; } = new List<Exception>();
 
@@ -250,8 +253,8 @@ namespace Android.Host
             }
             foreach (var c in text)
             {
-                Key(view, KeyEvent.For(c));
                 Thread.Sleep(80);
+                Key(view, KeyEvent.For(c));
             }
         }
 
@@ -452,6 +455,7 @@ namespace Android.Host
             }
             lock (Crashes)
                 Crashes.Clear();
+            WifiAddress = "127.0.0.1";
         }
     }
 }

@@ -105,18 +105,18 @@ namespace Android.Net
 
 namespace Android.Net.Wifi
 {
-    /// <summary>Wi-Fi is on and connected with a loopback address, so LAN searches stay on this machine.</summary>
+    /// <summary>Wi-Fi is on and connected with a loopback address (AndroidHost.WifiAddress), so LAN searches stay on this machine.</summary>
     public class WifiManager : Java.Lang.Object
     {
-        public virtual bool IsWifiEnabled => true;
+        public virtual bool IsWifiEnabled => AndroidHost.WifiAddress != null;
 
         public virtual WifiInfo ConnectionInfo => new WifiInfo();
     }
 
     public class WifiInfo : Java.Lang.Object
     {
-        /// <summary>127.0.0.1 in Android's byte order (first octet lowest).</summary>
-        public virtual int IpAddress => 0x0100007F;
+        /// <summary>AndroidHost.WifiAddress in Android's byte order (first octet lowest); 0 when Wi-Fi is off.</summary>
+        public virtual int IpAddress => AndroidHost.WifiAddress == null ? 0 : BitConverter.ToInt32(System.Net.IPAddress.Parse(AndroidHost.WifiAddress).GetAddressBytes(), 0);
 
         public virtual string SSID => "\"StandInWiFi\"";
 

@@ -75,6 +75,7 @@ namespace DraviNor.Device
                 {
                     device = new TcpClient();
                     device.Connect(IPAddress.Loopback, controller.Port);
+                    controller.ConnectedByBridge(device);
                 }
                 stream.Write(new byte[] { Controller.Magic, (byte)Frame.BridgeHello | 0x80, 2, 0, (byte)result, (byte)(result >> 8) }, 0, 6);
                 if (device == null)

@@ -51,6 +51,11 @@ namespace DraviNor.Device
         public int Port { get; private set; }
         /// <summary>False keeps the controller off the LAN port.</summary>
         public bool UseLanPort { get; set; } = true;
+        /// <summary>The address of the LAN port's listener (any loopback address; 127.0.0.1 by default).</summary>
+        public IPAddress LanAddress { get; set; } = IPAddress.Loopback;
+
+        /// <summary>Local ports of the Bridge relay's connections to this controller, until their session starts.</summary>
+        private readonly ConcurrentDictionary<int, bool> bridged = new ConcurrentDictionary<int, bool>();
 
         public Controller(DeviceType type = DeviceType.Neo64, string deviceId = null, string tcpCode = null, string lang = "en", int exitDelay = 5)
         {
@@ -67,7 +72,7 @@ namespace DraviNor.Device
             {
                 try
                 {
-                    var lan = new TcpListener(IPAddress.Loopback, LanPort);
+                    var lan = new TcpListener(LanAddress, LanPort);
                     lan.Start();
                     listeners.Add(lan);
                 }
@@ -97,6 +102,15 @@ namespace DraviNor.Device
             {
                 s.Close();
             }
+        }
+
+        /// <summary>
+        /// The Bridge relay tells which of its connections (by their local port) carries an app,
+        /// before the app's first frame arrives on it.
+        /// </summary>
+        public void ConnectedByBridge(TcpClient relay)
+        {
+            bridged[((IPEndPoint)relay.Client.LocalEndPoint).Port] = true;
         }
 
         private List<Session> Sessions()
@@ -165,6 +179,7 @@ namespace DraviNor.Device
                 {
                     sessions.Add(session);
                 }
+                session.ViaBridge = bridged.TryRemove(((IPEndPoint)client.Client.RemoteEndPoint).Port, out _);
                 while (first == Magic)
                 {
                     var header = ReadExactly(stream, 3);
@@ -410,7 +425,7 @@ namespace DraviNor.Device
         {
             lock (State)
             {
-                s.Send(Frame.Status, Replies.Status(State));
+                s.Send(Frame.Status, Replies.Status(State, s.ViaBridge));
                 if (ext)
                 {
                     s.Send(Frame.ExtStatus, Replies.ExtStatus(State));
@@ -426,6 +441,8 @@ namespace DraviNor.Device
             private readonly TcpClient client;
             public int Slot = -1;
             public bool Subscribed;
+            /// <summary>The app came through the Bridge relay.</summary>
+            public bool ViaBridge;
 
             public Session(TcpClient client)
             {

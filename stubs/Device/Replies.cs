@@ -133,12 +133,12 @@ namespace DraviNor.Device
             return "*ST" + type + "," + no + "," + (ok.A ? "Y" : "N") + "," + (ok.B ? "Y" : "N") + "," + DeviceState.F(now.A) + "," + DeviceState.F(now.B) + "#";
         }
 
-        public static byte[] Status(DeviceState s)
+        public static byte[] Status(DeviceState s, bool viaBridge = false)
         {
             var m = new NeoModel
             {
                 Reason = 0, DeviceMode = 1, DeviceLang = s.Lang, ModuleTime = s.Now, FirmwareVersion = s.FirmwareVersion,
-                SupplyVoltage = 13.8f, NetworkStatus = 4, ModuleAcOk = true, UsingLocalPort1 = true,
+                SupplyVoltage = 13.8f, NetworkStatus = 4, ModuleAcOk = true, UsingLocalPort1 = true, UsingBridge = viaBridge,
                 RollerShutterCnt = s.Shutters.Count
             };
             for (int i = 0; i < s.Zones.Count; i++)

@@ -26,14 +26,22 @@ namespace DraviNor.Tests
         /// <summary>
         /// Starts the controller stand-in (exit delay 1 s, off the LAN port) and the Bridge, points
         /// the app's demo and Bridge settings at them and empties the app's database.
-        /// The app itself starts with Launch.
+        /// The app itself starts with Launch. onLan puts the phone's Wi-Fi and the controller's LAN
+        /// port (7000, at .20) on a /24 network of their own in 127.0.0.0/8 (see LanNetwork), so
+        /// the app's LAN search finds the controller even when 7000 is busy on 127.0.0.1.
         /// </summary>
-        public AppDriver(DeviceType type = DeviceType.Neo64)
+        public AppDriver(DeviceType type = DeviceType.Neo64, bool onLan = false)
         {
             AndroidHost.Reset();
             output = TextWriter.Synchronized(log);
             AndroidHost.Output = output;
-            Controller = new Controller(type, exitDelay: 1) { UseLanPort = false };
+            Controller = new Controller(type, exitDelay: 1) { UseLanPort = onLan };
+            if (onLan)
+            {
+                string network = LanNetwork();
+                AndroidHost.WifiAddress = network + "1";
+                Controller.LanAddress = System.Net.IPAddress.Parse(network + "20");
+            }
             Controller.Start(0);
             Bridge = new Bridge();
             Bridge.Start(0);
@@ -42,6 +50,8 @@ namespace DraviNor.Tests
             SiteConnection.BridgeHost = "127.0.0.1";
             SiteConnection.BridgePort = Bridge.Port;
             Common.ResetDatabase();
+            // The reset keeps purchases; the one a test set stays with that test.
+            Database.Instance.DeleteAllProducts();
             Session = new Session(output) { SettleMs = 0 };
         }
 
@@ -51,6 +61,9 @@ namespace DraviNor.Tests
 
         /// <summary>The launcher's session that runs the action lines.</summary>
         public Session Session { get; }
+
+        /// <summary>A random "127.x.y." network, for a Wi-Fi of its own.</summary>
+        public static string LanNetwork() => "127." + Random.Shared.Next(1, 255) + "." + Random.Shared.Next(0, 256) + ".";
 
         /// <summary>All that was printed so far: screens, toasts, intents, notifications, crashes.</summary>
         public string Log => log.ToString();
