@@ -109,17 +109,24 @@ namespace DraviNor.Tests
         }
 
         [Fact]
-        public void TappingTheSiteNamePicksTheStartSite()
+        public void TheSitePickerOfTheDashboardAndOfTheLoginViewChangesTheStartSite()
         {
-            app.AddSite();
+            var first = app.AddSite(SiteConnection.DemoCode, true);
             int second = Database.Instance.SaveSite(new Site { Name = "Second site", Ip = "127.0.0.1", Port = app.Controller.Port, DeviceId = "0000000000000002" });
             app.Launch();
-            app.WaitForView("loginButton");
-            app.Do("click loginSiteName");
+            app.WaitForView("gridLayout");
+            app.Do("click menu_site").Do("menu site_menu_bookmark");
             app.WaitForView("sitesView");
             app.Do("item sitesView 1");
             app.WaitFor(() => ((TextView)AndroidHost.FindView("loginSiteName"))?.Text == "Second site", "the second site on the login view");
             Assert.Equal(second, Database.Instance.GetIntParameter("start.site.id", 0));
+            Assert.False(SiteConnection.Instance.Connected);
+
+            app.Do("click loginSiteName");
+            app.WaitForView("sitesView");
+            app.Do("item sitesView 0");
+            app.WaitFor(() => ((TextView)AndroidHost.FindView("loginSiteName"))?.Text == "Test site", "the first site on the login view");
+            Assert.Equal(first.Id, Database.Instance.GetIntParameter("start.site.id", 0));
         }
 
         [Fact]
@@ -274,6 +281,11 @@ namespace DraviNor.Tests
             app.Do("dialog " + AppDriver.Text(Resource.String.btn_ok));
             Assert.Matches("^" + SiteConnection.DemoDeviceId + "2" + @"\d{14}" + "9999999999999999$", ReadQr(app, "qr_code"));
             Assert.Equal(SiteConnection.DemoDeviceId, Common.GetParamVals("exported.license.deviceid", null));
+
+            // Once confirmed for this device, the QR comes without the warning.
+            app.Do("back").Do("click " + tile);
+            Assert.StartsWith(SiteConnection.DemoDeviceId + "2", ReadQr(app, "qr_code"));
+            Assert.Single(AndroidHost.Dialogs);
         }
 
         [Fact]
@@ -371,6 +383,27 @@ namespace DraviNor.Tests
             app.Do("type loginSiteCode " + SiteConnection.DemoCode).Do("click loginButton");
             app.WaitForView("gridLayout");
             Assert.Equal(SiteConnection.Channels.Tcp, SiteConnection.Instance.Channel);
+        }
+
+        [Fact]
+        public void AfterAFailedDemoLoginTheStartViewsLanSearchGivesTheDemoSiteItsLocalAddress()
+        {
+            string address = app.Controller.LanAddress.ToString();
+            lock (app.Controller.State)
+            {
+                app.Controller.State.Users[0].Code = "9999";
+            }
+            app.Launch();
+            app.WaitForView("startDemo");
+            app.Do("click startDemo");
+            Assert.Equal(AppDriver.Text(Resource.String.message_site_login_invalid), app.WaitForDialogMessage());
+            app.Do("dialog " + AppDriver.Text(Resource.String.button_ok));
+            app.Do("click startLanScan");
+            app.WaitForView("loginButton");
+            Assert.Equal("Ellelio Demo", ((TextView)AndroidHost.FindView("loginSiteName")).Text);
+            var demo = Database.Instance.GetSiteDemo();
+            Assert.Equal(address, demo.Ip2);
+            Assert.Equal(demo.Id, Database.Instance.GetIntParameter("start.site.id", 0));
         }
 
         [Fact]
