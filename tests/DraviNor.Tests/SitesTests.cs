@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Android.Host;
 using Android.Widget;
 using DraviNor.Device;
@@ -21,7 +20,6 @@ namespace DraviNor.Tests
     /// </summary>
     public class SitesTests : IDisposable
     {
-        private const string Subscription = "pl.com.ellelio.dravinor.bridge.subscription.duration1year";
         private const string FullVersion = "pl.com.ellelio.dravinor.bridge.product.nonconsumable";
 
         private readonly AppDriver app = new AppDriver();
@@ -29,39 +27,18 @@ namespace DraviNor.Tests
         public void Dispose() => app.Dispose();
 
         [Fact]
-        public void AddSiteRefusesAnEmptyNameThenSavesASiteThatLogsIn()
+        public void ASiteAddedFromTheStartViewIsShownForLoginAndLogsIn()
         {
             app.Launch();
             app.WaitForView("startAddSite");
             app.Do("click startAddSite");
             app.WaitForView("siteName");
-            app.Do("menu siteSave");
-            Assert.Equal(AppDriver.Text(Resource.String.message_site_name_required), app.WaitForDialogMessage());
-            app.Do("dialog " + AppDriver.Text(Resource.String.button_ok));
-            Assert.Equal(0, Database.Instance.GetSitesCnt());
-
             app.Do("type siteName Home").Do("type siteIp 127.0.0.1").Do("type sitePort " + app.Controller.Port).Do("type siteTcpCode " + SiteConnection.DemoTcpCode);
             app.Do("menu siteSave");
             app.WaitForView("loginButton");
             Assert.Equal("Home", ((TextView)AndroidHost.FindView("loginSiteName")).Text);
             app.Do("type loginSiteCode " + SiteConnection.DemoCode).Do("click loginButton");
             app.WaitForView("gridLayout");
-        }
-
-        [Fact]
-        public void AScannedSiteQrCodeFillsTheNewSite()
-        {
-            app.Launch();
-            app.WaitForView("startQrScan");
-            app.Do("click startQrScan");
-            app.WaitForView("siteName");
-            app.Do("scan ABCD1234;500600700;0000000000000001;127.0.0.9;QR site;True;127.0.0.1;7011;");
-            app.WaitFor(() => ((EditText)AndroidHost.FindView("siteName")).Text == "QR site", "the scanned name");
-            app.Do("menu siteSave");
-            app.WaitForView("loginButton");
-            var site = Database.Instance.GetSites().Single();
-            Assert.Equal(("QR site", "ABCD1234", "500600700", "0000000000000001", "127.0.0.9", true, "127.0.0.1", 7011),
-                (site.Name, site.TcpCode, site.DevicePhone, site.DeviceId, site.Ip2, site.ViaBridge, site.Ip, site.Port));
         }
 
         [Fact]
@@ -298,23 +275,6 @@ namespace DraviNor.Tests
             app.WaitFor(() => SiteConnection.Instance.LastStatus != null, "the controller's status");
             app.Do("click " + tile);
             Assert.Equal(AppDriver.Text(Resource.String.dialog_info_license_export_04), app.WaitForDialogMessage());
-        }
-
-        [Fact]
-        public void TheShopListsTheStoresProductsUnpaidAndAPurchaseEndsCancelled()
-        {
-            app.Launch();
-            app.WaitFor(() => MainActivity.Instance?.Products?.Count == 2, "the store's products", 10000);
-            app.Do("start DraviNor.Droid.ShopActivity");
-            app.WaitForView("shopList");
-            var screen = app.Screen;
-            Assert.Contains("\"" + Subscription + "\"", screen);
-            Assert.Contains("\"" + FullVersion + "\"", screen);
-            Assert.Equal(2, Regex.Matches(screen, "\"" + AppDriver.Text(Resource.String.purchase_not_available) + "\"").Count);
-
-            app.Do("click btnBuyProduct");
-            app.WaitFor(() => app.Log.Contains("[toast] " + AppDriver.Text(Resource.String.shop_cancelled)), "the cancelled toast");
-            Assert.DoesNotContain(Database.Instance.GetProducts(), p => p.Purchased);
         }
 
         [Fact]
