@@ -41,7 +41,8 @@ namespace DraviNor.Droid
             sensorsList = FindViewById<ListView>(Resource.Id.sensors_list);
 
             Item = Database.Instance.GetMenuItem(menuItemId);
-            // Types 2-5 load a sensor set; 6 and 7 and unknown types leave sensors null.
+            // Types 2-5 load a sensor set, 6 and 7 the site's single sensor of that type; unknown
+            // types leave sensors null.
             switch (Type)
             {
                 case 2:
@@ -61,13 +62,13 @@ namespace DraviNor.Droid
                     Title = GetString(Resource.String.hvoc_sensors_name);
                     break;
                 case 6:
-                    break;
                 case 7:
+                    sensors = Database.Instance.GetSiteSensors(siteId, Type).ToList();
                     break;
                 default:
                     break;
             }
-            // The adapter may get a null list here when the type is 6, 7 or unknown.
+            // The adapter may get a null list here when the type is unknown.
             sensorsList.Adapter = new SensorsAdapter(this, sensors);
         }
 
@@ -101,8 +102,7 @@ namespace DraviNor.Droid
 
         public override void OnExtStatus(Site site, NeoModelExt model)
         {
-            // With no list loaded, extended status is ignored, so types 6 and 7 never update even
-            // though they are mapped below.
+            // With no list loaded (an unknown type), extended status is ignored.
             if (sensors != null)
             {
                 RunOnUiThread(() =>

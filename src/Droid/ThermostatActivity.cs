@@ -85,10 +85,19 @@ namespace DraviNor.Droid
 
         /// <summary>
         /// The reading of a temperature sensor, or "-" when there is no such sensor or it is not
-        /// working.
+        /// working. A Neo64 has its sensors in the extended status; other devices have the wired
+        /// sensors 0 and 1 in the status and the wireless ones, from 2, in the extended status.
         /// </summary>
         private static string Temperature(NeoModelExt model, int sensorNo)
         {
+            if (Con.RemoteDeviceType != SiteConnection.RemoteDeviceTypes.Neo64)
+            {
+                var wired = Con.LastStatus?.TempSensors;
+                if (sensorNo < 2)
+                    return wired == null || sensorNo < 0 || sensorNo >= wired.Count || wired[sensorNo].State != (byte)Sensor.States.Ok ? "-" : wired[sensorNo].Value.ToString("0.0");
+                var wireless = sensorNo - 2 < model.WirelessSensors.Length ? model.WirelessSensors[sensorNo - 2] : null;
+                return wireless == null || !wireless.Connected || wireless.Temperature <= -273 ? "-" : wireless.Temperature.ToString("0.0");
+            }
             if (sensorNo < 0 || sensorNo >= model.TempSensors.Length || model.TempSensors[sensorNo].State != (byte)Sensor.States.Ok)
                 return "-";
             return model.TempSensors[sensorNo].Value.ToString("0.0");

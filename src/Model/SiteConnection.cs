@@ -519,6 +519,9 @@ namespace DraviNor.Model
                 if (config.hums != null) db.SaveSiteSensors(Site.Id, 3, config.hums);
                 if (config.co2sens != null) db.SaveSiteSensors(Site.Id, 4, config.co2sens);
                 if (config.tvocsens != null) db.SaveSiteSensors(Site.Id, 5, config.tvocsens);
+                // The one dust sensor's name serves its PM2.5 and PM10 readings.
+                if (config.smogsens != null) db.SaveSiteSensors(Site.Id, 6, new List<string> { config.smogsens });
+                if (config.smogsens != null) db.SaveSiteSensors(Site.Id, 7, new List<string> { config.smogsens });
             }
             else
             {

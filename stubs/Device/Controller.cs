@@ -45,12 +45,18 @@ namespace DraviNor.Device
         private readonly List<TcpListener> listeners = new List<TcpListener>();
         private readonly List<Session> sessions = new List<Session>();
         private Timer timer;
-        private int ticks;
 
         public DeviceState State { get; }
         public int Port { get; private set; }
         /// <summary>False keeps the controller off the LAN port.</summary>
         public bool UseLanPort { get; set; } = true;
+        /// <summary>
+        /// Milliseconds a request takes to reach the controller, as over a real link, so a screen
+        /// that asks while it opens is in front when the reply comes.
+        /// </summary>
+        public int Latency { get; set; } = 100;
+        /// <summary>True drops the app's requests after login unanswered, as a link that loses them.</summary>
+        public bool Deaf { get; set; }
 
         public Controller(DeviceType type = DeviceType.Neo64, string deviceId = null, string tcpCode = null, string lang = "en", int exitDelay = 5)
         {
@@ -126,15 +132,13 @@ namespace DraviNor.Device
 
         private void Tick()
         {
-            bool changed;
             lock (State)
             {
-                changed = State.Tick();
+                State.Tick();
             }
-            ticks++;
             foreach (var s in Sessions().Where(s => s.Subscribed))
             {
-                SendStatus(s, changed || ticks % 5 == 0);
+                SendStatus(s, true);
             }
         }
 
@@ -169,6 +173,7 @@ namespace DraviNor.Device
                 {
                     var header = ReadExactly(stream, 3);
                     var payload = ReadExactly(stream, header[1] | header[2] << 8);
+                    Thread.Sleep(Latency);
                     if (!Handle(session, (Frame)header[0], payload))
                     {
                         break;
@@ -221,6 +226,10 @@ namespace DraviNor.Device
             if (s.Slot < 0)
             {
                 return false;
+            }
+            if (Deaf)
+            {
+                return true;
             }
             string message = null;
             bool push = true;
@@ -353,7 +362,7 @@ namespace DraviNor.Device
             {
                 foreach (var x in Sessions().Where(x => x.Subscribed))
                 {
-                    SendStatus(x, false);
+                    SendStatus(x, true);
                 }
             }
             return true;
@@ -404,7 +413,8 @@ namespace DraviNor.Device
         }
 
         /// <summary>
-        /// Sent under the state lock, so statuses leave in the order of the changes.
+        /// Sent under the state lock, so statuses leave in the order of the changes. The ext status
+        /// follows every status: the tiles take a status alone as "no wireless reading".
         /// </summary>
         private void SendStatus(Session s, bool ext)
         {

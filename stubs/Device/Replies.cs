@@ -257,6 +257,7 @@ namespace DraviNor.Device
                 c.co2sens = s.Sensors[4].Select(x => x.Name).ToList();
                 c.tvocsens = s.Sensors[5].Select(x => x.Name).ToList();
                 c.smogsens = "Outdoor dust";
+                c.th_en = s.Thermostats.Count > 0;
                 c.thermostats = Enumerable.Range(0, 8).Select(i => i < s.Thermostats.Count
                     ? new Thermostat { th_en = true, th_name = s.Thermostats[i].Name, th_isens = s.Thermostats[i].Sensor, th_esens = 2 }
                     : new Thermostat { th_name = "Thermostat " + (i + 1) }).ToList();
@@ -314,6 +315,13 @@ namespace DraviNor.Device
                 W(38, "Fire"),
                 W(42, "Exit", 0),
             };
+            // The sensor tiles: lists (mode 1 on a Neo64), readings, and the threshold tiles of
+            // sensor 0 and the analog input with both sides (threshold number 3 for temperature,
+            // 2 for the others).
+            list.AddRange(neo64
+                ? new[] { W(6, "Temperatures", 1, 0x0F, 0, 0), W(46, "Humidity", 1, 0x03, 0), W(48, "CO2", 0, 0, 0), W(50, "VOC", 0, 0, 0), W(52, "Dust"), W(36, "Climate", 0x0F, 0x03) }
+                : new[] { W(6, "Wireless", 2), W(46, "Humidity", 0), W(36, "Climate", 0x3F) });
+            list.AddRange(new[] { W(14, "Battery"), W(9, "Temp limits", 3, 0), W(47, "Humidity limits", 2, 0), W(45, "Battery limits", 2) });
             return list;
         }
 

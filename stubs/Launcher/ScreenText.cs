@@ -98,7 +98,7 @@ namespace DraviNor.Launcher
         }
 
         static bool LeftOut(View view) =>
-            view is ViewGroup && !(view is AdapterView) && view.GetType().Assembly == typeof(View).Assembly && view.Id == -1 && view.BackgroundResourceId == 0 && !(view.Background is ColorDrawable) && !view.Clickable;
+            view is ViewGroup && !(view is AdapterView) && !(view is NumberPicker) && view.GetType().Assembly == typeof(View).Assembly && view.Id == -1 && view.BackgroundResourceId == 0 && !(view.Background is ColorDrawable) && !view.Clickable;
 
         static void Window(StringBuilder text, View root, ref int number)
         {
@@ -143,6 +143,8 @@ namespace DraviNor.Launcher
                 line.Append(" selected=").Append(spinner.SelectedItemPosition);
             else if (view is AdapterView list)
                 line.Append(" rows=").Append(list.Count);
+            if (view is NumberPicker picker)
+                line.Append(" \"").Append(picker.DisplayedValues?.ElementAtOrDefault(picker.Value - picker.MinValue) ?? picker.Value.ToString()).Append('"');
             if (view is ProgressBar progress)
                 line.Append(" progress=").Append(progress.Progress).Append('/').Append(progress.Max);
             if (view is ImageView image)

@@ -52,7 +52,7 @@ namespace DraviNor.Model.Beans
         public int HvocSensorNo { get; set; }
         public int PmSensorNo { get; set; }
         public int WirelessSensorNo { get; set; }
-        public byte ThresholdNo { get; set; }
+        public int ThresholdNo { get; set; }
         /// <summary>
         /// Seconds a sequence waits at this action.
         /// </summary>

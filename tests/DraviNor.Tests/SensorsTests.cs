@@ -1,0 +1,227 @@
+using System;
+using System.Linq;
+using Android.Host;
+using Android.Widget;
+using DraviNor.Device;
+using DraviNor.Droid;
+using DraviNor.Launcher;
+using Xunit;
+
+namespace DraviNor.Tests
+{
+    /// <summary>
+    /// The sensor, threshold and thermostat jobs (37-42), driven through the launcher against the
+    /// controller stand-in: its dashboard ends with the sensor tiles on pages 2 and 3.
+    /// </summary>
+    public class SensorsTests : IDisposable
+    {
+        private AppDriver app;
+
+        public void Dispose() => app?.Dispose();
+
+        /// <summary>Logs in to a controller of that type and shows the dashboard page (0 = first).</summary>
+        private void LogIn(DeviceType type, int page, string tile)
+        {
+            app = new AppDriver(type);
+            app.LogInToDemo();
+            for (int i = 0; i < page; i++)
+            {
+                app.Do("swipe left");
+            }
+            app.WaitForScreen("\"" + tile + "\"");
+        }
+
+        /// <summary>The up or down arrow beside the n-th number picker or text field of a threshold screen.</summary>
+        private static string Arrow(int n, bool up)
+        {
+            var views = ScreenText.Listed();
+            var field = views.Where(v => v is NumberPicker || v is EditText).ElementAt(n);
+            return "#" + (views.IndexOf(field) + (up ? 0 : 2));
+        }
+
+        private (float A, float B) Threshold(int type, int no)
+        {
+            lock (app.Controller.State)
+            {
+                var t = app.Controller.State.GetThreshold(type, no);
+                return (t.A, t.B);
+            }
+        }
+
+        [Fact]
+        public void SensorTilesShowTheNeo64ReadingsAndTheListsFollowTheExtStatus()
+        {
+            LogIn(DeviceType.Neo64, 1, "Temperatures");
+            app.WaitForScreen("\"650.0 ppm\"");
+            app.Do("click Temperatures");
+            app.WaitForView("sensors_list");
+            Assert.IsType<SensorsActivity>(app.Top);
+            app.WaitForScreen("\"6.5 °C\"");
+            lock (app.Controller.State)
+            {
+                app.Controller.State.Sensors[2][2].Value = -3.5f;
+            }
+            app.WaitForScreen("\"-3.5 °C\"");
+            app.Do("back").Do("click Humidity");
+            app.WaitForScreen("\"62.0 %\"");
+            app.Do("back").Do("swipe left");
+            app.WaitForScreen("\"120.0 ppb\"");
+            Assert.Contains("\"12 µg/m3\"", app.Screen);
+            Assert.Contains("\"12.3 V\"", app.Screen);
+            app.Do("click Climate");
+            app.WaitForView("reg_list");
+            app.WaitForScreen("\"-3.5 °C\"");
+        }
+
+        [Fact]
+        public void TheTextExtStatusOfANeoReachesTheWirelessTileAndList()
+        {
+            LogIn(DeviceType.Neo, 1, "Wireless");
+            app.WaitForScreen("\"20.5 °C\"");
+            lock (app.Controller.State)
+            {
+                app.Controller.State.Wireless[1] = ("Bathroom", 24.5f, (byte)70, false);
+            }
+            app.Do("click Climate");
+            app.WaitForView("reg_list");
+            app.WaitForScreen("\"24.5 °C\"");
+            Assert.Contains("\"70 %\"", app.Screen);
+        }
+
+        [Fact]
+        public void ThePmTileSetToListModeOpensTheDustSensor()
+        {
+            LogIn(DeviceType.Neo64, 2, "Dust");
+            app.WaitForScreen("\"12 µg/m3\"");
+            app.Do("click menu_site").Do("menu site_menu_define_begin");
+            app.WaitForScreen("bg=add");
+            // A tile ignores taps in its first 100 ms; a person taps again.
+            var until = DateTime.UtcNow.AddSeconds(5);
+            while (!AndroidHost.Run(() => AndroidHost.PopupMenus.Count > 0))
+            {
+                Assert.True(DateTime.UtcNow < until, "no popup menu on the tile");
+                app.Do("click Dust");
+            }
+            app.Do("menu popup_edit");
+            app.WaitForView("widgetEditSettings");
+            var spinner = ScreenText.Listed().FindIndex(v => v is Spinner) + 1;
+            app.Do("select #" + spinner + " 1").Do("menu miSave");
+            app.WaitForView("gridLayout");
+            app.Do("click menu_site").Do("menu site_menu_define_end").Do("click Dust");
+            app.WaitForView("sensors_list");
+            app.WaitForScreen("\"Outdoor dust\"");
+            app.WaitForScreen("\"12 µg/m3\"");
+        }
+
+        [Fact]
+        public void TemperatureThresholdsOfANeo64AreReadAndSaved()
+        {
+            LogIn(DeviceType.Neo64, 2, "Temp limits");
+            app.Do("click Temp limits");
+            app.WaitForScreen("\"26 °C\"");
+            Assert.Contains("\"18 °C\"", app.Screen);
+            app.Do("click " + Arrow(0, true)).Do("click " + Arrow(1, false)).Do("menu actionThresholdSave");
+            Assert.Equal(AppDriver.Text(Resource.String.message_thresholds_passedlimits), app.WaitForDialogMessage());
+            Assert.Equal((18.5f, 25.5f), Threshold(2, 0));
+        }
+
+        [Fact]
+        public void TemperatureThresholdsOfABasicControllerGoByTheHardwareReport()
+        {
+            LogIn(DeviceType.Basic, 2, "Temp limits");
+            app.Do("click Temp limits");
+            app.WaitForScreen("\"26 °C\"");
+            app.Do("click " + Arrow(0, true)).Do("click " + Arrow(1, false)).Do("menu actionThresholdSave");
+            Assert.Equal(AppDriver.Text(Resource.String.message_thresholds_passedlimits), app.WaitForDialogMessage());
+            Assert.Equal((18.5f, 25.5f), Threshold(2, 0));
+        }
+
+        [Fact]
+        public void AThresholdSaveWithoutAnAnswerEndsInATransmissionError()
+        {
+            LogIn(DeviceType.Neo64, 2, "Temp limits");
+            app.Do("click Temp limits");
+            app.WaitForScreen("\"26 °C\"");
+            app.Controller.Deaf = true;
+            app.Do("click " + Arrow(0, true)).Do("menu actionThresholdSave");
+            Assert.Equal(string.Format(AppDriver.Text(Resource.String.message_errortransmission), "A"), app.WaitForDialogMessage(14000));
+            Assert.Equal((18f, 26f), Threshold(2, 0));
+        }
+
+        [Fact]
+        public void HumidityThresholdsOfANeo64AreReadAndSaved()
+        {
+            LogIn(DeviceType.Neo64, 2, "Humidity limits");
+            app.Do("click Humidity limits");
+            app.WaitForScreen("\"70 %\"");
+            app.Do("click " + Arrow(0, true)).Do("click " + Arrow(1, false)).Do("menu menu_save");
+            Assert.Equal(AppDriver.Text(Resource.String.threshold_save_ok), app.WaitForDialogMessage());
+            Assert.Equal((35f, 65f), Threshold(3, 0));
+        }
+
+        [Fact]
+        public void AnalogThresholdsOfABasicControllerGoByTheHardwareReport()
+        {
+            LogIn(DeviceType.Basic, 2, "Battery limits");
+            app.Do("click Battery limits");
+            app.WaitForScreen("\"14.5\"");
+            app.Do("click " + Arrow(0, true)).Do("click " + Arrow(1, false)).Do("menu thresholds_analog_save_menu");
+            Assert.Equal(AppDriver.Text(Resource.String.message_etc_analog_input_change_success), app.WaitForDialogMessage());
+            Assert.Equal((12.1f, 13.8f), Threshold(8, 0));
+        }
+
+        [Fact]
+        public void TheThermostatTileOpensTheThermostatOrSaysItIsDisabled()
+        {
+            LogIn(DeviceType.Neo64, 0, "Thermostat");
+            app.Do("click Thermostat");
+            app.WaitForView("thermostatProfiles");
+            app.WaitForScreen("\"Set point: 21.0 °C\"");
+            Assert.Contains("\"Inside: 21.5 °C\"", app.Screen);
+            Assert.Contains("\"Outside: 6.5 °C\"", app.Screen);
+            app.Dispose();
+
+            app = new AppDriver(DeviceType.Neo64);
+            lock (app.Controller.State)
+            {
+                app.Controller.State.Thermostats.Clear();
+            }
+            app.LogInToDemo();
+            app.Do("click Thermostat");
+            Assert.Equal(AppDriver.Text(Resource.String.button_checking2), app.WaitForDialogMessage());
+        }
+
+        [Fact]
+        public void TheThermostatOfABasicControllerShowsItsWiredSensors()
+        {
+            LogIn(DeviceType.Basic, 0, "Thermostat");
+            app.Do("click Thermostat");
+            app.WaitForScreen("\"Inside: 21.5 °C\"");
+            Assert.Contains("\"Outside: 19.5 °C\"", app.Screen);
+        }
+
+        [Fact]
+        public void ThermostatProfilesAreReadChangedAndKeptByTheController()
+        {
+            LogIn(DeviceType.Neo64, 0, "Thermostat");
+            app.Do("click Thermostat").Do("click thermostatProfiles");
+            app.WaitForScreen("\"7.0\"");
+            Assert.Equal("22.0", ((TextView)AndroidHost.FindView("thermostat_profiles_highEditText")).Text);
+            app.Do("click thermostat_profiles_highUpButton").Do("click thermostat_profiles_nightDownButton");
+            for (int i = 0; i < 5; i++)
+            {
+                app.Do("click thermostat_profiles_antiFrozeDownButton");
+            }
+            Assert.Equal("5.0", ((TextView)AndroidHost.FindView("thermostat_profiles_antiFrozeEditText")).Text);
+            app.Do("menu thermostat_profiles_save");
+            app.WaitForView("thermostatSetPoint");
+            app.WaitFor(() => { lock (app.Controller.State) { return app.Controller.State.Thermostats[0].Profile[0] == 22.5f; } }, "the profile saved");
+            lock (app.Controller.State)
+            {
+                Assert.Equal(new[] { 22.5f, 20f, 17.5f, 16f, 5f }, app.Controller.State.Thermostats[0].Profile);
+            }
+            app.Do("click thermostatProfiles");
+            app.WaitForScreen("\"22.5\"");
+        }
+    }
+}
