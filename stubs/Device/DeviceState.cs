@@ -61,6 +61,8 @@ namespace DraviNor.Device
     {
         public string Name;
         public float Value;
+        /// <summary>The sensor does not answer the controller (state 1, "fail", in the statuses).</summary>
+        public bool Fault;
     }
 
     public class ThresholdState

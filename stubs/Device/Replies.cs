@@ -168,7 +168,7 @@ namespace DraviNor.Device
             var temps = s.Sensors[2];
             for (int i = 0; i < 2; i++)
             {
-                m.TempSensors.Add(new Sensor { No = i, Type = 2, State = (byte)(i < temps.Count ? 0 : 2), Value = i < temps.Count ? temps[i].Value : 0 });
+                m.TempSensors.Add(new Sensor { No = i, Type = 2, State = (byte)(i < temps.Count ? (temps[i].Fault ? 1 : 0) : 2), Value = i < temps.Count ? temps[i].Value : 0 });
             }
             var hums = s.Sensors[3];
             for (int i = 0; i < 2; i++)
@@ -203,7 +203,7 @@ namespace DraviNor.Device
                     {
                         var v = list[i].Value;
                         var t = s.GetThreshold(type, i);
-                        int flags = (Beyond(v, t.A, t.ModeA) ? 1 : 0) | (Beyond(v, t.B, t.ModeB) ? 2 : 0);
+                        int flags = (Beyond(v, t.A, t.ModeA) ? 1 : 0) | (Beyond(v, t.B, t.ModeB) ? 2 : 0) | (list[i].Fault ? 0x80 : 0);
                         sb.Append(tag).Append(i).Append(((short)Math.Round(type == 2 ? v * 10 : v)).ToString("X4")).Append(flags.ToString("X2"));
                     }
                 }

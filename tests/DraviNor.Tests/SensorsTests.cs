@@ -126,6 +126,20 @@ namespace DraviNor.Tests
         }
 
         [Fact]
+        public void AFailedSensorsThresholdTileSaysSoInsteadOfOpening()
+        {
+            LogIn(DeviceType.Neo64, 2, "Temp limits");
+            lock (app.Controller.State)
+            {
+                app.Controller.State.Sensors[2][0].Fault = true;
+            }
+            app.WaitFor(() => NeoActivity.Con.LastExtStatus.TempSensors[0].State == 1, "the sensor's fault");
+            app.Do("click Temp limits");
+            Assert.Equal(AppDriver.Text(Resource.String.button_noconnection2), app.WaitForDialogMessage());
+            Assert.IsType<MainActivity>(app.Top);
+        }
+
+        [Fact]
         public void TemperatureThresholdsOfABasicControllerGoByTheHardwareReport()
         {
             LogIn(DeviceType.Basic, 2, "Temp limits");
