@@ -57,7 +57,7 @@ namespace DraviNor.Tests
 
             TapTile<ArmWidget>();
             app.WaitForView("codeField");
-            app.Do("type codeField 4321\\n");
+            app.Do("type codeField 4321").Do("key codeField enter");
             // No device language: the Polish command, with the first zone of the tile.
             app.WaitFor(() => app.Log.Contains("dat=smsto:" + Phone + " extras={ sms_body=4321 uzbroj 1 }"), "the arm SMS handed to the SMS app");
 
