@@ -2865,6 +2865,10 @@ namespace DraviNor.Droid
         {
             if (requestCode == Voice)
             {
+                // The phrase's command runs once the activity has resumed: OnResume, which comes
+                // right after this call, selects the start site anew and would close a login
+                // begun here.
+                await Task.Yield();
                 if (resultCode == Result.Ok)
                 {
                     isRecording = false;

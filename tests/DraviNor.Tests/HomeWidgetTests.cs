@@ -102,12 +102,13 @@ namespace DraviNor.Tests
             WaitForTop<NeoWidgetActivity>();
             app.WaitFor(() => app.Log.Contains("[speech] " + Text(Resource.String.operation_armed) + "\n"), "the arming told");
             app.WaitFor(() => app.Log.Contains("[speech] " + Text(Resource.String.open_wicket_sent) + "\n"), "the wicket told");
-            lock (app.Controller.State)
+            app.WaitFor(() =>
             {
-                Assert.True(app.Controller.State.Zones[0].Armed);
-                Assert.False(app.Controller.State.Zones[1].Armed);
-                Assert.Contains(app.Controller.State.Events, e => e.Name.StartsWith("Wicket opened"));
-            }
+                lock (app.Controller.State)
+                    return app.Controller.State.Events.Any(e => e.Name.StartsWith("Wicket opened"));
+            }, "the wicket opened");
+            lock (app.Controller.State)
+                Assert.Equal((true, false), (app.Controller.State.Zones[0].Armed, app.Controller.State.Zones[1].Armed));
             app.WaitFor(() => AndroidHost.Activities.Count == 0, "the widget window closed");
         }
 

@@ -159,8 +159,11 @@ namespace DraviNor.Tests
             app.Do("click speechButton").Do("speech good night");
             WaitForSpeech(string.Format(Text(Resource.String.message_voice_execute), "Evening"));
             app.WaitFor(() => !NeoActivity.Con.Logged, "the macro's connection closed");
-            lock (app.Controller.State)
-                Assert.Contains(app.Controller.State.Events, e => e.Name.StartsWith("Wicket opened"));
+            app.WaitFor(() =>
+            {
+                lock (app.Controller.State)
+                    return app.Controller.State.Events.Any(e => e.Name.StartsWith("Wicket opened"));
+            }, "the wicket opened");
         }
 
         [Fact]
