@@ -18,6 +18,7 @@ namespace DraviNor.Droid
     /// Reached through a VIEW intent on a settings file, for example when the user opens a shared
     /// backup. It is not a launcher entry.
     /// </summary>
+    [IntentFilter(new[] { Intent.ActionView }, Categories = new[] { Intent.CategoryDefault }, DataSchemes = new[] { "content", "file" }, DataMimeType = "application/octet-stream")]
     [Activity(Name = "pl.com.ellelio.dravinor.LoadSettingsActivity", Label = "@string/load_settings_activity_title", Icon = "@drawable/info", MainLauncher = false)]
     public class LoadSettingsActivity : Activity
     {

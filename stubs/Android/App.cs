@@ -353,15 +353,19 @@ namespace Android.App
 
         internal static void StartActivity(Intent intent, int requestCode, Activity caller)
         {
-            var type = intent.ComponentType;
+            var type = intent.ComponentType ?? (intent.Component == null ? Resolve(intent) : null);
             if (type != null && typeof(Activity).IsAssignableFrom(type))
             {
-                var copy = new Intent(intent);
+                var copy = new Intent(intent) { ComponentType = type };
                 UiThread.Post(() => Launch(copy, requestCode, caller));
                 return;
             }
             OtherApps.Take(intent, requestCode, caller);
         }
+
+        /// <summary>The app activity with an intent filter that takes this implicit intent, as the package manager resolves it; null if none.</summary>
+        static Type Resolve(Intent intent) => AppTypes().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t)
+            && Attribute.GetCustomAttributes(t, typeof(IntentFilterAttribute)).Cast<IntentFilterAttribute>().Any(f => f.Matches(intent)));
 
         static void Launch(Intent intent, int requestCode, Activity caller)
         {
@@ -1292,8 +1296,26 @@ namespace Android.App
         public string[] Actions { get; }
         public string[] Categories { get; set; }
         public string DataScheme { get; set; }
+        public string[] DataSchemes { get; set; }
         public string DataMimeType { get; set; }
         public int Priority { get; set; }
+
+        /// <summary>
+        /// Android's test for an activity started by an implicit intent: the action, the default
+        /// category (startActivity adds it), the data scheme and the MIME type ("a/*" and "*/*"
+        /// match by wildcard; a filter without one takes only intents without a type).
+        /// </summary>
+        internal bool Matches(Intent intent)
+        {
+            var schemes = DataSchemes ?? (DataScheme == null ? new string[0] : new[] { DataScheme });
+            if (intent.Action == null || !Actions.Contains(intent.Action) || Categories == null || !Categories.Contains(Intent.CategoryDefault))
+                return false;
+            if (schemes.Length > 0 ? !schemes.Contains(intent.Scheme) : intent.Data != null && (DataMimeType == null || intent.Scheme != "content" && intent.Scheme != "file"))
+                return false;
+            if (DataMimeType == null || intent.Type == null)
+                return DataMimeType == null && intent.Type == null;
+            return DataMimeType == "*/*" || DataMimeType == intent.Type || DataMimeType.EndsWith("/*") && intent.Type.StartsWith(DataMimeType.Substring(0, DataMimeType.Length - 1));
+        }
     }
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Assembly, AllowMultiple = true)]

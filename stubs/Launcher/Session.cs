@@ -28,7 +28,7 @@ namespace DraviNor.Launcher
             "type <id|#n> <text> | check <id|#n> [on|off] | select <spinner id> <position> | item <list id> <position> | " +
             "menu [<item id>|up] | dialog <button or item text> | back | sms <from> <text> | " +
             "push <deviceId> <class> <title> <body> | scan <text> | widget add|tap <widget id> | " +
-            "result ok|cancel [<data uri>] | wait <ms> | start <activity> [--es|--ei|--ez|--el <key> <value>]... [-a <action>] [-d <uri>] | help | quit";
+            "result ok|cancel [<data uri>] | wait <ms> | start [<activity>] [--es|--ei|--ez|--el <key> <value>]... [-a <action>] [-d <uri>] [-t <type>] | help | quit";
 
         readonly TextWriter output;
         readonly List<int> widgets = new List<int>();
@@ -298,11 +298,13 @@ namespace DraviNor.Launcher
         {
             var words = Words(rest);
             if (words.Count == 0)
-                throw new ArgumentException("start <activity> [--es|--ei|--ez|--el <key> <value>]... [-a <action>] [-d <uri>]");
-            var intent = new Intent().SetComponent(new ComponentName(AndroidHost.PackageName, words[0]));
-            if (intent.Component == null)
+                throw new ArgumentException("start [<activity>] [--es|--ei|--ez|--el <key> <value>]... [-a <action>] [-d <uri>] [-t <type>]");
+            // Without an activity name the intent is implicit: Android picks the activity by its intent filter.
+            bool named = !words[0].StartsWith("-");
+            var intent = named ? new Intent().SetComponent(new ComponentName(AndroidHost.PackageName, words[0])) : new Intent();
+            if (named && intent.Component == null)
                 throw new ArgumentException("no activity " + words[0]);
-            for (int i = 1; i < words.Count; i++)
+            for (int i = named ? 1 : 0; i < words.Count; i++)
             {
                 string Next() => i + 1 < words.Count ? words[++i] : throw new ArgumentException("missing value after " + words[i]);
                 switch (words[i])
@@ -313,6 +315,7 @@ namespace DraviNor.Launcher
                     case "--el": intent.PutExtra(Next(), long.Parse(Next())); break;
                     case "-a": intent.SetAction(Next()); break;
                     case "-d": intent.SetData(Android.Net.Uri.Parse(Next())); break;
+                    case "-t": intent.SetType(Next()); break;
                     default: throw new ArgumentException("unknown option " + words[i]);
                 }
             }
