@@ -237,7 +237,7 @@ namespace Android.Host
             WaitForIdle();
         }
 
-        /// <summary>Types into a text field: as key presses where the app listens to keys (paced as a person types), else sets the text.</summary>
+        /// <summary>Types into a text field: as key presses where the app listens to keys (paced as a person types, the first one too), else sets the text.</summary>
         public static void Type(View view, string text)
         {
             if (!view.Enabled || !Shown(view))
@@ -250,8 +250,8 @@ namespace Android.Host
             }
             foreach (var c in text)
             {
-                Key(view, KeyEvent.For(c));
                 Thread.Sleep(80);
+                Key(view, KeyEvent.For(c));
             }
         }
 
