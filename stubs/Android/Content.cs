@@ -328,7 +328,8 @@ namespace Android.Content
     {
         internal static readonly ContentResolver Instance = new ContentResolver();
 
-        public System.IO.Stream OpenInputStream(Android.Net.Uri uri) => System.IO.File.OpenRead(Android.Net.Uri.LocalPath(uri));
+        /// <summary>The file's bytes, read at once: on Android an open stream locks no file, so one the app leaves open blocks no later writer.</summary>
+        public System.IO.Stream OpenInputStream(Android.Net.Uri uri) => new System.IO.MemoryStream(System.IO.File.ReadAllBytes(Android.Net.Uri.LocalPath(uri)));
 
         public System.IO.Stream OpenOutputStream(Android.Net.Uri uri) => System.IO.File.Create(Android.Net.Uri.LocalPath(uri));
     }

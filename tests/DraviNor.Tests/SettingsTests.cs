@@ -74,24 +74,6 @@ namespace DraviNor.Tests
             AndroidHost.Key(AndroidHost.FindView("codeField"), Keycode.Enter);
         }
 
-        /// <summary>Login settings → export: encrypted with the password when given; e-mail when asked.</summary>
-        private void Export(string password, bool email = false)
-        {
-            app.Do("click login_settings_export");
-            app.WaitForView("export_backup");
-            if (password != null)
-            {
-                app.Do("check export_encrypt on").Do("type export_enc_key " + password).Do("type export_enc_key_repeat " + password);
-            }
-            if (email)
-            {
-                app.Do("check export_email on");
-            }
-            app.Do("click export_backup");
-            Assert.Equal(AppDriver.Text(Resource.String.export_settings_success), app.WaitForDialogMessage());
-            app.Do("dialog " + AppDriver.Text(Resource.String.ok));
-        }
-
         [Fact]
         public void TheSettingsHubTilesOpenWhatTheyName()
         {
@@ -294,7 +276,11 @@ namespace DraviNor.Tests
             var tiles = Tiles(exported.Id);
             app.Do("click menu_site").Do("menu site_menu_disconnect");
             OpenLoginSettings();
-            Export(Password);
+            app.Do("click login_settings_export");
+            app.WaitForView("export_backup");
+            app.Do("check export_encrypt on").Do("type export_enc_key " + Password).Do("type export_enc_key_repeat " + Password).Do("click export_backup");
+            Assert.Equal(AppDriver.Text(Resource.String.export_settings_success), app.WaitForDialogMessage());
+            app.Do("dialog " + AppDriver.Text(Resource.String.ok));
 
             // The app is reset; a new site (the same controller) leads to the Login view.
             AndroidHost.Reset();
@@ -363,6 +349,54 @@ namespace DraviNor.Tests
             app.Do(view + " -t application/octet-stream");
             Assert.Equal(AppDriver.Text(Resource.String.settings_impuse_fail), app.WaitForDialogMessage());
             Assert.NotEqual("not settings", File.ReadAllText(Backup).Trim());
+        }
+
+        [Fact]
+        public void TheReceivedBackupIsImportedWithoutAPassword()
+        {
+            var site = app.AddSite();
+            Common.SaveSettingsToStream(Common.GetSettingsFromDatabase(null), File.Create(Path.Combine(TestHome.Home, "shared.neo")));
+            site.Name = "Renamed";
+            Database.Instance.SaveSite(site);
+            app.Launch();
+            app.WaitForView("loginButton");
+            app.Do("start -a android.intent.action.VIEW -d file://" + Path.Combine(TestHome.Home, "shared.neo") + " -t application/octet-stream");
+            app.Do("dialog " + AppDriver.Text(Resource.String.btn_ok));
+            OpenLoginSettings();
+            app.Do("click login_settings_import").Do("item selectimportFilesList 0");
+            app.WaitForView("importsettingsinfoimport");
+            Assert.False(AndroidHost.FindView("importsettingsinfopassword").Enabled);
+            app.Do("click importsettingsinfoimport");
+            Assert.Equal(AppDriver.Text(Resource.String.import_settings_error_import_success), app.WaitForDialogMessage());
+            Assert.Equal("Test site", Database.Instance.GetSites().Single().Name);
+        }
+
+        [Fact]
+        public void ImportRefusesAnUnreadableOrVanishedFile()
+        {
+            File.WriteAllText(Backup, "not settings");
+            app.AddSite();
+            app.Launch();
+            OpenLoginSettings();
+            app.Do("click login_settings_import").Do("item selectimportFilesList 0");
+            Assert.Equal(AppDriver.Text(Resource.String.import_settings_error_import_database), app.WaitForDialogMessage());
+            app.Do("dialog " + AppDriver.Text(Resource.String.common_dialog_ok));
+            File.Delete(Backup);
+            app.Do("item selectimportFilesList 0");
+            Assert.Equal(AppDriver.Text(Resource.String.import_settings_error_file_not_exist), app.WaitForDialogMessage());
+        }
+
+        [Fact]
+        public void LeavingGeneralSettingsWithoutAPasswordTurnsThePasswordModeOff()
+        {
+            OpenSettingsHub();
+            TapTile(Resource.String.card_menu_settings_10);
+            app.WaitForView("etPassword");
+            app.Do("click rbBasicPasswordMode");
+            Assert.Equal(1, Database.Instance.GetIntParameter("app.password.mode", 0));
+            app.Do("back");
+            app.WaitFor(() => app.Top is SettingsActivity, "the hub");
+            Assert.Equal(0, Database.Instance.GetIntParameter("app.password.mode", 1));
         }
 
         [Fact]
