@@ -21,9 +21,10 @@ namespace DraviNor.Model
     public class SiteConnection
     {
         /// <summary>
-        /// Device families. Neo32 is another name of Neo, the default family.
+        /// Device families. Neo32 and Basic are other names of Neo, the default family: the threshold
+        /// screens take the same path for Basic as for every device that is not a Neo64.
         /// </summary>
-        public enum RemoteDeviceTypes : byte { Neo = 0, Neo32 = Neo, Neo64 = 1, Ellelio = 2, Basic = 3 }
+        public enum RemoteDeviceTypes : byte { Neo = 0, Neo32 = Neo, Basic = Neo, Neo64 = 1, Ellelio = 2 }
 
         /// <summary>
         /// The route of the connection: direct TCP (also on the local network) or the Bridge.
@@ -244,7 +245,7 @@ namespace DraviNor.Model
         /// Logs in with the site's codes and waits for the answer (10 s). Returns 0, the
         /// controller's or the Bridge's refusal code, or Constants.ErrorWrongLogin when no answer
         /// comes. After 0, Access, RemoteDeviceType and SettingsCrc are known; the push token is
-        /// sent when the site's notification settings changed.
+        /// sent when the site's notification settings changed, and the site's LastLoginLocal is stored.
         /// </summary>
         public int Login(bool useLocalAddress)
         {
@@ -271,6 +272,13 @@ namespace DraviNor.Model
                 Access = reply["access"].ToObject<Access>();
                 SettingsCrc = (int)reply["settingsCrc"];
                 Logged = true;
+                Site.LastLoginLocal = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
+                var known = Database.Instance.GetSite(Site.Id);
+                if (known != null)
+                {
+                    known.LastLoginLocal = Site.LastLoginLocal;
+                    Database.Instance.SaveSite(known);
+                }
                 if (Site.NotificationCfgChanged)
                 {
                     Site.NotificationCfgChanged = false;
@@ -519,6 +527,9 @@ namespace DraviNor.Model
                 if (config.hums != null) db.SaveSiteSensors(Site.Id, 3, config.hums);
                 if (config.co2sens != null) db.SaveSiteSensors(Site.Id, 4, config.co2sens);
                 if (config.tvocsens != null) db.SaveSiteSensors(Site.Id, 5, config.tvocsens);
+                // The one dust sensor's name serves its PM2.5 and PM10 readings.
+                if (config.smogsens != null) db.SaveSiteSensors(Site.Id, 6, new List<string> { config.smogsens });
+                if (config.smogsens != null) db.SaveSiteSensors(Site.Id, 7, new List<string> { config.smogsens });
             }
             else
             {
