@@ -240,7 +240,7 @@ namespace Android.Host
             WaitForIdle();
         }
 
-        /// <summary>Types into a text field: as key presses where the app listens to keys (paced as a person types, the first one too), else sets the text.</summary>
+        /// <summary>Types into a text field: as key presses where the app listens to keys (paced as a person types), else sets the text.</summary>
         public static void Type(View view, string text)
         {
             if (!view.Enabled || !Shown(view))

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using Android.Host;
-using Android.Views;
 using Android.Widget;
 using DraviNor.Droid;
 using DraviNor.Droid.Widgets;
@@ -70,8 +69,7 @@ namespace DraviNor.Tests
         private void EnterAppPassword(string code)
         {
             app.WaitForView("codeField");
-            app.Do("type codeField " + code);
-            AndroidHost.Key(AndroidHost.FindView("codeField"), Keycode.Enter);
+            app.Do("type codeField " + code).Do("key codeField enter");
         }
 
         [Fact]
