@@ -32,7 +32,7 @@ namespace DraviNor.Droid {
 				// Free codes open nothing. The others open UserActivity with their code number.
 				if (!user.IsFree) {
 					var intent = new Intent(this, typeof(UserActivity));
-					intent.PutExtra("codeNo", user.No);
+					intent.PutExtra("codeNo", (int)user.No);
 					StartActivity(intent);
 				}
 			};

@@ -88,7 +88,7 @@ namespace DraviNor.Launcher
                     case "type":
                         {
                             var (target, text) = First(rest);
-                            AndroidHost.Type(Target(target), Unquote(text));
+                            AndroidHost.Type(Target(target), Unquote(text).Replace("\\n", "\n"));
                             break;
                         }
                     case "check":
