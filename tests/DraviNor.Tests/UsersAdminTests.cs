@@ -130,23 +130,29 @@ namespace DraviNor.Tests
         }
 
         [Fact]
-        public void Job53_ANewCodeMustHave4CharactersAndThreeWrongOldCodesLockTheDialog()
+        public void Job53_InUserManagementANewCodeNeeds4CharactersAndThreeWrongOldCodesLockTheDialog()
         {
-            OpenSettingsTile(Resource.String.card_menu_settings_03);
-            app.WaitForView("oldCode");
-            app.Do("type oldCode 1234").Do("type newCode 12345").Do("click rsc_button_set");
-            Expect(Resource.String.dialog_info_settings_03);
-            app.Do("type oldCode 4321").Do("type newCode 5678");
+            OpenTile("Users");
+            EnterCode();
+            app.WaitForView("users_management_change_code_button");
+            app.Do("click users_management_change_code_button");
+            app.WaitForView("change_code_old");
+            app.Do("type change_code_old 1234").Do("type change_code_new 12345").Do("click change_code_ok");
+            Expect(Resource.String.ellelio_change_bad_new_code_signs);
+            app.Do("type change_code_new 5678").Do("click change_code_ok");
+            app.WaitFor(() => TextOf("change_code_message") == "Code changed for Manager", "the controller's reply");
+
+            // The code is now 5678: the old one counts as wrong.
             for (int i = 0; i < 3; i++)
             {
-                app.Do("click rsc_button_set");
-                Expect(Resource.String.dialog_info_settings_04);
+                app.Do("click change_code_ok");
+                Expect(Resource.String.ellelio_change_bad_code_signs);
             }
-            app.Do("type oldCode 1234").Do("click rsc_button_set");
-            Expect(Resource.String.dialog_info_settings_06);
+            app.Do("type change_code_old 5678").Do("type change_code_new 4321").Do("click change_code_ok");
+            Expect(Resource.String.ellelio_change_bad_too_many);
             lock (app.Controller.State)
             {
-                Assert.Equal("1234", app.Controller.State.Users[0].Code);
+                Assert.Equal("5678", app.Controller.State.Users[0].Code);
             }
         }
 
