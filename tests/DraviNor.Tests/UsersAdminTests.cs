@@ -40,18 +40,11 @@ namespace DraviNor.Tests
             Tap(tile);
         }
 
-        /// <summary>
-        /// Types a code into the code dialog and presses Enter. The dialog drops a digit typed within
-        /// 50 ms of its opening or of the digit before, so a dropped digit is typed again.
-        /// </summary>
+        /// <summary>Types a code into the code dialog and presses Enter.</summary>
         private void EnterCode(string code = SiteConnection.DemoCode)
         {
-            var field = (EditText)app.WaitForView("codeField");
-            for (var until = DateTime.UtcNow.AddSeconds(5); AndroidHost.Run(() => field.Text) != code && DateTime.UtcNow < until;)
-            {
-                app.Do("type codeField " + code[AndroidHost.Run(() => field.Text).Length]);
-            }
-            app.Do("type codeField \\n");
+            app.WaitForView("codeField");
+            app.Do("type codeField " + code).Do("key codeField enter");
         }
 
         /// <summary>The text of a view of the top window (null while another window is on top).</summary>
