@@ -13,8 +13,8 @@ namespace DraviNor.Droid
 {
     /// <summary>
     /// The app's own log of the last 24 hours, newest first, with time, type, place and message.
-    /// The extra place picks the log type shown at first (absent = all types); the type can be
-    /// changed on the screen. Tapping an entry shows it whole and offers to delete it.
+    /// Every type shows at first; the type can be changed on the screen. Tapping an entry shows it
+    /// whole and offers to delete it.
     /// </summary>
     [Activity(Label = "@string/logs_activity_title", Theme = "@android:style/Theme.Material")]
     public class LogsActivity : NeoActivity
@@ -41,7 +41,6 @@ namespace DraviNor.Droid
             ArrayAdapter typeAdapter = ArrayAdapter.CreateFromResource(this, Resource.Array.log_filter, Android.Resource.Layout.SimpleSpinnerItem);
             typeAdapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
             logsType.Adapter = typeAdapter;
-            logsType.SetSelection(Intent.GetIntExtra("place", -1) + 1);
             logsType.ItemSelected += (object sender, AdapterView.ItemSelectedEventArgs e) => Reload();
             Reload();
         }

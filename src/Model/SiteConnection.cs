@@ -378,7 +378,13 @@ namespace DraviNor.Model
             switch (type)
             {
                 case Op.Status:
+                    bool first = LastStatus == null;
                     LastStatus = JsonConvert.DeserializeObject<NeoModel>(text);
+                    if (first && LastStatus.AnalogInputs != null)
+                    {
+                        // The analog inputs' names come with the status; the screens read them from the site's table.
+                        Database.Instance.SaveSiteAnalogInputs(Site.Id, LastStatus.AnalogInputs.Select(a => a.Name).ToList());
+                    }
                     OnStatus?.Invoke(Site, LastStatus);
                     break;
                 case Op.ExtStatus:

@@ -125,6 +125,11 @@ namespace DraviNor.Device
         public readonly List<EventEntry> Events = new List<EventEntry>();
         public readonly List<(string Name, string Phone, char Group)> Phones = new List<(string, string, char)>();
         public readonly HashSet<string> PushTokens = new HashSet<string>();
+        /// <summary>
+        /// The current troubles as bit masks, as the status reports them: the module's own faults,
+        /// devices without a connection, device faults, tampers and low batteries (bit n = number n + 1).
+        /// </summary>
+        public int ModuleFailures, NoConnections, DeviceFailures, Tampers, LowBatteries;
 
         public bool IsNeo64 => Type == DeviceType.Neo64;
         public DateTime Now => DateTime.Now + ClockOffset;

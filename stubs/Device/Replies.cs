@@ -139,7 +139,8 @@ namespace DraviNor.Device
             {
                 Reason = 0, DeviceMode = 1, DeviceLang = s.Lang, ModuleTime = s.Now, FirmwareVersion = s.FirmwareVersion,
                 SupplyVoltage = 13.8f, NetworkStatus = 4, ModuleAcOk = true, UsingLocalPort1 = true,
-                RollerShutterCnt = s.Shutters.Count
+                RollerShutterCnt = s.Shutters.Count, ModFailCodeBinary = s.ModuleFailures, DeviceNoConnectionsBinary = s.NoConnections,
+                DeviceFailCodesBinary = s.DeviceFailures, DeviceTampersBinary = s.Tampers, LowBatteriesBinary = s.LowBatteries
             };
             for (int i = 0; i < s.Zones.Count; i++)
             {
