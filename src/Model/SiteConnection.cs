@@ -531,6 +531,8 @@ namespace DraviNor.Model
                 // Two wired temperature sensors, then the wireless ones.
                 if (config.temps != null) db.SaveSiteTempSensors(Site.Id, config.temps);
                 if (config.temps != null) db.SaveSiteWirelessSensors(Site.Id, config.temps);
+                // The information screen names the two wired ones from the sensors of type 2.
+                if (config.temps != null) db.SaveSiteSensors(Site.Id, 2, config.temps.Take(2).ToList());
             }
             Site.CanEditMenu = config.canedit;
             db.SaveSiteCanEditMenu(Site.Id, config.canedit);

@@ -110,11 +110,19 @@ namespace DraviNor.Tests
         {
             lock (app.Controller.State)
             {
-                app.Controller.State.ModuleFailures = 0x5;
                 app.Controller.State.Tampers = 0x2;
             }
             app.LogInToDemo();
+            // The icon shows any trouble but opens the list only for a fault of the module itself.
             app.WaitFor(() => AndroidHost.OptionsMenu.FindItem(Resource.Id.menu_failures) is Android.Views.MenuItemImpl i && i.IsVisible, "the failure icon");
+            app.Do("click menu_failures");
+            Assert.IsType<MainActivity>(app.Top);
+
+            lock (app.Controller.State)
+            {
+                app.Controller.State.ModuleFailures = 0x5;
+            }
+            app.WaitFor(() => NeoActivity.Con.LastStatus.ModFailCodeBinary != 0, "the module's fault reported");
             app.Do("click menu_failures");
             app.WaitForScreen("\"Module failures: 1, 3\"");
             Assert.Contains("\"Device tampers: 2\"", app.Screen);
@@ -177,6 +185,23 @@ namespace DraviNor.Tests
             app.Do("back").Do("click menu_site").Do("menu site_menu_about");
             app.WaitFor(() => app.Top is InformationActivity, "the information screen");
             app.WaitForScreen("textViewZone \"12.3 V\"");
+        }
+
+        [Fact]
+        public void SiteInformationOfASmallerPanelShowsItsSensorsAndTheFirmwareOfItsStatus()
+        {
+            using (var neo = new AppDriver(DeviceType.Neo))
+            {
+                neo.LogInToDemo();
+                neo.Do("swipe left").Do("click Information");
+                var screen = neo.WaitForScreen("textTemp0Value \"21.5 °C\"");
+                Assert.Contains("textView3 \"Living room\"", screen);
+                Assert.Contains("textView7 \"Bedroom\"", screen);
+                Assert.Contains("textTemp1Value \"19.5 °C\"", screen);
+                Assert.Contains("wireless_sensor_status0_textview \"45 %\"", screen);
+                // The firmware comes from the status, not from the configuration's version.
+                Assert.Contains("TextMainboardFw \"2.1\"", screen);
+            }
         }
 
         [Fact]
