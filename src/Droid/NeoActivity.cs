@@ -67,7 +67,7 @@ namespace DraviNor.Droid
             base.OnCreate(savedInstanceState);
 
             // Closed notifications reach every created activity, while other pushes reach only
-            // those between start and pause.
+            // those between resume and pause.
             if (!createdActivities.Contains(this))
                 createdActivities.Add(this);
 
@@ -81,11 +81,6 @@ namespace DraviNor.Droid
         protected override void OnStart()
         {
             base.OnStart();
-
-            // In front from the start, so the answer to a request sent in OnStart is not lost
-            // before OnResume.
-            if (!inFrontActivities.Contains(this))
-                inFrontActivities.Add(this);
 
             // Replays the last known status so a newly shown screen is coloured at once instead of
             // waiting for the next update.

@@ -45,14 +45,18 @@ namespace DraviNor.Tests
         public void TheEventLogLoadsPagesOf50WithoutBeepsUntilAShortPage()
         {
             app.LogInToDemo();
-            // Newest first: 20 output commands (beeps), then 60 disarmings, then the start's events.
+            // Newest first: 20 output commands (beeps), then 60 disarmings, then the start's events;
+            // sent without the link's delay, which returns before the screen opens.
+            int latency = app.Controller.Latency;
+            app.Controller.Latency = 0;
             Disarm(60);
             int until = EventCount() + 20;
             for (int i = 0; i < 20; i++)
             {
-                NeoActivity.Con.SetOutputs(i % 2 == 0 ? "1" : "0");
+                NeoActivity.Con.SetOutputs((i % 2 == 0 ? "1" : "0") + new string('x', 47));
             }
             app.WaitFor(() => EventCount() >= until, "the output events");
+            app.Controller.Latency = latency;
             int shown;
             lock (app.Controller.State)
             {
@@ -69,6 +73,7 @@ namespace DraviNor.Tests
             Assert.DoesNotContain("Remote login", app.Screen);
 
             // The second page was short: "more" asks no further, though the log has grown since.
+            app.Controller.Latency = 0;
             Disarm(60);
             app.WaitFor(() => AndroidHost.Dialogs.Count == 0, "the progress dialog gone");
             app.Do("click events_more");
