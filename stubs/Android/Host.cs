@@ -250,8 +250,9 @@ namespace Android.Host
             }
             foreach (var c in text)
             {
-                Key(view, KeyEvent.For(c));
+                // A person's finger reaches each key a moment after the field (or the last key) appears.
                 Thread.Sleep(80);
+                Key(view, KeyEvent.For(c));
             }
         }
 

@@ -55,6 +55,8 @@ namespace DraviNor.Device
         public string Name;
         public int Position = 100, Target = 100;
         public byte[] Presets = { 30, 60, 90 };
+        /// <summary>1: a blind with slats, which tilt (Tilt, -90 to 90 degrees).</summary>
+        public int Type, Tilt;
     }
 
     public class SensorState
@@ -180,7 +182,7 @@ namespace DraviNor.Device
             string[] shutterNames = { "Living room blind", "Kitchen blind", "Dining room blind", "Office blind", "Bedroom blind", "Nursery blind", "Bathroom blind", "Attic blind" };
             for (int i = 0; i < (IsNeo64 ? 32 : 16); i++)
             {
-                Shutters.Add(new ShutterState { Name = i < shutterNames.Length ? shutterNames[i] : "Blind " + (i + 1) });
+                Shutters.Add(new ShutterState { Name = i < shutterNames.Length ? shutterNames[i] : "Blind " + (i + 1), Type = i == 3 ? 1 : 0 });
             }
             ShutterGroups.Add(("Ground floor blinds", 0x0Fu));
             ShutterGroups.Add(("First floor blinds", 0xF0u));
@@ -353,10 +355,16 @@ namespace DraviNor.Device
 
         /// <summary>
         /// '1' switches on, '0' off, any other character leaves the output as it is. Outputs
-        /// without control and outputs outside the user's zones are left alone.
+        /// without control and outputs outside the user's zones are left alone. A pattern must
+        /// have one character per output.
         /// </summary>
         public string SetOutputs(int slot, string pattern)
         {
+            if (pattern.Length != Outputs.Count)
+            {
+                AddEvent(EvTrouble, "Output command refused: " + pattern.Length + " positions for " + Outputs.Count + " outputs");
+                return "Bad output command";
+            }
             var changed = new List<string>();
             var refused = new List<string>();
             for (int i = 0; i < Math.Min(pattern.Length, Outputs.Count); i++)
@@ -379,10 +387,16 @@ namespace DraviNor.Device
         }
 
         /// <summary>
-        /// '1' locks (bypasses) an input, '0' unlocks it, other characters leave it.
+        /// '1' locks (bypasses) an input, '0' unlocks it, other characters leave it. A pattern
+        /// must have one character per input.
         /// </summary>
         public string LockInputs(int slot, string pattern)
         {
+            if (pattern.Length != Inputs.Count)
+            {
+                AddEvent(EvTrouble, "Input command refused: " + pattern.Length + " positions for " + Inputs.Count + " inputs");
+                return "Bad input command";
+            }
             if (!Users[slot].LockInputs)
             {
                 AddEvent(EvTrouble, Users[slot].Name + " may not lock inputs");
@@ -403,7 +417,7 @@ namespace DraviNor.Device
 
         /// <summary>
         /// type 0 one shutter, 1 a group, 2 all, 3 the shutters of the mask; action 0 up, 1 down,
-        /// 2 stop, 3 go to value %, 4/5 tilt (the slats only, so no position change).
+        /// 2 stop, 3 go to value %, 4/5 tilt the slats of a type 1 blind by value degrees up or down.
         /// </summary>
         public void Shutter(int type, int action, int no, int value, uint mask)
         {
@@ -428,6 +442,8 @@ namespace DraviNor.Device
                     case 1: s.Target = 0; break;
                     case 2: s.Target = s.Position; break;
                     case 3: s.Target = Math.Max(0, Math.Min(100, value)); break;
+                    case 4: s.Tilt = s.Type == 1 ? Math.Min(90, s.Tilt + value) : s.Tilt; break;
+                    case 5: s.Tilt = s.Type == 1 ? Math.Max(-90, s.Tilt - value) : s.Tilt; break;
                 }
             }
             AddEvent(EvBeep, "Blinds " + (action >= 0 && action < actions.Length ? actions[action] : "action " + action) + ": " + string.Join(", ", targets.Select(i => Shutters[i].Name)));

@@ -248,7 +248,7 @@ namespace DraviNor.Device
                 inputs = s.Inputs.Select(i => i.Name).ToList(),
                 outputs = s.Outputs.Select(o => o.Name).ToList(),
                 hums = s.Sensors[3].Select(x => x.Name).ToList(),
-                shutters = s.Shutters.Select((r, i) => new RollerShutter { No = i, Name = r.Name }).ToList(),
+                shutters = s.Shutters.Select((r, i) => new RollerShutter { No = i, Name = r.Name, Type = r.Type }).ToList(),
                 shutterGroups = s.ShutterGroups.Select((g, i) => new RollerShutterGroup { No = i, Name = g.Name, Mask = g.Mask }).ToList(),
             };
             if (neo64)

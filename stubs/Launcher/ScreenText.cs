@@ -143,6 +143,8 @@ namespace DraviNor.Launcher
                 line.Append(" selected=").Append(spinner.SelectedItemPosition);
             else if (view is AdapterView list)
                 line.Append(" rows=").Append(list.Count);
+            if (view is Com.Syncfusion.Sfrangeslider.SfRangeSlider slider)
+                line.Append(" value=").Append(slider.Value);
             if (view is ProgressBar progress)
                 line.Append(" progress=").Append(progress.Progress).Append('/').Append(progress.Max);
             if (view is ImageView image)

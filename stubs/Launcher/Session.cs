@@ -25,7 +25,7 @@ namespace DraviNor.Launcher
         /// <summary>The action words with their arguments.</summary>
         public const string Help =
             "screen | click <id|#n|text> | longclick <id|#n|text> | touch <id|#n|text> [ms] | swipe left|right | " +
-            "type <id|#n> <text> | check <id|#n> [on|off] | select <spinner id> <position> | item <list id> <position> | " +
+            "type <id|#n> <text> (\\n: Enter) | slide <id|#n> <value> | check <id|#n> [on|off] | select <spinner id> <position> | item <list id> <position> | " +
             "menu [<item id>|up] | dialog <button or item text> | back | sms <from> <text> | " +
             "push <deviceId> <class> <title> <body> | scan <text> | widget add|tap <widget id> | " +
             "result ok|cancel [<data uri>] | wait <ms> | start <activity> [--es|--ei|--ez|--el <key> <value>]... [-a <action>] [-d <uri>] | help | quit";
@@ -88,7 +88,17 @@ namespace DraviNor.Launcher
                     case "type":
                         {
                             var (target, text) = First(rest);
-                            AndroidHost.Type(Target(target), Unquote(text));
+                            AndroidHost.Type(Target(target), Unquote(text).Replace("\\n", "\n"));
+                            break;
+                        }
+                    case "slide":
+                        {
+                            // A finger moved along a slider and lifted at the value, which snaps to the slider's step.
+                            var (target, value) = Split(rest);
+                            var slider = Target(target) as Com.Syncfusion.Sfrangeslider.SfRangeSlider ?? throw new ArgumentException("not a slider: " + target);
+                            double at = double.Parse(value, System.Globalization.CultureInfo.InvariantCulture), step = slider.StepFrequency;
+                            AndroidHost.Run(() => slider.Value = Math.Max(slider.Minimum, Math.Min(slider.Maximum, step > 0 ? Math.Round(at / step) * step : at)));
+                            AndroidHost.WaitForIdle();
                             break;
                         }
                     case "check":

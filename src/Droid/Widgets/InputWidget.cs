@@ -85,9 +85,9 @@ namespace DraviNor.Droid.Widgets
 
                     }
                     // Clearing the time means a third quick tap starts a new pair and does not
-                    // fire again. The assignment below still records this tap.
+                    // fire again.
                     lastClickTime = 0;
-
+                    return;
                 }
                 lastClickTime = currentT;
             }
