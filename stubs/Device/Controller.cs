@@ -261,7 +261,14 @@ namespace DraviNor.Device
                         break;
                     case Frame.PresetsGet:
                         State.AddEvent(DeviceState.EvBeep, "Blind presets read by " + user.Name);
-                        s.Send(Frame.PresetsGet | (Frame)0x80, Replies.Presets(State));
+                        // Gathered from the blind modules, which takes a moment.
+                        System.Threading.Tasks.Task.Delay(200).ContinueWith(_ =>
+                        {
+                            lock (State)
+                            {
+                                s.Send(Frame.PresetsGet | (Frame)0x80, Replies.Presets(State));
+                            }
+                        });
                         break;
                     case Frame.PresetsSet:
                         State.SetPresets(p);

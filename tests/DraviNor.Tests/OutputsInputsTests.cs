@@ -58,11 +58,11 @@ namespace DraviNor.Tests
             AndroidHost.Run(() => AndroidHost.Descendants(AndroidHost.FindView("gridLayout")).OfType<T>().ElementAt(n));
 
         /// <summary>A launcher action on a view, named by its line on the screen.</summary>
-        internal static void Act(AppDriver app, string action, View view)
+        internal static void Act(AppDriver app, string action, View view, string args = "")
         {
             int n = ScreenText.Listed().IndexOf(view) + 1;
             Assert.True(n > 0, "the view is not on the screen");
-            app.Do(action + " #" + n);
+            app.Do(action + " #" + n + args);
         }
 
         private bool HasEvent(string text)
@@ -109,7 +109,8 @@ namespace DraviNor.Tests
             Act(app, "click", Tile<OneZeroWidget>(0).GetChildAt(0));
             Assert.Empty(AndroidHost.Dialogs);
 
-            // The controller numbers users up to 31; a higher number is refused after the code.
+            // A user numbered above 31 is refused after the code; the stand-in numbers its users
+            // 0-31, so the number is set on the link's rights.
             SiteConnection.Instance.Access.UserNo = 40;
             Act(app, "click", Tile<OneZeroWidget>(1).GetChildAt(0));
             app.WaitForView("codeField");
@@ -133,6 +134,26 @@ namespace DraviNor.Tests
             {
                 Assert.Single(State.Events, e => e.Name.StartsWith("Outputs by"));
                 Assert.False(State.Outputs[1].On);
+            }
+        }
+
+        [Fact]
+        public void ASmallerControllerGetsCommandsOf32Positions()
+        {
+            using (var neo = new AppDriver(DeviceType.Neo))
+            {
+                neo.LogInToDemo();
+                var neoState = neo.Controller.State;
+                neo.Do("click \"Hall light\"");
+                neo.WaitFor(() => neoState.Outputs[0].On, "output 1 on");
+                neo.Do("click Inputs");
+                neo.WaitForView("inputs_listView");
+                neo.Do("check inputlistitem_checkbox");
+                neo.WaitFor(() => neoState.Inputs[0].Locked, "input 1 locked");
+                lock (neoState)
+                {
+                    Assert.DoesNotContain(neoState.Events, e => e.Name.Contains("refused"));
+                }
             }
         }
 
@@ -254,7 +275,7 @@ namespace DraviNor.Tests
             app.LogInToDemo();
             lock (State)
             {
-                State.Inputs[5].Locked = true;
+                State.Inputs[4].Locked = State.Inputs[5].Locked = true;
             }
             app.Do("click Inputs");
             app.WaitForView("inputs_listView");
@@ -264,11 +285,12 @@ namespace DraviNor.Tests
 
             Act(app, "check", Box(0));
             Act(app, "check", Box(2));
-            app.WaitFor(() => State.Inputs[0].Locked && State.Inputs[2].Locked, "inputs 1 and 3 locked");
+            Act(app, "check", Box(5));
+            app.WaitFor(() => State.Inputs[0].Locked && State.Inputs[2].Locked && !State.Inputs[5].Locked, "inputs 1 and 3 locked, 6 unlocked");
             app.WaitFor(() => AndroidHost.Run(() => ((ImageView)list.GetChildAt(2).FindViewById(Resource.Id.inputlistitem_stateicon)).ImageResourceId) == Resource.Drawable.ic_padlock_outline_locked_white_24dp, "input 3 shown locked");
             lock (State)
             {
-                Assert.True(State.Inputs[5].Locked);
+                Assert.True(State.Inputs[4].Locked);
                 Assert.False(State.Inputs[1].Locked);
                 Assert.Single(State.Events, e => e.Name.StartsWith("Inputs by"));
             }
