@@ -45,12 +45,23 @@ namespace DraviNor.Device
         private readonly List<TcpListener> listeners = new List<TcpListener>();
         private readonly List<Session> sessions = new List<Session>();
         private Timer timer;
-        private int ticks;
 
         public DeviceState State { get; }
         public int Port { get; private set; }
         /// <summary>False keeps the controller off the LAN port.</summary>
         public bool UseLanPort { get; set; } = true;
+        /// <summary>
+        /// Milliseconds a request takes to reach the controller, as over a real link, so a screen
+        /// that asks while it opens is in front when the reply comes.
+        /// </summary>
+        public int Latency { get; set; } = 100;
+        /// <summary>True drops the app's requests after login unanswered, as a link that loses them.</summary>
+        public bool Deaf { get; set; }
+        /// <summary>The address of the LAN port's listener (any loopback address; 127.0.0.1 by default).</summary>
+        public IPAddress LanAddress { get; set; } = IPAddress.Loopback;
+
+        /// <summary>Local ports of the Bridge relay's connections to this controller, until their session starts.</summary>
+        private readonly ConcurrentDictionary<int, bool> bridged = new ConcurrentDictionary<int, bool>();
 
         public Controller(DeviceType type = DeviceType.Neo64, string deviceId = null, string tcpCode = null, string lang = "en", int exitDelay = 5)
         {
@@ -67,7 +78,7 @@ namespace DraviNor.Device
             {
                 try
                 {
-                    var lan = new TcpListener(IPAddress.Loopback, LanPort);
+                    var lan = new TcpListener(LanAddress, LanPort);
                     lan.Start();
                     listeners.Add(lan);
                 }
@@ -99,6 +110,15 @@ namespace DraviNor.Device
             }
         }
 
+        /// <summary>
+        /// The Bridge relay tells which of its connections (by their local port) carries an app,
+        /// before the app's first frame arrives on it.
+        /// </summary>
+        public void ConnectedByBridge(TcpClient relay)
+        {
+            bridged[((IPEndPoint)relay.Client.LocalEndPoint).Port] = true;
+        }
+
         private List<Session> Sessions()
         {
             lock (sessions)
@@ -126,15 +146,13 @@ namespace DraviNor.Device
 
         private void Tick()
         {
-            bool changed;
             lock (State)
             {
-                changed = State.Tick();
+                State.Tick();
             }
-            ticks++;
             foreach (var s in Sessions().Where(s => s.Subscribed))
             {
-                SendStatus(s, changed || ticks % 5 == 0);
+                SendStatus(s, true);
             }
         }
 
@@ -165,10 +183,12 @@ namespace DraviNor.Device
                 {
                     sessions.Add(session);
                 }
+                session.ViaBridge = bridged.TryRemove(((IPEndPoint)client.Client.RemoteEndPoint).Port, out _);
                 while (first == Magic)
                 {
                     var header = ReadExactly(stream, 3);
                     var payload = ReadExactly(stream, header[1] | header[2] << 8);
+                    Thread.Sleep(Latency);
                     if (!Handle(session, (Frame)header[0], payload))
                     {
                         break;
@@ -222,6 +242,10 @@ namespace DraviNor.Device
             {
                 return false;
             }
+            if (Deaf)
+            {
+                return true;
+            }
             string message = null;
             bool push = true;
             lock (State)
@@ -261,14 +285,7 @@ namespace DraviNor.Device
                         break;
                     case Frame.PresetsGet:
                         State.AddEvent(DeviceState.EvBeep, "Blind presets read by " + user.Name);
-                        // Gathered from the blind modules, which takes a moment.
-                        System.Threading.Tasks.Task.Delay(200).ContinueWith(_ =>
-                        {
-                            lock (State)
-                            {
-                                s.Send(Frame.PresetsGet | (Frame)0x80, Replies.Presets(State));
-                            }
-                        });
+                        s.Send(Frame.PresetsGet | (Frame)0x80, Replies.Presets(State));
                         break;
                     case Frame.PresetsSet:
                         State.SetPresets(p);
@@ -360,7 +377,7 @@ namespace DraviNor.Device
             {
                 foreach (var x in Sessions().Where(x => x.Subscribed))
                 {
-                    SendStatus(x, false);
+                    SendStatus(x, true);
                 }
             }
             return true;
@@ -411,13 +428,14 @@ namespace DraviNor.Device
         }
 
         /// <summary>
-        /// Sent under the state lock, so statuses leave in the order of the changes.
+        /// Sent under the state lock, so statuses leave in the order of the changes. The ext status
+        /// follows every status: the tiles take a status alone as "no wireless reading".
         /// </summary>
         private void SendStatus(Session s, bool ext)
         {
             lock (State)
             {
-                s.Send(Frame.Status, Replies.Status(State));
+                s.Send(Frame.Status, Replies.Status(State, s.ViaBridge));
                 if (ext)
                 {
                     s.Send(Frame.ExtStatus, Replies.ExtStatus(State));
@@ -433,6 +451,8 @@ namespace DraviNor.Device
             private readonly TcpClient client;
             public int Slot = -1;
             public bool Subscribed;
+            /// <summary>The app came through the Bridge relay.</summary>
+            public bool ViaBridge;
 
             public Session(TcpClient client)
             {

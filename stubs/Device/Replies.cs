@@ -133,12 +133,12 @@ namespace DraviNor.Device
             return "*ST" + type + "," + no + "," + (ok.A ? "Y" : "N") + "," + (ok.B ? "Y" : "N") + "," + DeviceState.F(now.A) + "," + DeviceState.F(now.B) + "#";
         }
 
-        public static byte[] Status(DeviceState s)
+        public static byte[] Status(DeviceState s, bool viaBridge = false)
         {
             var m = new NeoModel
             {
                 Reason = 0, DeviceMode = 1, DeviceLang = s.Lang, ModuleTime = s.Now, FirmwareVersion = s.FirmwareVersion,
-                SupplyVoltage = 13.8f, NetworkStatus = 4, ModuleAcOk = true, UsingLocalPort1 = true,
+                SupplyVoltage = 13.8f, NetworkStatus = 4, ModuleAcOk = true, UsingLocalPort1 = true, UsingBridge = viaBridge,
                 RollerShutterCnt = s.Shutters.Count
             };
             for (int i = 0; i < s.Zones.Count; i++)
@@ -168,7 +168,7 @@ namespace DraviNor.Device
             var temps = s.Sensors[2];
             for (int i = 0; i < 2; i++)
             {
-                m.TempSensors.Add(new Sensor { No = i, Type = 2, State = (byte)(i < temps.Count ? 0 : 2), Value = i < temps.Count ? temps[i].Value : 0 });
+                m.TempSensors.Add(new Sensor { No = i, Type = 2, State = (byte)(i < temps.Count ? (temps[i].Fault ? 1 : 0) : 2), Value = i < temps.Count ? temps[i].Value : 0 });
             }
             var hums = s.Sensors[3];
             for (int i = 0; i < 2; i++)
@@ -203,7 +203,7 @@ namespace DraviNor.Device
                     {
                         var v = list[i].Value;
                         var t = s.GetThreshold(type, i);
-                        int flags = (Beyond(v, t.A, t.ModeA) ? 1 : 0) | (Beyond(v, t.B, t.ModeB) ? 2 : 0);
+                        int flags = (Beyond(v, t.A, t.ModeA) ? 1 : 0) | (Beyond(v, t.B, t.ModeB) ? 2 : 0) | (list[i].Fault ? 0x80 : 0);
                         sb.Append(tag).Append(i).Append(((short)Math.Round(type == 2 ? v * 10 : v)).ToString("X4")).Append(flags.ToString("X2"));
                     }
                 }
@@ -257,6 +257,7 @@ namespace DraviNor.Device
                 c.co2sens = s.Sensors[4].Select(x => x.Name).ToList();
                 c.tvocsens = s.Sensors[5].Select(x => x.Name).ToList();
                 c.smogsens = "Outdoor dust";
+                c.th_en = s.Thermostats.Count > 0;
                 c.thermostats = Enumerable.Range(0, 8).Select(i => i < s.Thermostats.Count
                     ? new Thermostat { th_en = true, th_name = s.Thermostats[i].Name, th_isens = s.Thermostats[i].Sensor, th_esens = 2 }
                     : new Thermostat { th_name = "Thermostat " + (i + 1) }).ToList();
@@ -314,6 +315,13 @@ namespace DraviNor.Device
                 W(38, "Fire"),
                 W(42, "Exit", 0),
             };
+            // The sensor tiles: lists (mode 1 on a Neo64), readings, and the threshold tiles of
+            // sensor 0 and the analog input with both sides (threshold number 3 for temperature,
+            // 2 for the others).
+            list.AddRange(neo64
+                ? new[] { W(6, "Temperatures", 1, 0x0F, 0, 0), W(46, "Humidity", 1, 0x03, 0), W(48, "CO2", 0, 0, 0), W(50, "VOC", 0, 0, 0), W(52, "Dust"), W(36, "Climate", 0x0F, 0x03) }
+                : new[] { W(6, "Wireless", 2), W(46, "Humidity", 0), W(36, "Climate", 0x3F) });
+            list.AddRange(new[] { W(14, "Battery"), W(9, "Temp limits", 3, 0), W(47, "Humidity limits", 2, 0), W(45, "Battery limits", 2) });
             return list;
         }
 

@@ -114,21 +114,21 @@ namespace DraviNor.Tests
             SiteConnection.Instance.Access.UserNo = 40;
             Act(app, "click", Tile<OneZeroWidget>(1).GetChildAt(0));
             app.WaitForView("codeField");
-            app.Do("type codeField 2222\\n");
+            app.Do("type codeField 2222").Do("key codeField enter");
             Assert.Empty(AndroidHost.Dialogs);
 
             // A wrong code is refused with a message.
             SiteConnection.Instance.Access.UserNo = 2;
             Act(app, "click", Tile<OneZeroWidget>(1).GetChildAt(0));
             app.WaitForView("codeField");
-            app.Do("type codeField 1234\\n");
+            app.Do("type codeField 1234").Do("key codeField enter");
             Assert.Equal(AppDriver.Text(Resource.String.user_not_found), app.WaitForDialogMessage());
             app.Do("dialog " + AppDriver.Text(Resource.String.Ok));
 
             // The right code switches the output: the first and only command the controller got.
             Act(app, "click", Tile<OneZeroWidget>(1).GetChildAt(0));
             app.WaitForView("codeField");
-            app.Do("type codeField 2222\\n");
+            app.Do("type codeField 2222").Do("key codeField enter");
             app.WaitFor(() => State.Outputs[0].On, "output 1 on");
             lock (State)
             {
