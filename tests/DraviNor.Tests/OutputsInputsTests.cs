@@ -36,20 +36,28 @@ namespace DraviNor.Tests
             app.WaitForScreen("\"Arm\"");
         }
 
-        /// <summary>Saves the tiles on page 2 of the current site (one a cell) and swipes to it.</summary>
+        /// <summary>Saves the tiles on the first empty page of the current site (one a cell) and swipes to it.</summary>
         internal static void ShowTiles(AppDriver app, params MenuItem[] items)
         {
             int siteId = SiteConnection.Instance.Site.Id;
+            int page = 0;
+            while (Database.Instance.GetMenuItems(siteId, 0, page).Any())
+            {
+                page++;
+            }
             for (int i = 0; i < items.Length; i++)
             {
                 items[i].Site = siteId;
-                items[i].PageNo = 2;
+                items[i].PageNo = page;
                 items[i].Column = i % 3;
                 items[i].Row = i / 3;
                 items[i].ColumnSpan = items[i].RowSpan = 1;
                 items[i].Id = Database.Instance.SaveMenuItem(items[i]);
             }
-            app.Do("swipe left").Do("swipe left");
+            for (int i = 0; i < page; i++)
+            {
+                app.Do("swipe left");
+            }
             app.WaitForScreen("\"" + items[0].Name + "\"");
         }
 
@@ -105,7 +113,8 @@ namespace DraviNor.Tests
             LogIn(app, "2222");
             ShowTiles(app,
                 new MenuItem { Type = 16, Name = "Garden", OutputNo = 1, InputNo = -1 },
-                new MenuItem { Type = 16, Name = "Hall", OutputNo = 0, InputNo = -1, CodeRequired = true });
+                new MenuItem { Type = 16, Name = "Hall", OutputNo = 0, InputNo = -1, CodeRequired = true },
+                new MenuItem { Type = 16, Name = "Heating", OutputNo = 3, InputNo = -1, CodeRequired = true });
             Act(app, "click", Tile<OneZeroWidget>(0).GetChildAt(0));
             Assert.Empty(AndroidHost.Dialogs);
 
@@ -125,15 +134,15 @@ namespace DraviNor.Tests
             Assert.Equal(AppDriver.Text(Resource.String.user_not_found), app.WaitForDialogMessage());
             app.Do("dialog " + AppDriver.Text(Resource.String.Ok));
 
-            // The right code switches the output: the first and only command the controller got.
-            Act(app, "click", Tile<OneZeroWidget>(1).GetChildAt(0));
+            // The right code switches an output: the first and only command the controller got.
+            Act(app, "click", Tile<OneZeroWidget>(2).GetChildAt(0));
             app.WaitForView("codeField");
             app.Do("type codeField 2222").Do("key codeField enter");
-            app.WaitFor(() => State.Outputs[0].On, "output 1 on");
+            app.WaitFor(() => State.Outputs[3].On, "output 4 on");
             lock (State)
             {
                 Assert.Single(State.Events, e => e.Name.StartsWith("Outputs by"));
-                Assert.False(State.Outputs[1].On);
+                Assert.False(State.Outputs[0].On || State.Outputs[1].On);
             }
         }
 
@@ -257,14 +266,20 @@ namespace DraviNor.Tests
             Act(app, "click", button);
 
             // The list shows his zone's inputs, with the boxes disabled.
-            app.Do("swipe right").Do("swipe right");
-            app.WaitForScreen("\"Inputs\"");
+            for (int i = 0; i < 10 && !app.Screen.Contains("\"Inputs\""); i++)
+            {
+                app.Do("swipe right");
+            }
             app.Do("click Inputs");
             app.WaitForView("inputs_listView");
             var screen = app.Screen;
             Assert.Contains("\"Smoke detector\"", screen);
             Assert.DoesNotContain("\"Bedroom motion\"", screen);
             Assert.DoesNotContain("inputlistitem_checkbox [ ]\n", screen);
+
+            // A command that follows is answered after any that went before.
+            app.Do("back").Do("click \"Hall light\"");
+            app.WaitFor(() => State.Outputs[0].On, "output 1 on");
             Assert.False(HasEvent("Inputs by"));
             Assert.False(HasEvent("may not lock inputs"));
         }

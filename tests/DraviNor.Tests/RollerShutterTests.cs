@@ -136,6 +136,7 @@ namespace DraviNor.Tests
             OutputsInputsTests.Act(app, "slide", Slider(0, 0), " 15");
             app.Do("menu action_save_selection");
             app.WaitFor(() => app.Top is RollerShuttersActivity, "back to the list");
+            app.WaitFor(() => Shutter(1).Presets[1] == 55, "the presets saved");
             lock (State)
             {
                 Assert.Equal(new byte[] { 15, 25, 40 }, State.Shutters[0].Presets);
