@@ -139,7 +139,8 @@ namespace DraviNor.Device
             {
                 Reason = 0, DeviceMode = 1, DeviceLang = s.Lang, ModuleTime = s.Now, FirmwareVersion = s.FirmwareVersion,
                 SupplyVoltage = 13.8f, NetworkStatus = 4, ModuleAcOk = true, UsingLocalPort1 = true, UsingBridge = viaBridge,
-                RollerShutterCnt = s.Shutters.Count
+                RollerShutterCnt = s.Shutters.Count, ModFailCodeBinary = s.ModuleFailures, DeviceNoConnectionsBinary = s.NoConnections,
+                DeviceFailCodesBinary = s.DeviceFailures, DeviceTampersBinary = s.Tampers, LowBatteriesBinary = s.LowBatteries
             };
             for (int i = 0; i < s.Zones.Count; i++)
             {
@@ -248,7 +249,7 @@ namespace DraviNor.Device
                 inputs = s.Inputs.Select(i => i.Name).ToList(),
                 outputs = s.Outputs.Select(o => o.Name).ToList(),
                 hums = s.Sensors[3].Select(x => x.Name).ToList(),
-                shutters = s.Shutters.Select((r, i) => new RollerShutter { No = i, Name = r.Name }).ToList(),
+                shutters = s.Shutters.Select((r, i) => new RollerShutter { No = i, Name = r.Name, Type = r.Type }).ToList(),
                 shutterGroups = s.ShutterGroups.Select((g, i) => new RollerShutterGroup { No = i, Name = g.Name, Mask = g.Mask }).ToList(),
             };
             if (neo64)
