@@ -41,6 +41,8 @@ namespace DraviNor.Device
         public string Name;
         public int Zone;
         public bool Used, Locked;
+        /// <summary>An open (violated) input that is not locked makes its zone not ready.</summary>
+        public bool Open;
     }
 
     public class OutputState
@@ -797,12 +799,17 @@ namespace DraviNor.Device
         }
 
         /// <summary>
-        /// Input state codes: 11 unused, 4 locked, 0 armed, 3 closed (the inputs stay closed).
+        /// Input state codes: 11 unused, 4 locked, 0 armed, 1 open, 3 closed.
         /// </summary>
         public byte InputCode(InputState i)
         {
-            return (byte)(!i.Used ? 11 : i.Locked ? 4 : Zones[i.Zone].Armed ? 0 : 3);
+            return (byte)(!i.Used ? 11 : i.Locked ? 4 : Zones[i.Zone].Armed ? 0 : i.Open ? 1 : 3);
         }
+
+        /// <summary>
+        /// A zone is ready when none of its used, unlocked inputs is open.
+        /// </summary>
+        public bool ZoneReady(int zone) => !Inputs.Any(i => i.Used && i.Open && !i.Locked && i.Zone == zone);
 
         /// <summary>
         /// Output state codes: 0 off, 1 on, 4 on without control, 5 off without control.

@@ -146,7 +146,7 @@ namespace DraviNor.Device
                 var z = s.Zones[i];
                 m.Zones.Add(new Zone
                 {
-                    No = (byte)i, Name = z.Name, IsArmed = z.Armed, IsNightArmed = z.Night, IsAlarm = z.Alarm, IsReady = true,
+                    No = (byte)i, Name = z.Name, IsArmed = z.Armed, IsNightArmed = z.Night, IsAlarm = z.Alarm, IsReady = s.ZoneReady(i),
                     OnDeparture = z.ExitTimer > 0, Timer = (ushort)z.ExitTimer
                 });
             }

@@ -25,7 +25,7 @@ namespace DraviNor.Launcher
         /// <summary>The action words with their arguments.</summary>
         public const string Help =
             "screen | click <id|#n|text> | longclick <id|#n|text> | touch <id|#n|text> [ms] | swipe left|right | " +
-            "type <id|#n> <text> | check <id|#n> [on|off] | select <spinner id> <position> | item <list id> <position> | " +
+            "type <id|#n> <text> | key <id|#n> <key name, e.g. Enter> | check <id|#n> [on|off] | select <spinner id> <position> | item <list id> <position> | " +
             "menu [<item id>|up] | dialog <button or item text> | back | sms <from> <text> | " +
             "push <deviceId> <class> <title> <body> | scan <text> | widget add|tap <widget id> | " +
             "result ok|cancel [<data uri>] | wait <ms> | start <activity> [--es|--ei|--ez|--el <key> <value>]... [-a <action>] [-d <uri>] | help | quit";
@@ -89,6 +89,12 @@ namespace DraviNor.Launcher
                         {
                             var (target, text) = First(rest);
                             AndroidHost.Type(Target(target), Unquote(text));
+                            break;
+                        }
+                    case "key":
+                        {
+                            var (target, key) = Split(rest);
+                            AndroidHost.Key(Target(target), Enum.Parse<Keycode>(key, true));
                             break;
                         }
                     case "check":

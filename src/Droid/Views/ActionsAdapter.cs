@@ -6,7 +6,8 @@ using System.Collections.Generic;
 namespace DraviNor.Droid.Views
 {
     /// <summary>
-    /// The actions of a macro in run order, one row with the action's name each.
+    /// The actions of a macro in run order, one row each: the action's name, or its type's name
+    /// when it has none.
     /// </summary>
     public class ActionsAdapter : BaseAdapter<DraviNor.Model.Beans.MenuItem>
     {
@@ -37,7 +38,8 @@ namespace DraviNor.Droid.Views
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
             TextView view = convertView as TextView ?? new TextView(context) { TextSize = 18 };
-            view.Text = actions[position].Name;
+            var action = actions[position];
+            view.Text = string.IsNullOrEmpty(action.Name) ? DraviNor.Droid.Widgets.WidgetFactory.GetWidget(context, action).TypeName : action.Name;
             return view;
         }
     }

@@ -70,7 +70,7 @@ namespace DraviNor.Droid.Views
                 {
                     Text = con != null && con.LastConfig != null && con.LastConfig.inputs.Count > i ? con.LastConfig.inputs[i] : string.Format(context.GetString(Resource.String.txt_InputNr), i + 1),
                     LayoutParameters = new ViewGroup.LayoutParams(width / 2, LayoutParams.WrapContent),
-                    Enabled = con != null && con.LastConfig != null && con.LastConfig.inputs.Count > i ? (!con.Access.IsZone1 || !con.LastConfig.Zone1Inputs[i]) && (!con.Access.IsZone2 || !con.LastConfig.Zone2Inputs[i]) && (!con.Access.IsZone3 || !con.LastConfig.Zone3Inputs[i]) && (!con.Access.IsZone4 || !con.LastConfig.Zone4Inputs[i]) : false
+                    Enabled = con != null && con.LastConfig != null && con.LastConfig.inputs.Count > i ? !((!con.Access.IsZone1 || !con.LastConfig.Zone1Inputs[i]) && (!con.Access.IsZone2 || !con.LastConfig.Zone2Inputs[i]) && (!con.Access.IsZone3 || !con.LastConfig.Zone3Inputs[i]) && (!con.Access.IsZone4 || !con.LastConfig.Zone4Inputs[i])) : false
                 };
                 // In single mode a user check clears every other box. The programmatically flag
                 // stops the unchecks from re-entering this loop; unchecking the last box also runs

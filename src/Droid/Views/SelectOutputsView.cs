@@ -64,7 +64,7 @@ namespace DraviNor.Droid.Views
                 CheckBox chbItem = new CheckBox(context)
                 {
                     LayoutParameters = new ViewGroup.LayoutParams(width / 2, LayoutParams.WrapContent),
-                    Enabled = con!=null && con.LastConfig!=null ? (!con.Access.IsZone1 || !con.LastConfig.Zone1Outputs[i]) && (!con.Access.IsZone2 || !con.LastConfig.Zone2Outputs[i]) && (!con.Access.IsZone3 || !con.LastConfig.Zone3Outputs[i]) && (!con.Access.IsZone4 || !con.LastConfig.Zone4Outputs[i]): false
+                    Enabled = con!=null && con.LastConfig!=null ? !((!con.Access.IsZone1 || !con.LastConfig.Zone1Outputs[i]) && (!con.Access.IsZone2 || !con.LastConfig.Zone2Outputs[i]) && (!con.Access.IsZone3 || !con.LastConfig.Zone3Outputs[i]) && (!con.Access.IsZone4 || !con.LastConfig.Zone4Outputs[i])): false
                 };
 
                 // A configured name is used only when it is non-empty; otherwise a default label
