@@ -29,7 +29,7 @@ namespace DraviNor.Tests
         private static string Ref(View view) => "#" + (AndroidHost.Run(() => ScreenText.Listed().IndexOf(view)) + 1);
 
         private static IEnumerable<MenuItemWidget> Tiles() =>
-            AndroidHost.Descendants(AndroidHost.FindView("gridLayout")).OfType<MenuItemWidget>();
+            AndroidHost.TopActivity is MainActivity main ? AndroidHost.Descendants(main.FindViewById(Resource.Id.gridLayout)).OfType<MenuItemWidget>() : Enumerable.Empty<MenuItemWidget>();
 
         /// <summary>The captions of the dashboard's tiles in grid order ("" for an empty cell).</summary>
         private static List<string> Captions() => AndroidHost.Run(() =>
@@ -81,9 +81,13 @@ namespace DraviNor.Tests
             app.WaitForScreen("\"" + name + "\"");
         }
 
+        private static readonly System.Reflection.FieldInfo lastKey = typeof(CodeDialog).GetField("lastClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+
+        /// <summary>Types a code into the code dialog once it has been open a moment (it drops a key within 50 ms of the last one).</summary>
         private void TypeCode(string code)
         {
             app.WaitForView("codeField");
+            app.WaitFor(() => AndroidHost.Dialogs.OfType<CodeDialog>().All(d => (System.DateTime)lastKey.GetValue(d) < System.DateTime.Now.AddMilliseconds(-60)), "the code dialog open a moment");
             app.Do("type codeField " + code).Do("key codeField Enter");
         }
 
@@ -195,6 +199,252 @@ namespace DraviNor.Tests
             var step = Database.Instance.GetMenuItems(Demo.Id, 2, macro.Id).Single();
             var zones = Database.Instance.GetZoneSet(step.ZoneSetId);
             Assert.Equal(new object[] { (byte)98, "Leave", (byte)1, true, false }, new object[] { macro.Type, step.Name, step.Type, zones.Zone0, zones.Zone1 });
+        }
+
+        [Fact]
+        public void RebuildingTheMenuTakesTheTilesFromTheControllersConfig()
+        {
+            app.LogInToDemo();
+            lock (app.Controller.State)
+            {
+                app.Controller.State.Outputs[0].Name = "Porch light";
+            }
+            OpenSettings();
+            app.Do("click \"" + AppDriver.Text(Resource.String.card_menu_settings_03_04) + "\"");
+            app.Do("dialog " + AppDriver.Text(Resource.String.btn_ok));
+            Assert.Equal(AppDriver.Text(Resource.String.dialog_info_change_menu_5), app.WaitForDialogMessage());
+            app.Do("dialog " + AppDriver.Text(Resource.String.btn_ok)).Do("back");
+            app.WaitForScreen("\"Porch light\"");
+            Assert.Contains(Database.Instance.GetMenuItems(Demo.Id, 0, 0), i => i.Name == "Porch light" && i.Type == 15);
+        }
+
+        [Fact]
+        public void ALargerGridRepacksTheTilesAndABadMarginIsOnlyLogged()
+        {
+            app.LogInToDemo();
+            OpenSettings();
+            app.Do("click \"" + AppDriver.Text(Resource.String.card_menu_settings_10) + "\"");
+            app.WaitForView("rbGridSize2");
+            app.Do("click rbGridSize2").Do("type etExtraMargin abc").Do("menu miSave");
+            app.WaitFor(() => app.Top is SettingsActivity, "the settings hub");
+            app.Do("back").Do("swipe right");
+            // Six rows of four: both pages' tiles on the first page.
+            app.WaitFor(() => Captions().Count == 24 && Captions().Contains("Arm") && Captions().Contains("Exit"), "the tiles repacked");
+            Assert.Equal(1, Database.Instance.GetIntParameter("site." + Demo.Id + ".menu.gridsize", 0));
+            Assert.Equal(-1, Database.Instance.GetIntParameter("app.extra.margin", -1));
+            Assert.Contains(Database.Instance.GetLogItems(), l => l.Place == "GeneralSettingsActivity.OnSave");
+        }
+
+        [Fact]
+        public void ThePanelCodeCheckRefusesAnUnknownCodeAndArmsTheZonesOfAKnownOne()
+        {
+            app.LogInToDemo();
+            ChangeTile("Arm", i => i.CodeRequired = true);
+            app.Do("click Arm");
+            TypeCode("9999");
+            Assert.Equal(AppDriver.Text(Resource.String.user_not_found), app.WaitForDialogMessage());
+            Assert.Contains("\"" + AppDriver.Text(Resource.String.access_denied) + "\"", app.Screen);
+            app.Do("dialog OK");
+
+            // Piotr's code: only his zone (the ground floor) is armed.
+            app.Do("click Arm");
+            TypeCode("2222");
+            app.WaitFor(() => Zone(0).Armed, "the ground floor armed");
+            Assert.False(Zone(1).Armed || Zone(1).ExitTimer > 0);
+            Assert.Contains(app.Controller.State.Events, e => e.Name == "Code check failed");
+        }
+
+        [Fact]
+        public void ArmNightArmAndDisarmTilesShowTheExitTimerAndTheZonesState()
+        {
+            app.LogInToDemo();
+            lock (app.Controller.State)
+            {
+                app.Controller.State.ExitDelay = 2;
+            }
+            app.Do("click Arm");
+            app.WaitFor(() => (AndroidHost.FindView("progress_message") as TextView)?.Text.StartsWith(AppDriver.Text(Resource.String.widget_arm_pending) + "\nGround floor: ") == true, "the exit timer in the progress dialog");
+            app.WaitFor(() => AndroidHost.Dialogs.Count == 0 && app.Controller.State.Zones.All(z => z.Armed && !z.Night), "every zone armed and the dialog gone");
+            app.WaitFor(() => Tile("Arm").Background.ColorFilter != null, "the arming tile dimmed");
+
+            app.Do("click Disarm");
+            app.WaitFor(() => AndroidHost.Dialogs.Count == 0 && app.Controller.State.Zones.All(z => !z.Armed), "every zone disarmed and the dialog gone");
+            app.WaitFor(() => Tile("Arm").Background.ColorFilter == null && Tile("Disarm").Background.ColorFilter != null, "arming offered again");
+
+            app.Do("click \"Night arm\"");
+            app.WaitFor(() => AndroidHost.Dialogs.Count == 0 && app.Controller.State.Zones.All(z => z.Armed && z.Night), "every zone night armed");
+        }
+
+        [Fact]
+        public void ArmingAsksToConfirmANotReadyZoneAndRefusesWithoutAnAccessibleZone()
+        {
+            app.LogInToDemo();
+            lock (app.Controller.State)
+            {
+                app.Controller.State.Inputs[0].Open = true;
+            }
+            app.WaitFor(() => SiteConnection.Instance.LastStatus?.Zones[0].IsReady == false, "the ground floor not ready");
+            app.Do("click Arm");
+            Assert.Equal(AppDriver.Text(Resource.String.widget_arm_noReady), app.WaitForDialogMessage());
+            app.Do("dialog " + AppDriver.Text(Resource.String.all_No));
+            Assert.True(app.Controller.State.Zones.All(z => z.ExitTimer == 0 && !z.Armed));
+            app.Do("click Arm");
+            app.WaitForDialogMessage();
+            app.Do("dialog " + AppDriver.Text(Resource.String.all_OK));
+            app.WaitFor(() => AndroidHost.Dialogs.Count == 0 && Zone(0).Armed, "armed once confirmed");
+
+            // A code whose zones the tile does not arm: nothing to send.
+            ChangeTile("Night arm", i =>
+            {
+                i.CodeRequired = true;
+                var zones = Database.Instance.GetZoneSet(i.ZoneSetId);
+                zones.Zone0 = zones.Zone1 = false;
+                Database.Instance.SaveZoneSet(zones);
+            });
+            app.Do("click \"Night arm\"");
+            TypeCode("1111");
+            Assert.Equal(AppDriver.Text(Resource.String.errors_configure_zones), app.WaitForDialogMessage());
+        }
+
+        [Fact]
+        public void TheZoneScreenArmsTheSelectedZonesAndDisarmsAll()
+        {
+            app.LogInToDemo();
+            ChangeTile("Arm", i => i.ShowZoneScreen = true);
+            app.Do("click Arm");
+            app.WaitFor(() => app.Top is ArmActivity, "the zone screen");
+            app.Do("click Garage").Do("click arm_send_button");
+            app.WaitFor(() => Zone(2).Armed && app.Top is MainActivity, "the garage armed and the screen closed");
+            Assert.False(Zone(0).Armed || Zone(1).Armed || Zone(3).Armed);
+
+            ChangeTile("Disarm", i => i.ShowZoneScreen = true);
+            app.Do("click Disarm");
+            app.WaitFor(() => app.Top is ArmActivity, "the zone screen");
+            app.Do("click arm_send_all_button");
+            app.WaitFor(() => !Zone(2).Armed && app.Top is MainActivity, "all disarmed and the screen closed");
+        }
+
+        [Fact]
+        public void PanicAndFireTilesRaiseTheAlarmInTheController()
+        {
+            app.LogInToDemo();
+            app.Do("swipe left");
+            app.WaitForScreen("\"Panic\"");
+            app.Do("click Panic");
+            app.WaitFor(() => app.Log.Contains("[toast] Panic alarm"), "the alarm message");
+            app.WaitFor(() => AndroidHost.OptionsMenu.FindItem(Resource.Id.menu_messages) is MenuItemImpl bell && bell.IsVisible && bell.IconId == Resource.Drawable.header_stat_alarm, "the alarm icon");
+            app.Do("click Fire");
+            app.WaitFor(() => app.Log.Contains("[toast] Fire alarm"), "the fire message");
+            lock (app.Controller.State)
+            {
+                Assert.True(app.Controller.State.Zones.All(z => z.Alarm));
+                Assert.Equal(new[] { "Panic alarm from the app (Manager)", "Fire alarm from the app (Manager)" },
+                    app.Controller.State.Events.Where(e => e.Type == Device.DeviceState.EvAlarm).Select(e => e.Name));
+            }
+        }
+
+        /// <summary>Puts a macro tile named Evening with these steps into the first empty cell of page 1.</summary>
+        private void AddMacro(bool codeRequired, params MenuItem[] steps)
+        {
+            var site = Demo;
+            var used = Database.Instance.GetMenuItems(site.Id, 0, 1).Select(i => (i.Row, i.Column)).ToList();
+            var cell = Enumerable.Range(0, 12).Select(n => (Row: n / 3, Column: n % 3)).First(c => !used.Contains(c));
+            for (int n = 0; n < steps.Length; n++)
+            {
+                steps[n].Site = site.Id;
+                steps[n].Place = 2;
+                steps[n].Column = n;
+                steps[n].RowSpan = steps[n].ColumnSpan = 1;
+                steps[n].InputNo = steps[n].OutputNo = -1;
+            }
+            Common.AddMenuItem(new MenuItem { Site = site.Id, Place = 0, PageNo = 1, Row = cell.Row, Column = cell.Column, RowSpan = 1, ColumnSpan = 1, InputNo = -1, OutputNo = -1, Type = 98, Name = "Evening", CodeRequired = codeRequired, Actions = steps.ToList() });
+            app.Do("swipe left");
+            app.WaitForScreen("\"Evening\"");
+        }
+
+        [Fact]
+        public void AnAppMacroRunsItsStepsInOrder()
+        {
+            app.LogInToDemo();
+            var outputs = new OutputSet();
+            outputs.Set(0, true);
+            var inputs = new InputSet();
+            inputs.Set(0, true);
+            AddMacro(false,
+                new MenuItem { Type = 95, SleepTime = 1 },
+                new MenuItem { Type = 34, OutputSet = outputs },
+                new MenuItem { Type = 96, InputSet = inputs },
+                new MenuItem { Type = 93, RollerShutterControlType = 2, RollerShutterAction = 1 },
+                new MenuItem { Type = 33, Var1U = true },
+                new MenuItem { Type = 1, ZoneSet = new ZoneSet { Zone0 = true } });
+            app.Do("click Evening");
+            app.WaitFor(() => AndroidHost.Dialogs.Count == 1, "the macro's progress dialog");
+            app.WaitFor(() => AndroidHost.Dialogs.Count == 0 && Zone(0).Armed, "the macro done");
+            lock (app.Controller.State)
+            {
+                var state = app.Controller.State;
+                Assert.True(state.Outputs[0].On && state.Inputs[0].Locked && state.Shutters.All(r => r.Target == 0) && !Zone(1).Armed);
+                var names = state.Events.Select(e => e.Name).ToList();
+                var order = new[] { "Outputs by Manager: Hall light on", "Inputs by Manager: Front door locked", "Blinds down:", "Wicket opened", "Arming Ground floor" }
+                    .Select(t => names.FindIndex(n => n.StartsWith(t))).ToList();
+                Assert.DoesNotContain(-1, order);
+                Assert.Equal(order.OrderBy(i => i), order);
+            }
+        }
+
+        [Fact]
+        public void AMacroWithACodeChecksItLocallyAndRunsOnlyForUsers0To31()
+        {
+            app.LogInToDemo();
+            AddMacro(true, new MenuItem { Type = 33, Var1U = true });
+            app.Do("click Evening");
+            TypeCode("2222");
+            Assert.Equal(AppDriver.Text(Resource.String.user_not_found), app.WaitForDialogMessage());
+            app.Do("dialog OK");
+
+            SiteConnection.Instance.Access.UserNo = 32;
+            app.Do("click Evening");
+            TypeCode(SiteConnection.DemoCode);
+            Assert.Equal(AppDriver.Text(Resource.String.not_authorized), app.WaitForDialogMessage());
+            app.Do("dialog " + AppDriver.Text(Resource.String.close));
+            Assert.DoesNotContain(app.Controller.State.Events, e => e.Name.StartsWith("Wicket") || e.Name.StartsWith("Code"));
+
+            SiteConnection.Instance.Access.UserNo = 0;
+            app.Do("click Evening");
+            TypeCode(SiteConnection.DemoCode);
+            app.WaitFor(() => app.Controller.State.Events.Any(e => e.Name == "Wicket opened by Manager"), "the wicket opened");
+        }
+
+        [Fact]
+        public void AControllerMacroTileStartsTheMacroAndFollowsItsState()
+        {
+            app.LogInToDemo();
+            app.Do("click \"All lights on\"");
+            app.WaitFor(() => app.Controller.State.MacroStates[0] == 1 && Corner("All lights on") == Resource.Drawable.svg_widget_macrocontrol_forward, "the macro running");
+            app.WaitFor(() => app.Controller.State.Outputs[0].On && Corner("All lights on") == Resource.Drawable.svg_widget_macrocontrol_default, "the macro done");
+        }
+
+        /// <summary>The corner icon of a tile (its last child's background).</summary>
+        private static int Corner(string caption)
+        {
+            var tile = (ViewGroup)Tile(caption).Parent;
+            return tile.GetChildAt(tile.ChildCount - 1).BackgroundResourceId;
+        }
+
+        private Device.ZoneState Zone(int no)
+        {
+            lock (app.Controller.State)
+            {
+                return app.Controller.State.Zones[no];
+            }
+        }
+
+        private void OpenSettings()
+        {
+            app.Do("swipe left");
+            app.WaitForScreen("\"Settings\"");
+            app.Do("click Settings");
+            app.WaitFor(() => app.Top is SettingsActivity, "the settings hub");
         }
     }
 }
