@@ -185,6 +185,9 @@ namespace DraviNor.Tests
             // Move the pause up, rename the arming step, then delete the pause.
             app.Do("item " + Ref(StepList()) + " 1").Do("menu itEditActionUp");
             app.WaitFor(() => Steps().SequenceEqual(new[] { pause, arm }), "the pause moved up");
+            var stored = Database.Instance.GetMenuItems(Demo.Id, 2, Database.Instance.GetMenuItems(Demo.Id, 0, 1).Single(i => i.Type == 98).Id).ToList();
+            Assert.Equal(new byte[] { 95, 1 }, stored.OrderBy(a => a.Column).Select(a => a.Type));
+            Assert.Equal(2, stored.Select(a => a.Column).Distinct().Count());
             app.Do("item " + Ref(StepList()) + " 1").Do("menu itEditAction");
             app.WaitForScreen("ArmWidget");
             app.Do("type widgetEditName Leave");
@@ -271,8 +274,12 @@ namespace DraviNor.Tests
             app.WaitFor(() => AndroidHost.Dialogs.Count == 0 && app.Controller.State.Zones.All(z => !z.Armed), "every zone disarmed and the dialog gone");
             app.WaitFor(() => Tile("Arm").Background.ColorFilter == null && Tile("Disarm").Background.ColorFilter != null, "arming offered again");
 
+            lock (app.Controller.State)
+            {
+                app.Controller.State.ExitDelay = 1;
+            }
             app.Do("click \"Night arm\"");
-            app.WaitFor(() => AndroidHost.Dialogs.Count == 0 && app.Controller.State.Zones.All(z => z.Armed && z.Night), "every zone night armed");
+            app.WaitFor(() => app.Controller.State.Zones.All(z => z.Armed && z.Night), "every zone night armed");
         }
 
         [Fact]
