@@ -81,13 +81,9 @@ namespace DraviNor.Tests
             app.WaitForScreen("\"" + name + "\"");
         }
 
-        private static readonly System.Reflection.FieldInfo lastKey = typeof(CodeDialog).GetField("lastClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-
-        /// <summary>Types a code into the code dialog once it has been open a moment (it drops a key within 50 ms of the last one).</summary>
         private void TypeCode(string code)
         {
             app.WaitForView("codeField");
-            app.WaitFor(() => AndroidHost.Dialogs.OfType<CodeDialog>().All(d => (System.DateTime)lastKey.GetValue(d) < System.DateTime.Now.AddMilliseconds(-60)), "the code dialog open a moment");
             app.Do("type codeField " + code).Do("key codeField Enter");
         }
 
