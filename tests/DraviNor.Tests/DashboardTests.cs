@@ -152,8 +152,8 @@ namespace DraviNor.Tests
         {
             app.LogInToDemo();
             EnterDefineMode();
-            app.Do("swipe left");
-            app.WaitForScreen("\"Exit\"");
+            app.Do("swipe left").Do("swipe left");
+            app.WaitForScreen("\"Battery limits\"");
             Popup(() => EmptyCell(0), "dodaj_imgbackground");
             app.WaitForView("widgetEditName");
             string prev = Ref(AndroidHost.Run(() => AndroidHost.Descendants(AndroidHost.FindView("widgetEditTiles")).OfType<Droid.Widgets.PrevWidget>().First().GetChildAt(0)));
@@ -181,7 +181,7 @@ namespace DraviNor.Tests
             // Move the pause up, rename the arming step, then delete the pause.
             app.Do("item " + Ref(StepList()) + " 1").Do("menu itEditActionUp");
             app.WaitFor(() => Steps().SequenceEqual(new[] { pause, arm }), "the pause moved up");
-            var stored = Database.Instance.GetMenuItems(Demo.Id, 2, Database.Instance.GetMenuItems(Demo.Id, 0, 1).Single(i => i.Type == 98).Id).ToList();
+            var stored = Database.Instance.GetMenuItems(Demo.Id, 2, Database.Instance.GetMenuItems(Demo.Id, 0, 2).Single(i => i.Type == 98).Id).ToList();
             Assert.Equal(new byte[] { 95, 1 }, stored.OrderBy(a => a.Column).Select(a => a.Type));
             Assert.Equal(2, stored.Select(a => a.Column).Distinct().Count());
             app.Do("item " + Ref(StepList()) + " 1").Do("menu itEditAction");
@@ -194,7 +194,7 @@ namespace DraviNor.Tests
             app.Do("menu miSave");
             app.WaitForScreen("\"Evening\"");
 
-            var macro = Database.Instance.GetMenuItems(Demo.Id, 0, 1).Single(i => i.Name == "Evening");
+            var macro = Database.Instance.GetMenuItems(Demo.Id, 0, 2).Single(i => i.Name == "Evening");
             var step = Database.Instance.GetMenuItems(Demo.Id, 2, macro.Id).Single();
             var zones = Database.Instance.GetZoneSet(step.ZoneSetId);
             Assert.Equal(new object[] { (byte)98, "Leave", (byte)1, true, false }, new object[] { macro.Type, step.Name, step.Type, zones.Zone0, zones.Zone1 });
@@ -346,11 +346,11 @@ namespace DraviNor.Tests
             }
         }
 
-        /// <summary>Puts a macro tile named Evening with these steps into the first empty cell of page 1.</summary>
+        /// <summary>Puts a macro tile named Evening with these steps into the first empty cell of page 2.</summary>
         private void AddMacro(bool codeRequired, params MenuItem[] steps)
         {
             var site = Demo;
-            var used = Database.Instance.GetMenuItems(site.Id, 0, 1).Select(i => (i.Row, i.Column)).ToList();
+            var used = Database.Instance.GetMenuItems(site.Id, 0, 2).Select(i => (i.Row, i.Column)).ToList();
             var cell = Enumerable.Range(0, 12).Select(n => (Row: n / 3, Column: n % 3)).First(c => !used.Contains(c));
             for (int n = 0; n < steps.Length; n++)
             {
@@ -360,8 +360,8 @@ namespace DraviNor.Tests
                 steps[n].RowSpan = steps[n].ColumnSpan = 1;
                 steps[n].InputNo = steps[n].OutputNo = -1;
             }
-            Common.AddMenuItem(new MenuItem { Site = site.Id, Place = 0, PageNo = 1, Row = cell.Row, Column = cell.Column, RowSpan = 1, ColumnSpan = 1, InputNo = -1, OutputNo = -1, Type = 98, Name = "Evening", CodeRequired = codeRequired, Actions = steps.ToList() });
-            app.Do("swipe left");
+            Common.AddMenuItem(new MenuItem { Site = site.Id, Place = 0, PageNo = 2, Row = cell.Row, Column = cell.Column, RowSpan = 1, ColumnSpan = 1, InputNo = -1, OutputNo = -1, Type = 98, Name = "Evening", CodeRequired = codeRequired, Actions = steps.ToList() });
+            app.Do("swipe left").Do("swipe left");
             app.WaitForScreen("\"Evening\"");
         }
 
