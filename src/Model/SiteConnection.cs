@@ -386,7 +386,13 @@ namespace DraviNor.Model
             switch (type)
             {
                 case Op.Status:
+                    bool first = LastStatus == null;
                     LastStatus = JsonConvert.DeserializeObject<NeoModel>(text);
+                    if (first && LastStatus.AnalogInputs != null)
+                    {
+                        // The analog inputs' names come with the status; the screens read them from the site's table.
+                        Database.Instance.SaveSiteAnalogInputs(Site.Id, LastStatus.AnalogInputs.Select(a => a.Name).ToList());
+                    }
                     OnStatus?.Invoke(Site, LastStatus);
                     break;
                 case Op.ExtStatus:
@@ -536,6 +542,8 @@ namespace DraviNor.Model
                 // Two wired temperature sensors, then the wireless ones.
                 if (config.temps != null) db.SaveSiteTempSensors(Site.Id, config.temps);
                 if (config.temps != null) db.SaveSiteWirelessSensors(Site.Id, config.temps);
+                // The information screen names the two wired ones from the sensors of type 2.
+                if (config.temps != null) db.SaveSiteSensors(Site.Id, 2, config.temps.Take(2).ToList());
             }
             Site.CanEditMenu = config.canedit;
             db.SaveSiteCanEditMenu(Site.Id, config.canedit);
