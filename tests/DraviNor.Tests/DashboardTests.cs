@@ -419,6 +419,23 @@ namespace DraviNor.Tests
         }
 
         [Fact]
+        public void AMacroDoesNotRunBeforeTheFirstStatus()
+        {
+            app.LogInToDemo();
+            AddMacro(false, new MenuItem { Type = 33, Var1U = true });
+            app.Do("click menu_site").Do("menu site_menu_disconnect");
+            app.WaitForView("loginButton");
+            // Logged in again over a link that loses every request: no status comes.
+            app.Controller.Deaf = true;
+            app.Do("click loginButton");
+            app.WaitForView("gridLayout");
+            app.Do("swipe left").Do("swipe left");
+            app.WaitForScreen("\"Evening\"");
+            app.Do("click Evening");
+            Assert.Equal(AppDriver.Text(Resource.String.macro_not_ready), app.WaitForDialogMessage());
+        }
+
+        [Fact]
         public void AControllerMacroTileStartsTheMacroAndFollowsItsState()
         {
             app.LogInToDemo();
