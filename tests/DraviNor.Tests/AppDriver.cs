@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -124,6 +125,21 @@ namespace DraviNor.Tests
                 }
                 Thread.Sleep(50);
             }
+        }
+
+        private static readonly System.Reflection.FieldInfo tileCreated = typeof(MenuItemWidget).GetField("createTime", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+
+        /// <summary>
+        /// Waits until the dashboard's tiles were drawn a moment ago: a tile takes a tap within
+        /// 100 ms of drawing as the tap that drew it.
+        /// </summary>
+        public void WaitForTilesDrawn()
+        {
+            WaitFor(() =>
+            {
+                var tiles = AndroidHost.TopActivity is MainActivity main ? AndroidHost.Descendants(main.FindViewById(Resource.Id.gridLayout)).OfType<MenuItemWidget>().ToList() : new List<MenuItemWidget>();
+                return tiles.Count > 0 && tiles.All(t => (DateTime)tileCreated.GetValue(t) < DateTime.Now.AddMilliseconds(-150));
+            }, "the page drawn a moment ago");
         }
 
         /// <summary>Waits until the top activity shows the view of that id name; returns it.</summary>

@@ -52,15 +52,13 @@ namespace DraviNor.Tests
 
         private static Site Demo => Database.Instance.GetSiteDemo();
 
-        private static readonly System.Reflection.FieldInfo created = typeof(MenuItemWidget).GetField("createTime", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-
         /// <summary>
         /// Taps a tile in define mode once its page has been shown a moment (a tap within 100 ms
         /// of drawing is taken as the tap that drew it), then presses the popup's item.
         /// </summary>
         private void Popup(System.Func<View> tile, string item)
         {
-            app.WaitFor(() => Tiles().Any() && Tiles().All(t => (System.DateTime)created.GetValue(t) < System.DateTime.Now.AddMilliseconds(-150)), "the page drawn a moment ago");
+            app.WaitForTilesDrawn();
             app.Do("click " + Ref(tile()));
             app.Do("menu " + item);
         }

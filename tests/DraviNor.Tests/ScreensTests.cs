@@ -39,7 +39,7 @@ namespace DraviNor.Tests
         {
             app.Do("click menu_site").Do("menu site_menu_define_begin");
             app.WaitForScreen("ArmWidget");
-            Thread.Sleep(200);
+            app.WaitForTilesDrawn();
             Assert.True(TapTile<ArmWidget>());
             app.Do("menu popup_edit");
             WaitForTop<WidgetEditActivity>();

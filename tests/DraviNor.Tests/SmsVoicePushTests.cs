@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Threading;
 using Android.Host;
 using Android.Speech;
 using Android.Widget;
@@ -134,7 +133,7 @@ namespace DraviNor.Tests
             // The macro is made in the tile editor: the arming tile becomes a macro that opens the
             // wicket, with its voice command.
             app.Do("click menu_site").Do("menu site_menu_define_begin");
-            Thread.Sleep(200);
+            app.WaitForTilesDrawn();
             TapTile<ArmWidget>();
             app.Do("menu popup_edit");
             app.WaitFor(() => app.Top is WidgetEditActivity, "the tile editor");
