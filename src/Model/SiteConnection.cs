@@ -277,18 +277,13 @@ namespace DraviNor.Model
                 if (known != null)
                 {
                     known.LastLoginLocal = Site.LastLoginLocal;
+                    if (Site.NotificationCfgChanged)
+                    {
+                        known.NotificationCfgChanged = false;
+                    }
                     Database.Instance.SaveSite(known);
                 }
-                if (Site.NotificationCfgChanged)
-                {
-                    Site.NotificationCfgChanged = false;
-                    var saved = Database.Instance.GetSite(Site.Id);
-                    if (saved != null)
-                    {
-                        saved.NotificationCfgChanged = false;
-                        Database.Instance.SaveSite(saved);
-                    }
-                }
+                Site.NotificationCfgChanged = false;
                 string lang = (string)reply["deviceLang"], phone = (string)reply["devicePhone"];
                 if (Site.DeviceLang != lang)
                 {
