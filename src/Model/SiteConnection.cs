@@ -415,9 +415,10 @@ namespace DraviNor.Model
                     Replied();
                     var reply = JObject.Parse(text);
                     var config = reply["config"].ToObject<Config>();
-                    StoreConfig(config, (int)reply["crc"]);
+                    int crc = (int)reply["crc"];
+                    StoreConfig(config, crc);
                     LastConfig = config;
-                    SettingsCrc = (int)reply["crc"];
+                    SettingsCrc = crc;
                     OnConfig?.Invoke(Site, config);
                     break;
                 case Op.GetEvents | Op.Reply:
@@ -529,16 +530,19 @@ namespace DraviNor.Model
                 if (config.co2sens != null) db.SaveSiteSensors(Site.Id, 4, config.co2sens);
                 if (config.tvocsens != null) db.SaveSiteSensors(Site.Id, 5, config.tvocsens);
                 // The one dust sensor's name serves its PM2.5 and PM10 readings.
-                if (config.smogsens != null) db.SaveSiteSensors(Site.Id, 6, new List<string> { config.smogsens });
-                if (config.smogsens != null) db.SaveSiteSensors(Site.Id, 7, new List<string> { config.smogsens });
+                if (config.smogsens != null)
+                {
+                    db.SaveSiteSensors(Site.Id, 6, new List<string> { config.smogsens });
+                    db.SaveSiteSensors(Site.Id, 7, new List<string> { config.smogsens });
+                }
             }
-            else
+            else if (config.temps != null)
             {
                 // Two wired temperature sensors, then the wireless ones.
-                if (config.temps != null) db.SaveSiteTempSensors(Site.Id, config.temps);
-                if (config.temps != null) db.SaveSiteWirelessSensors(Site.Id, config.temps);
+                db.SaveSiteTempSensors(Site.Id, config.temps);
+                db.SaveSiteWirelessSensors(Site.Id, config.temps);
                 // The information screen names the two wired ones from the sensors of type 2.
-                if (config.temps != null) db.SaveSiteSensors(Site.Id, 2, config.temps.Take(2).ToList());
+                db.SaveSiteSensors(Site.Id, 2, config.temps.Take(2).ToList());
             }
             Site.CanEditMenu = config.canedit;
             db.SaveSiteCanEditMenu(Site.Id, config.canedit);
