@@ -295,50 +295,50 @@ namespace DraviNor.Device
         private bool HasZone(int slot, int zone) => (Users[slot].Zones >> zone & 1) == 1;
 
         /// <summary>
+        /// Runs action on every zone in the mask the user may use. Returns a refusal text for the
+        /// others, or null.
+        /// </summary>
+        private string ForZones(int slot, byte mask, Action<ZoneState> action)
+        {
+            var refused = new List<string>();
+            for (int z = 0; z < Zones.Count; z++)
+            {
+                if ((mask >> z & 1) == 0)
+                {
+                    continue;
+                }
+                if (!HasZone(slot, z))
+                {
+                    refused.Add(Zones[z].Name);
+                    continue;
+                }
+                action(Zones[z]);
+            }
+            return Refusal(slot, refused);
+        }
+
+        /// <summary>
         /// Starts the exit delay of every zone in the mask the user may arm. Returns a refusal
         /// text or null.
         /// </summary>
         public string Arm(int slot, byte mask, bool night)
         {
-            var refused = new List<string>();
-            for (int z = 0; z < Zones.Count; z++)
+            return ForZones(slot, mask, zone =>
             {
-                if ((mask >> z & 1) == 0)
-                {
-                    continue;
-                }
-                var zone = Zones[z];
-                if (!HasZone(slot, z))
-                {
-                    refused.Add(zone.Name);
-                    continue;
-                }
                 if (zone.Armed || zone.ExitTimer > 0)
                 {
-                    continue;
+                    return;
                 }
                 zone.ExitTimer = Math.Max(1, ExitDelay);
                 zone.ArmNight = night;
                 AddEvent(EvArmedModeChange, (night ? "Night arming " : "Arming ") + zone.Name + " by " + Users[slot].Name);
-            }
-            return Refusal(slot, refused);
+            });
         }
 
         public string Disarm(int slot, byte mask)
         {
-            var refused = new List<string>();
-            for (int z = 0; z < Zones.Count; z++)
+            string refusal = ForZones(slot, mask, zone =>
             {
-                if ((mask >> z & 1) == 0)
-                {
-                    continue;
-                }
-                var zone = Zones[z];
-                if (!HasZone(slot, z))
-                {
-                    refused.Add(zone.Name);
-                    continue;
-                }
                 bool wasAlarm = zone.Alarm;
                 zone.Armed = zone.Night = zone.Alarm = false;
                 zone.ExitTimer = 0;
@@ -347,9 +347,9 @@ namespace DraviNor.Device
                 {
                     AddEvent(EvZoneRestore, "Alarm cleared in " + zone.Name);
                 }
-            }
+            });
             UpdateSiren();
-            return Refusal(slot, refused);
+            return refusal;
         }
 
         private string Refusal(int slot, List<string> zones)
