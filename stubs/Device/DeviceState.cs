@@ -781,14 +781,12 @@ namespace DraviNor.Device
 
         /// <summary>
         /// One second passes: exit delays count down, blinds move 10 %, macros run, and
-        /// thermostats note heating time. Returns true when something visible changed.
+        /// thermostats note heating time.
         /// </summary>
-        public bool Tick()
+        public void Tick()
         {
-            bool changed = false;
             foreach (var z in Zones.Where(z => z.ExitTimer > 0))
             {
-                changed = true;
                 if (--z.ExitTimer == 0)
                 {
                     z.Armed = true;
@@ -798,14 +796,12 @@ namespace DraviNor.Device
             }
             foreach (var s in Shutters.Where(s => s.Position != s.Target))
             {
-                changed = true;
                 s.Position += Math.Max(-10, Math.Min(10, s.Target - s.Position));
             }
             for (int i = 0; i < MacroTimers.Length; i++)
             {
                 if (MacroTimers[i] > 0 && --MacroTimers[i] == 0)
                 {
-                    changed = true;
                     RunMacro(i);
                 }
             }
@@ -813,7 +809,6 @@ namespace DraviNor.Device
             {
                 t.HeatingSeconds[Now.Hour] += 1;
             }
-            return changed;
         }
 
         public bool Heating(ThermostatState t)
