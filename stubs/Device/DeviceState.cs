@@ -376,7 +376,7 @@ namespace DraviNor.Device
             }
             var changed = new List<string>();
             var refused = new List<string>();
-            for (int i = 0; i < Math.Min(pattern.Length, Outputs.Count); i++)
+            for (int i = 0; i < pattern.Length; i++)
             {
                 var o = Outputs[i];
                 if ((pattern[i] != '1' && pattern[i] != '0') || o.NoControl)
@@ -412,7 +412,7 @@ namespace DraviNor.Device
                 return "No right to lock inputs";
             }
             var changed = new List<string>();
-            for (int i = 0; i < Math.Min(pattern.Length, Inputs.Count); i++)
+            for (int i = 0; i < pattern.Length; i++)
             {
                 if ((pattern[i] == '1' || pattern[i] == '0') && Inputs[i].Used && HasZone(slot, Inputs[i].Zone))
                 {
@@ -592,7 +592,7 @@ namespace DraviNor.Device
         /// </summary>
         private static bool InRange(int type, float v)
         {
-            return type == 2 ? v >= -55 && v <= 120 : type == 3 ? v >= 0 && v <= 100 : v >= 0 && v <= 100;
+            return type == 2 ? v >= -55 && v <= 120 : v >= 0 && v <= 100;
         }
 
         public ThresholdState GetThreshold(int type, int no)
