@@ -152,7 +152,7 @@ namespace DraviNor.Device
             }
             foreach (var s in Sessions().Where(s => s.Subscribed))
             {
-                SendStatus(s, true);
+                SendStatus(s);
             }
         }
 
@@ -371,13 +371,13 @@ namespace DraviNor.Device
             }
             if (type == Frame.Subscribe)
             {
-                SendStatus(s, true);
+                SendStatus(s);
             }
             else if (push)
             {
                 foreach (var x in Sessions().Where(x => x.Subscribed))
                 {
-                    SendStatus(x, true);
+                    SendStatus(x);
                 }
             }
             return true;
@@ -431,15 +431,12 @@ namespace DraviNor.Device
         /// Sent under the state lock, so statuses leave in the order of the changes. The ext status
         /// follows every status: the tiles take a status alone as "no wireless reading".
         /// </summary>
-        private void SendStatus(Session s, bool ext)
+        private void SendStatus(Session s)
         {
             lock (State)
             {
                 s.Send(Frame.Status, Replies.Status(State, s.ViaBridge));
-                if (ext)
-                {
-                    s.Send(Frame.ExtStatus, Replies.ExtStatus(State));
-                }
+                s.Send(Frame.ExtStatus, Replies.ExtStatus(State));
             }
         }
 

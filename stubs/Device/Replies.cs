@@ -133,7 +133,7 @@ namespace DraviNor.Device
             return "*ST" + type + "," + no + "," + (ok.A ? "Y" : "N") + "," + (ok.B ? "Y" : "N") + "," + DeviceState.F(now.A) + "," + DeviceState.F(now.B) + "#";
         }
 
-        public static byte[] Status(DeviceState s, bool viaBridge = false)
+        public static byte[] Status(DeviceState s, bool viaBridge)
         {
             var m = new NeoModel
             {
