@@ -17,7 +17,6 @@ namespace Android.App
     public enum Result
     {
         Canceled = 0,
-        FirstUser = 1,
         Ok = -1
     }
 
@@ -55,8 +54,6 @@ namespace Android.App
 
         public virtual bool IsFinishing { get; internal set; }
 
-        public virtual bool IsDestroyed => Destroyed;
-
         public virtual string Title
         {
             get => title;
@@ -70,10 +67,6 @@ namespace Android.App
         public virtual LayoutInflater LayoutInflater => new LayoutInflater(this);
 
         public virtual MenuInflater MenuInflater => new MenuInflater(this);
-
-        public virtual FragmentManager FragmentManager => new FragmentManager(this);
-
-        public virtual ComponentName ComponentName => new ComponentName(this, GetType());
 
         public virtual View CurrentFocus => View.FocusIn(window.DecorView);
 
@@ -101,12 +94,6 @@ namespace Android.App
         {
             window.ContentParent.RemoveAllViews();
             LayoutInflater.Inflate(layoutResID, window.ContentParent, true);
-        }
-
-        public virtual void SetContentView(View view)
-        {
-            window.ContentParent.RemoveAllViews();
-            window.ContentParent.AddView(view);
         }
 
         /// <summary>Searches the window, then the action-bar items of the options menu.</summary>
@@ -143,20 +130,6 @@ namespace Android.App
         {
             ResultCode = resultCode;
             ResultData = data;
-        }
-
-        public virtual void Recreate()
-        {
-            UiThread.Post(() => ActivityStack.Recreate(this));
-        }
-
-        public virtual void InvalidateOptionsMenu()
-        {
-            UiThread.Post(() =>
-            {
-                if (WindowAttached && !Destroyed)
-                    CreateOptionsMenu();
-            });
         }
 
         public virtual void OnBackPressed()
@@ -198,8 +171,6 @@ namespace Android.App
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
         {
         }
-
-        public virtual bool ShouldShowRequestPermissionRationale(string permission) => false;
 
         public virtual void SetFinishOnTouchOutside(bool finish)
         {
@@ -559,19 +530,6 @@ namespace Android.App
             return new ComponentName(AndroidHost.PackageName, type.FullName);
         }
 
-        internal static bool StopService(Intent intent)
-        {
-            var type = ServiceType(intent);
-            if (type == null || !Services.ContainsKey(type))
-                return false;
-            UiThread.Post(() =>
-            {
-                if (Services.Remove(type, out var service))
-                    service.OnDestroy();
-            });
-            return true;
-        }
-
         /// <summary>Delivers to a new instance of each declared receiver that takes the intent.</summary>
         internal static int SendBroadcast(Intent intent)
         {
@@ -698,17 +656,13 @@ namespace Android.App
 
     public enum StartCommandResult
     {
-        StickyCompatibility = 0,
         Sticky = 1,
-        NotSticky = 2,
-        RedeliverIntent = 3
+        NotSticky = 2
     }
 
     [Flags]
     public enum StartCommandFlags
     {
-        Redelivery = 1,
-        Retry = 2
     }
 
     public class Service : ContextWrapper
@@ -724,11 +678,6 @@ namespace Android.App
         public virtual void OnDestroy()
         {
         }
-
-        public void StopSelf()
-        {
-            ActivityStack.StopService(new Intent(this, GetType()));
-        }
     }
 
     /// <summary>A window over an activity; Show runs OnCreate once, then OnStart.</summary>
@@ -741,10 +690,6 @@ namespace Android.App
         {
             Context = context;
             window = new Window(context, null);
-        }
-
-        public Dialog(Context context, int themeResId) : this(context)
-        {
         }
 
         public virtual Context Context { get; }
@@ -790,11 +735,6 @@ namespace Android.App
         public virtual void SetTitle(string title)
         {
             window.SetTitle(title);
-        }
-
-        public virtual void SetTitle(int titleId)
-        {
-            SetTitle(Context.GetString(titleId));
         }
 
         public virtual void SetCancelable(bool flag)
@@ -858,21 +798,11 @@ namespace Android.App
         }
     }
 
-    public enum DialogButtonType
-    {
-        Neutral = -3,
-        Negative = -2,
-        Positive = -1
-    }
-
     /// <summary>Builds its content as views (title, message, items, custom view, buttons) so it can be read and pressed.</summary>
     public class AlertDialog : Dialog
     {
         internal string title, message;
         internal View custom;
-        internal string[] items;
-        internal int checkedItem = -1;
-        internal EventHandler<DialogClickEventArgs> itemsHandler;
         readonly SortedDictionary<int, Tuple<string, EventHandler<DialogClickEventArgs>>> buttons = new SortedDictionary<int, Tuple<string, EventHandler<DialogClickEventArgs>>>();
         TextView titleView, messageView;
 
@@ -911,8 +841,6 @@ namespace Android.App
             buttons[-whichButton] = Tuple.Create(text, handler);
         }
 
-        public Button GetButton(int whichButton) => FindViewById<Button>(ButtonId(whichButton));
-
         static int ButtonId(int which) => which == -1 ? Android.Resource.Id.Button1 : which == -2 ? Android.Resource.Id.Button2 : Android.Resource.Id.Button3;
 
         protected override void OnCreate(Bundle savedInstanceState)
@@ -923,22 +851,6 @@ namespace Android.App
             root.AddView(titleView);
             messageView = new TextView(Context) { Id = Android.Resource.Id.Message, Text = message, Visibility = message == null ? ViewStates.Gone : ViewStates.Visible };
             root.AddView(messageView);
-            if (items != null)
-            {
-                var list = new ListView(Context) { Id = Android.Resource.Id.List };
-                list.Adapter = new ArrayAdapter<string>(Context, Android.Resource.Layout.SimpleListItem1, items);
-                if (checkedItem >= 0)
-                    list.SetSelection(checkedItem);
-                list.ItemClick += (s, e) =>
-                {
-                    if (checkedItem >= 0)
-                        list.SetSelection(checkedItem = e.Position);
-                    itemsHandler?.Invoke(this, new DialogClickEventArgs(e.Position));
-                    if (checkedItem < 0)
-                        Dismiss();
-                };
-                root.AddView(list);
-            }
             if (custom != null)
             {
                 (custom.Parent as ViewGroup)?.RemoveView(custom);
@@ -970,10 +882,6 @@ namespace Android.App
                 dialog = new AlertDialog(context);
             }
 
-            public Builder(Context context, int themeResId) : this(context)
-            {
-            }
-
             public virtual Builder SetTitle(string title)
             {
                 dialog.SetTitle(title);
@@ -996,49 +904,11 @@ namespace Android.App
                 return this;
             }
 
-            public virtual Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetPositiveButton(dialog.Context.GetString(textId), handler);
-
             public virtual Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler)
             {
                 dialog.SetButton(-2, text, handler);
                 return this;
             }
-
-            public virtual Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNegativeButton(dialog.Context.GetString(textId), handler);
-
-            public virtual Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler)
-            {
-                dialog.SetButton(-3, text, handler);
-                return this;
-            }
-
-            public virtual Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler)
-            {
-                dialog.items = items;
-                dialog.itemsHandler = handler;
-                return this;
-            }
-
-            public virtual Builder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler)
-            {
-                SetItems(items, handler);
-                dialog.checkedItem = checkedItem;
-                return this;
-            }
-
-            public virtual Builder SetView(View view)
-            {
-                dialog.custom = view;
-                return this;
-            }
-
-            public virtual Builder SetCancelable(bool cancelable)
-            {
-                dialog.SetCancelable(cancelable);
-                return this;
-            }
-
-            public virtual Builder SetIcon(int iconId) => this;
 
             public virtual AlertDialog Create() => dialog;
 
@@ -1052,8 +922,7 @@ namespace Android.App
 
     public enum ProgressDialogStyle
     {
-        Spinner = 0,
-        Horizontal = 1
+        Spinner = 0
     }
 
     public class ProgressDialog : AlertDialog
@@ -1063,10 +932,6 @@ namespace Android.App
         }
 
         public virtual bool Indeterminate { get; set; }
-
-        public virtual int Max { get; set; } = 100;
-
-        public virtual int Progress { get; set; }
 
         public virtual void SetProgressStyle(ProgressDialogStyle style)
         {
@@ -1097,12 +962,6 @@ namespace Android.App
             SetButton(-2, "Cancel", null);
         }
 
-        public void UpdateTime(int hourOfDay, int minuteOfHour)
-        {
-            picker.Hour = hourOfDay;
-            picker.Minute = minuteOfHour;
-        }
-
         public interface IOnTimeSetListener : IJavaObject
         {
             void OnTimeSet(TimePicker view, int hourOfDay, int minute);
@@ -1111,38 +970,12 @@ namespace Android.App
 
     public class Fragment : Java.Lang.Object
     {
-        public virtual Activity Activity { get; internal set; }
-
-        public virtual Context Context => Activity;
-    }
-
-    public class FragmentManager : Java.Lang.Object
-    {
-        internal FragmentManager(Activity activity)
-        {
-            Activity = activity;
-        }
-
-        internal Activity Activity { get; }
+        public virtual Activity Activity { get; }
     }
 
     public class DialogFragment : Fragment
     {
-        public virtual Dialog Dialog { get; private set; }
-
         public virtual Dialog OnCreateDialog(Bundle savedInstanceState) => new Dialog(Activity);
-
-        public virtual void Show(FragmentManager manager, string tag)
-        {
-            Activity = manager.Activity;
-            Dialog = OnCreateDialog(null);
-            Dialog.Show();
-        }
-
-        public virtual void Dismiss()
-        {
-            Dialog?.Dismiss();
-        }
     }
 
     public class ActionBar : Java.Lang.Object
@@ -1155,7 +988,7 @@ namespace Android.App
 
         public virtual string Subtitle { get; set; }
 
-        public virtual bool IsShowing { get; private set; } = true;
+        public virtual bool IsShowing { get; } = true;
 
         /// <summary>Whether the up (home) button is shown; the host presses it as menu item Android.Resource.Id.Home.</summary>
         public bool HomeAsUp { get; private set; }
@@ -1174,16 +1007,6 @@ namespace Android.App
 
         public virtual void SetHomeButtonEnabled(bool enabled)
         {
-        }
-
-        public virtual void Show()
-        {
-            IsShowing = true;
-        }
-
-        public virtual void Hide()
-        {
-            IsShowing = false;
         }
     }
 
@@ -1205,26 +1028,11 @@ namespace Android.App
                 Posted[id] = notification;
             AndroidHost.Print("[notification " + id + "] " + notification.Title + ": " + notification.Text);
         }
-
-        public virtual void Cancel(int id)
-        {
-            lock (Posted)
-                Posted.Remove(id);
-        }
-
-        public virtual void CancelAll()
-        {
-            lock (Posted)
-                Posted.Clear();
-        }
     }
 
     [Flags]
     public enum PendingIntentFlags
     {
-        OneShot = 1073741824,
-        NoCreate = 536870912,
-        CancelCurrent = 268435456,
         UpdateCurrent = 134217728,
         Immutable = 67108864
     }
@@ -1265,21 +1073,16 @@ namespace Android.App
         public ScreenOrientation ScreenOrientation { get; set; } = ScreenOrientation.Unspecified;
         public bool ExcludeFromRecents { get; set; }
         public string Name { get; set; }
-        public bool Exported { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ApplicationAttribute : Attribute
     {
-        public string Label { get; set; }
-        public string Icon { get; set; }
-        public string Theme { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ServiceAttribute : Attribute
     {
-        public bool Enabled { get; set; } = true;
         public bool Exported { get; set; }
         public string Label { get; set; }
         public string Name { get; set; }
@@ -1298,7 +1101,6 @@ namespace Android.App
         public string DataScheme { get; set; }
         public string[] DataSchemes { get; set; }
         public string DataMimeType { get; set; }
-        public int Priority { get; set; }
 
         /// <summary>
         /// Android's test for an activity started by an implicit intent: the action, the default
@@ -1328,7 +1130,6 @@ namespace Android.App
 
         public string Name { get; }
         public string Resource { get; set; }
-        public string Value { get; set; }
     }
 }
 

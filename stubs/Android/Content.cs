@@ -24,16 +24,12 @@ namespace Android.Content
 
         public string GetString(int resId) => Resources.GetString(resId);
 
-        public string GetString(int resId, params Java.Lang.Object[] formatArgs) => Resources.GetString(resId, formatArgs);
-
         public virtual void StartActivity(Intent intent)
         {
             ActivityStack.StartActivity(intent, -1, this as Activity);
         }
 
         public virtual ComponentName StartService(Intent service) => ActivityStack.StartService(service);
-
-        public virtual bool StopService(Intent service) => ActivityStack.StopService(service);
 
         public virtual void SendBroadcast(Intent intent)
         {
@@ -49,10 +45,6 @@ namespace Android.Content
         public virtual string PackageName => AndroidHost.PackageName;
 
         public virtual ContentResolver ContentResolver => ContentResolver.Instance;
-
-        public virtual Java.IO.File FilesDir => Android.OS.Environment.Folder("files");
-
-        public virtual Java.IO.File GetExternalFilesDir(string type) => Android.OS.Environment.Folder(type ?? "files");
     }
 
     public class ContextWrapper : Context
@@ -73,7 +65,6 @@ namespace Android.Content
         public const string ExtraEmail = "android.intent.extra.EMAIL";
         public const string ExtraStream = "android.intent.extra.STREAM";
         public const string ExtraSubject = "android.intent.extra.SUBJECT";
-        public const string ExtraText = "android.intent.extra.TEXT";
         public const string ExtraIntent = "android.intent.extra.INTENT";
         public const string ExtraTitle = "android.intent.extra.TITLE";
 
@@ -160,12 +151,6 @@ namespace Android.Content
             return this;
         }
 
-        public virtual Intent SetClass(Context packageContext, Type type)
-        {
-            ComponentType = type;
-            return this;
-        }
-
         public virtual Intent SetComponent(ComponentName component)
         {
             ComponentClassName = component?.ClassName;
@@ -180,42 +165,23 @@ namespace Android.Content
         }
 
         public virtual Intent PutExtra(string name, int value) => Put(name, value);
-        public virtual Intent PutExtra(string name, short value) => Put(name, value);
         public virtual Intent PutExtra(string name, long value) => Put(name, value);
         public virtual Intent PutExtra(string name, bool value) => Put(name, value);
-        public virtual Intent PutExtra(string name, double value) => Put(name, value);
-        public virtual Intent PutExtra(string name, float value) => Put(name, value);
         public virtual Intent PutExtra(string name, string value) => Put(name, value);
         public virtual Intent PutExtra(string name, string[] value) => Put(name, value);
         public virtual Intent PutExtra(string name, int[] value) => Put(name, value);
-        public virtual Intent PutExtra(string name, Bundle value) => Put(name, value);
         public virtual Intent PutExtra(string name, IParcelable value) => Put(name, value);
         public virtual Intent PutExtra(string name, Java.IO.ISerializable value) => Put(name, value);
 
         public virtual Intent PutStringArrayListExtra(string name, IList<string> value) => Put(name, value == null ? null : new List<string>(value));
 
-        public virtual Intent PutExtras(Bundle bundle)
-        {
-            foreach (var key in bundle.KeySet())
-                Put(key, bundle.Raw(key));
-            return this;
-        }
-
         T Get<T>(string name, T defaultValue) => extras != null && extras.Raw(name) is T value ? value : defaultValue;
-
-        public virtual bool HasExtra(string name) => extras != null && extras.ContainsKey(name);
 
         /// <summary>Like Android: a value stored under another type (e.g. short) gives the default.</summary>
         public virtual int GetIntExtra(string name, int defaultValue) => Get(name, defaultValue);
-        public virtual short GetShortExtra(string name, short defaultValue) => Get(name, defaultValue);
-        public virtual long GetLongExtra(string name, long defaultValue) => Get(name, defaultValue);
-        public virtual bool GetBooleanExtra(string name, bool defaultValue) => Get(name, defaultValue);
-        public virtual double GetDoubleExtra(string name, double defaultValue) => Get(name, defaultValue);
         public virtual string GetStringExtra(string name) => Get<string>(name, null);
-        public virtual string[] GetStringArrayExtra(string name) => Get<string[]>(name, null);
         public virtual int[] GetIntArrayExtra(string name) => Get<int[]>(name, null);
         public virtual IList<string> GetStringArrayListExtra(string name) => Get<List<string>>(name, null);
-        public virtual Bundle GetBundleExtra(string name) => Get<Bundle>(name, null);
 
         public virtual Java.Lang.Object GetParcelableExtra(string name) => Get<Java.Lang.Object>(name, null);
 
@@ -248,11 +214,9 @@ namespace Android.Content
     public enum ActivityFlags
     {
         GrantReadUriPermission = 1,
-        NoHistory = 1073741824,
         SingleTop = 536870912,
         NewTask = 268435456,
-        ClearTop = 67108864,
-        ClearTask = 32768
+        ClearTop = 67108864
     }
 
     public sealed class ComponentName : Java.Lang.Object
@@ -264,10 +228,6 @@ namespace Android.Content
         }
 
         public ComponentName(Context pkg, string cls) : this(pkg?.PackageName, cls)
-        {
-        }
-
-        public ComponentName(Context pkg, Type cls) : this(pkg?.PackageName, cls.FullName)
         {
         }
 
@@ -291,8 +251,6 @@ namespace Android.Content
         public bool Enabled { get; set; } = true;
         public bool Exported { get; set; }
         public string Label { get; set; }
-        public string Name { get; set; }
-        public string Permission { get; set; }
     }
 
     public class ActivityNotFoundException : Java.Lang.RuntimeException
@@ -304,9 +262,6 @@ namespace Android.Content
 
     public interface IDialogInterface : Android.Runtime.IJavaObject
     {
-        void Cancel();
-
-        void Dismiss();
     }
 
     public class DialogClickEventArgs : EventArgs
@@ -330,8 +285,6 @@ namespace Android.Content
 
         /// <summary>The file's bytes, read at once: on Android an open stream locks no file, so one the app leaves open blocks no later writer.</summary>
         public System.IO.Stream OpenInputStream(Android.Net.Uri uri) => new System.IO.MemoryStream(System.IO.File.ReadAllBytes(Android.Net.Uri.LocalPath(uri)));
-
-        public System.IO.Stream OpenOutputStream(Android.Net.Uri uri) => System.IO.File.Create(Android.Net.Uri.LocalPath(uri));
     }
 }
 
@@ -349,13 +302,10 @@ namespace Android.Content.PM
     [Flags]
     public enum PackageInfoFlags
     {
-        Activities = 1,
-        MetaData = 128
     }
 
     public enum Permission
     {
-        Denied = -1,
         Granted = 0
     }
 
@@ -364,15 +314,11 @@ namespace Android.Content.PM
         Unspecified = -1,
         Landscape = 0,
         Portrait = 1,
-        User = 2,
         Behind = 3,
-        Sensor = 4,
-        Nosensor = 5,
         SensorLandscape = 6,
         SensorPortrait = 7,
         ReverseLandscape = 8,
-        ReversePortrait = 9,
-        FullSensor = 10
+        ReversePortrait = 9
     }
 
     /// <summary>The installed app's facts: version from the app assembly, every permission granted.</summary>

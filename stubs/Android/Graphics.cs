@@ -9,11 +9,6 @@ namespace Android.Graphics
     {
         readonly uint argb;
 
-        public Color(int argb)
-        {
-            this.argb = (uint)argb;
-        }
-
         public Color(byte r, byte g, byte b) : this(r, g, b, (byte)255)
         {
         }
@@ -31,36 +26,26 @@ namespace Android.Graphics
         {
         }
 
-        public byte A => (byte)(argb >> 24);
         public byte R => (byte)(argb >> 16);
         public byte G => (byte)(argb >> 8);
         public byte B => (byte)argb;
 
-        public int ToArgb() => (int)argb;
-
         public static Color Rgb(int red, int green, int blue) => new Color(red, green, blue);
 
-        public static Color Argb(int alpha, int red, int green, int blue) => new Color(red, green, blue, alpha);
-
-        public static Color Black => new Color(0, 0, 0);
         public static Color White => new Color(255, 255, 255);
         public static Color Red => new Color(255, 0, 0);
         public static Color Green => new Color(0, 128, 0);
-        public static Color Blue => new Color(0, 0, 255);
         public static Color Yellow => new Color(255, 255, 0);
         public static Color Gray => new Color(128, 128, 128);
-        public static Color LightGray => new Color(211, 211, 211);
-        public static Color DarkGray => new Color(169, 169, 169);
         public static Color DarkGreen => new Color(0, 100, 0);
         public static Color Orange => new Color(255, 165, 0);
         public static Color DarkOrange => new Color(255, 140, 0);
         public static Color Purple => new Color(128, 0, 128);
-        public static Color Transparent => new Color(0, 0, 0, 0);
 
         public override string ToString() => "#" + argb.ToString("X8");
     }
 
-    /// <summary>Pixels in ARGB, readable back (GetPixel/GetPixels).</summary>
+    /// <summary>Pixels in ARGB, readable back (GetPixel).</summary>
     public sealed class Bitmap : Java.Lang.Object
     {
         readonly int[] pixels;
@@ -82,12 +67,6 @@ namespace Android.Graphics
 
         public void SetPixel(int x, int y, int color) => pixels[y * Width + x] = color;
 
-        public void GetPixels(int[] pixels, int offset, int stride, int x, int y, int width, int height)
-        {
-            for (int row = 0; row < height; row++)
-                Array.Copy(this.pixels, (y + row) * Width + x, pixels, offset + row * stride, width);
-        }
-
         public sealed class Config : Java.Lang.Object
         {
             Config()
@@ -107,17 +86,11 @@ namespace Android.Graphics
     /// <summary>Measures text as half the text size per character.</summary>
     public class Paint : Java.Lang.Object
     {
-        public Paint()
-        {
-        }
-
         public Paint(PaintFlags flags)
         {
         }
 
         public virtual float TextSize { get; set; } = 14;
-
-        public virtual Color Color { get; set; }
 
         public virtual float MeasureText(string text) => (text?.Length ?? 0) * TextSize / 2;
 
@@ -133,17 +106,10 @@ namespace Android.Graphics
         {
         }
 
-        public Rect(int left, int top, int right, int bottom)
-        {
-            Set(left, top, right, bottom);
-        }
-
         public int Left { get; set; }
         public int Top { get; set; }
         public int Right { get; set; }
         public int Bottom { get; set; }
-
-        public int Width() => Right - Left;
 
         public int Height() => Bottom - Top;
 
@@ -165,27 +131,16 @@ namespace Android.Graphics
             }
 
             public static Mode SrcAtop { get; } = new Mode();
-            public static Mode SrcIn { get; } = new Mode();
-            public static Mode Multiply { get; } = new Mode();
         }
     }
 
     public enum TypefaceStyle
     {
-        Normal = 0,
-        Bold = 1,
-        Italic = 2,
-        BoldItalic = 3
+        Bold = 1
     }
 
     public class Typeface : Java.Lang.Object
     {
-        public static Typeface Default { get; } = new Typeface();
-        public static Typeface DefaultBold { get; } = new Typeface();
-        public static Typeface Monospace { get; } = new Typeface();
-        public static Typeface SansSerif { get; } = new Typeface();
-
-        public static Typeface Create(Typeface family, TypefaceStyle style) => family ?? Default;
     }
 }
 

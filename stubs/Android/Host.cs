@@ -324,13 +324,6 @@ namespace Android.Host
             return pressed;
         }
 
-        /// <summary>A user's scroll of a list to its end.</summary>
-        public static void Scroll(AbsListView list)
-        {
-            Run(() => list.ScrollByUser());
-            WaitForIdle();
-        }
-
         /// <summary>Delivers a broadcast to the receivers the app declares for its action (or the one it names).</summary>
         public static int SendBroadcast(Intent intent)
         {

@@ -12,12 +12,6 @@ namespace Java.Lang
         {
         }
 
-        public Object(IntPtr handle, JniHandleOwnership transfer)
-        {
-        }
-
-        public IntPtr Handle => IntPtr.Zero;
-
         public void Dispose()
         {
             Dispose(true);
@@ -28,16 +22,8 @@ namespace Java.Lang
         }
 
         public static implicit operator Object(int value) => new JavaObject(value);
-        public static implicit operator Object(long value) => new JavaObject(value);
-        public static implicit operator Object(bool value) => new JavaObject(value);
-        public static implicit operator Object(double value) => new JavaObject(value);
-        public static implicit operator Object(float value) => new JavaObject(value);
-        public static implicit operator Object(string value) => value == null ? null : new JavaObject(value);
 
         public static explicit operator int(Object value) => Convert.ToInt32(Unbox(value));
-        public static explicit operator long(Object value) => Convert.ToInt64(Unbox(value));
-        public static explicit operator bool(Object value) => Convert.ToBoolean(Unbox(value));
-        public static explicit operator double(Object value) => Convert.ToDouble(Unbox(value));
         public static explicit operator string(Object value) => value?.ToString();
 
         static object Unbox(Object value)
@@ -64,10 +50,6 @@ namespace Java.Lang
 
     public class Throwable : System.Exception
     {
-        public Throwable()
-        {
-        }
-
         public Throwable(string message) : base(message)
         {
         }
@@ -75,10 +57,6 @@ namespace Java.Lang
 
     public class Exception : Throwable
     {
-        public Exception()
-        {
-        }
-
         public Exception(string message) : base(message)
         {
         }
@@ -86,10 +64,6 @@ namespace Java.Lang
 
     public class RuntimeException : Exception
     {
-        public RuntimeException()
-        {
-        }
-
         public RuntimeException(string message) : base(message)
         {
         }
@@ -124,34 +98,13 @@ namespace Java.IO
             Path = path;
         }
 
-        public File(File dir, string name) : this(System.IO.Path.Combine(dir.Path, name))
-        {
-        }
-
         public string Path { get; }
 
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);
 
-        public string Name => System.IO.Path.GetFileName(Path);
-
         public bool Exists() => System.IO.File.Exists(Path) || System.IO.Directory.Exists(Path);
 
-        public bool IsDirectory => System.IO.Directory.Exists(Path);
-
         public virtual bool SetReadable(bool readable, bool ownerOnly) => Exists();
-
-        public bool Mkdirs()
-        {
-            System.IO.Directory.CreateDirectory(Path);
-            return true;
-        }
-
-        public File[] ListFiles()
-        {
-            if (!IsDirectory)
-                return null;
-            return Array.ConvertAll(System.IO.Directory.GetFileSystemEntries(Path), p => new File(p));
-        }
 
         public override string ToString() => Path;
     }
@@ -167,13 +120,8 @@ namespace Java.Util
             Country = country;
         }
 
-        /// <summary>English (US) unless the host sets another with SetDefault.</summary>
-        public static Locale Default { get; private set; } = new Locale("en", "US");
-
-        public static void SetDefault(Locale locale)
-        {
-            Default = locale;
-        }
+        /// <summary>English (US).</summary>
+        public static Locale Default { get; } = new Locale("en", "US");
 
         public string Language { get; }
 
@@ -187,8 +135,6 @@ namespace Java.Util.Concurrent
 {
     public enum TimeUnit
     {
-        Milliseconds,
-        Seconds
     }
 }
 
@@ -196,6 +142,5 @@ namespace Java.Net
 {
     public class URLEncoder : Java.Lang.Object
     {
-        public static string Encode(string s, string enc) => Uri.EscapeDataString(s);
     }
 }

@@ -45,10 +45,6 @@ namespace AndroidX.Core.App
             {
             }
 
-            public Builder(Context context, string channelId) : this(context)
-            {
-            }
-
             public virtual Builder SetAutoCancel(bool autoCancel) => this;
 
             public virtual Builder SetContentIntent(PendingIntent intent)
@@ -208,8 +204,6 @@ namespace Firebase.Messaging
 
         public IDictionary<string, string> Data { get; }
 
-        public string MessageId { get; } = Guid.NewGuid().ToString("N");
-
         public Notification GetNotification() => notification;
 
         public class Notification : Java.Lang.Object
@@ -231,20 +225,12 @@ namespace Plugin.InAppBilling
 
     public enum PurchaseState
     {
-        Purchased = 0,
-        Canceled = 1,
-        Pending = 2,
-        Unknown = 3
+        Purchased = 0
     }
 
     public enum PurchaseError
     {
-        BillingUnavailable = 0,
-        ServiceUnavailable = 1,
-        PaymentInvalid = 2,
-        PaymentNotAllowed = 3,
-        UserCancelled = 4,
-        GeneralError = 5
+        UserCancelled = 4
     }
 
     public class InAppBillingProduct
@@ -254,7 +240,6 @@ namespace Plugin.InAppBilling
         public string ProductId { get; set; }
         public string LocalizedPrice { get; set; }
         public string CurrencyCode { get; set; }
-        public long MicrosPrice { get; set; }
     }
 
     public class InAppBillingPurchase
@@ -265,7 +250,6 @@ namespace Plugin.InAppBilling
         public PurchaseState State { get; set; }
         public DateTime TransactionDateUtc { get; set; }
         public bool? IsAcknowledged { get; set; }
-        public bool AutoRenewing { get; set; }
     }
 
     public class InAppBillingPurchaseException : Exception
@@ -333,14 +317,11 @@ namespace Com.Syncfusion.Sfrangeslider
 {
     public enum SnapsTo
     {
-        None = 0,
-        StepValues = 1,
         Ticks = 2
     }
 
     public enum ValueChangeMode
     {
-        Default = 0,
         OnTouchUp = 1
     }
 

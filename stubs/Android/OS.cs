@@ -40,28 +40,6 @@ namespace Android.OS
 
         internal object Raw(string key) => map.TryGetValue(key, out var value) ? value : null;
 
-        public bool ContainsKey(string key) => map.ContainsKey(key);
-
-        public ICollection<string> KeySet() => map.Keys.ToList();
-
-        public bool IsEmpty => map.Count == 0;
-
-        public int Size() => map.Count;
-
-        public void Remove(string key) => map.Remove(key);
-
-        public void PutString(string key, string value) => Put(key, value);
-
-        public void PutInt(string key, int value) => Put(key, value);
-
-        public void PutBoolean(string key, bool value) => Put(key, value);
-
-        public string GetString(string key) => Raw(key) as string;
-
-        public int GetInt(string key, int defaultValue = 0) => Raw(key) is int i ? i : defaultValue;
-
-        public bool GetBoolean(string key, bool defaultValue = false) => Raw(key) is bool b ? b : defaultValue;
-
         public override string ToString() => string.Concat(map.Select(p => " " + p.Key + "=" + Show(p.Value)));
 
         static string Show(object value) => value is IEnumerable list && !(value is string) ? "[" + string.Join(", ", list.Cast<object>()) + "]" : value?.ToString() ?? "null";
@@ -74,14 +52,7 @@ namespace Android.OS
     public enum BuildVersionCodes
     {
         Kitkat = 19,
-        Lollipop = 21,
-        M = 23,
         N = 24,
-        O = 26,
-        P = 28,
-        Q = 29,
-        R = 30,
-        S = 31,
         Tiramisu = 33
     }
 
@@ -107,8 +78,6 @@ namespace Android.OS
             public static BuildVersionCodes SdkInt => BuildVersionCodes.Tiramisu;
 
             public static string Sdk => ((int)SdkInt).ToString();
-
-            public static string Release => "13";
         }
     }
 
@@ -117,11 +86,7 @@ namespace Android.OS
     {
         public static string DirectoryDownloads => "Download";
 
-        public static string DirectoryDocuments => "Documents";
-
         public static Java.IO.File ExternalStorageDirectory => Folder(null);
-
-        public static Java.IO.File GetExternalStoragePublicDirectory(string type) => Folder(type);
 
         internal static Java.IO.File Folder(string sub)
         {
@@ -141,13 +106,6 @@ namespace Android.OS
             if (pid == MyPid())
                 ActivityStack.Kill();
         }
-    }
-
-    public sealed class SystemClock : Java.Lang.Object
-    {
-        public static long UptimeMillis() => System.Environment.TickCount64;
-
-        public static long ElapsedRealtime() => System.Environment.TickCount64;
     }
 }
 

@@ -33,9 +33,7 @@ namespace Android
             public const int Button3 = 16908315;
             public const int Content = 16908290;
             public const int Home = 16908332;
-            public const int List = 16908298;
             public const int Message = 16908299;
-            public const int Text1 = 16908308;
             public const int Title = 16908310;
         }
 
@@ -74,8 +72,6 @@ namespace Android.Net
         public virtual string Scheme => Text.Contains(':') ? Text.Substring(0, Text.IndexOf(':')) : null;
 
         public virtual string Path => System.Uri.TryCreate(Text, UriKind.Absolute, out var uri) ? System.Uri.UnescapeDataString(uri.AbsolutePath) : Text;
-
-        public virtual string Host => System.Uri.TryCreate(Text, UriKind.Absolute, out var uri) ? uri.Host : null;
 
         internal abstract string Text { get; }
 
@@ -133,14 +129,7 @@ namespace Android.Text
     [Flags]
     public enum InputTypes
     {
-        Null = 0,
-        ClassText = 1,
-        ClassNumber = 2,
-        ClassPhone = 3,
-        NumberFlagSigned = 4096,
-        NumberFlagDecimal = 8192,
-        NumberVariationPassword = 16,
-        TextVariationPassword = 128
+        ClassNumber = 2
     }
 
     public class TextPaint : Android.Graphics.Paint
@@ -196,9 +185,6 @@ namespace Android.Util
 
         public static int Debug(string tag, string msg) => Write("D", tag, msg);
         public static int Info(string tag, string msg) => Write("I", tag, msg);
-        public static int Warn(string tag, string msg) => Write("W", tag, msg);
-        public static int Error(string tag, string msg) => Write("E", tag, msg);
-        public static int Verbose(string tag, string msg) => Write("V", tag, msg);
     }
 
     /// <summary>A 1080x1920 phone at density 2, turned with the display orientation.</summary>
@@ -211,31 +197,12 @@ namespace Android.Util
         };
 
         public float Density { get; set; } = 2;
-        public int DensityDpi { get; set; } = 320;
-        public float ScaledDensity { get; set; } = 2;
-        public float Xdpi { get; set; } = 320;
-        public float Ydpi { get; set; } = 320;
         public int WidthPixels { get; set; }
         public int HeightPixels { get; set; }
     }
 
     public sealed class Size : Java.Lang.Object
     {
-        public Size(int width, int height)
-        {
-            Width = width;
-            Height = height;
-        }
-
-        public int Width { get; }
-        public int Height { get; }
-    }
-
-    public class AndroidRuntimeException : Java.Lang.RuntimeException
-    {
-        public AndroidRuntimeException(string message) : base(message)
-        {
-        }
     }
 }
 
@@ -256,9 +223,7 @@ namespace Android.Media
 
     public enum RingtoneType
     {
-        Ringtone = 1,
-        Notification = 2,
-        Alarm = 4
+        Notification = 2
     }
 
     public class RingtoneManager : Java.Lang.Object
@@ -268,17 +233,11 @@ namespace Android.Media
 
     public enum Stream
     {
-        VoiceCall = 0,
-        System = 1,
-        Ring = 2,
-        Music = 3,
-        Alarm = 4,
-        Notification = 5
+        Alarm = 4
     }
 
     public enum Tone
     {
-        PropBeep = 24,
         CdmaAlertCallGuard = 93
     }
 
@@ -293,14 +252,6 @@ namespace Android.Media
         {
             AndroidHost.Print("[tone] " + toneType + " " + durationMs + " ms");
             return true;
-        }
-
-        public virtual void StopTone()
-        {
-        }
-
-        public virtual void Release()
-        {
         }
     }
 }
@@ -328,14 +279,11 @@ namespace Android.Telephony
     public enum PhoneType
     {
         None = 0,
-        Gsm = 1,
-        Cdma = 2
+        Gsm = 1
     }
 
     public enum SimState
     {
-        Unknown = 0,
-        Absent = 1,
         Ready = 5
     }
 
@@ -347,8 +295,6 @@ namespace Android.Telephony
         public virtual PhoneType PhoneType => PhoneType.Gsm;
 
         public virtual string Line1Number => "";
-
-        public virtual string NetworkOperatorName => "StandIn";
     }
 
     /// <summary>An SMS; its PDU here is the sender, a newline and the text in UTF-8.</summary>
@@ -357,8 +303,6 @@ namespace Android.Telephony
         public string OriginatingAddress { get; private set; }
 
         public string MessageBody { get; private set; }
-
-        public string DisplayMessageBody => MessageBody;
 
         public static SmsMessage CreateFromPdu(byte[] pdu)
         {
@@ -399,37 +343,26 @@ namespace Android.Speech.Tts
 {
     public enum OperationResult
     {
-        Error = -1,
         Success = 0
     }
 
     public enum QueueMode
     {
-        Flush = 0,
-        Add = 1
+        Flush = 0
     }
 
     public enum LanguageAvailableResult
     {
-        Available = 0,
-        CountryAvailable = 1,
-        MissingData = -1,
-        NotSupported = -2
+        Available = 0
     }
 
     /// <summary>Spoken text is printed on the host's output; the engine is ready right after creation.</summary>
     public class TextToSpeech : Java.Lang.Object
     {
-        public TextToSpeech(Context context, IOnInitListener listener) : this(context, listener, null)
-        {
-        }
-
         public TextToSpeech(Context context, IOnInitListener listener, string engine)
         {
             UiThread.Post(() => listener?.OnInit(OperationResult.Success));
         }
-
-        public virtual bool IsSpeaking => false;
 
         public virtual LanguageAvailableResult SetLanguage(Java.Util.Locale loc) => LanguageAvailableResult.Available;
 
@@ -438,8 +371,6 @@ namespace Android.Speech.Tts
             AndroidHost.Print("[speech] " + text);
             return OperationResult.Success;
         }
-
-        public virtual OperationResult Speak(string text, QueueMode queueMode, Bundle @params, string utteranceId) => Speak(text, queueMode, (IDictionary<string, string>)null);
 
         public virtual OperationResult Stop() => OperationResult.Success;
 
@@ -459,7 +390,6 @@ namespace Android.Gms.Common
     public class ConnectionResult : Java.Lang.Object
     {
         public const int Success = 0;
-        public const int ServiceMissing = 1;
     }
 
     /// <summary>Google Play services are present, so the Firebase stand-in is used.</summary>
@@ -470,8 +400,6 @@ namespace Android.Gms.Common
         public virtual int IsGooglePlayServicesAvailable(Context context) => ConnectionResult.Success;
 
         public virtual bool IsUserResolvableError(int errorCode) => false;
-
-        public virtual string GetErrorString(int errorCode) => errorCode == 0 ? "SUCCESS" : "SERVICE_MISSING";
     }
 }
 
@@ -481,7 +409,6 @@ namespace Android.Appwidget
     public class AppWidgetManager : Java.Lang.Object
     {
         public const string ActionAppwidgetUpdate = "android.appwidget.action.APPWIDGET_UPDATE";
-        public const string ExtraAppwidgetId = "appWidgetId";
         public const string ExtraAppwidgetIds = "appWidgetIds";
 
         static readonly AppWidgetManager instance = new AppWidgetManager();

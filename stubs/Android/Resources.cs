@@ -27,10 +27,6 @@ namespace Android.Content.Res
 
         public virtual string GetString(int id) => AppResources.GetString(id);
 
-        /// <summary>Formats with .NET placeholders ({0}), as the app's strings are written.</summary>
-        public virtual string GetString(int id, params Java.Lang.Object[] formatArgs) =>
-            string.Format(GetString(id), formatArgs.Select(a => a is JavaObject o ? o.Instance : (object)a?.ToString()).ToArray());
-
         public virtual string[] GetStringArray(int id) => AppResources.GetStringArray(id);
 
         public virtual DisplayMetrics DisplayMetrics => DisplayMetrics.Current;

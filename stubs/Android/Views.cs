@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.Linq;
 using Android.App;
@@ -32,16 +31,9 @@ namespace Android.Views
     [Flags]
     public enum GravityFlags
     {
-        NoGravity = 0,
         CenterHorizontal = 1,
-        Left = 3,
-        Right = 5,
         CenterVertical = 16,
-        Top = 48,
-        Bottom = 80,
-        Center = 17,
-        Start = 8388611,
-        End = 8388613
+        Center = 17
     }
 
     public enum SoundEffects
@@ -59,20 +51,12 @@ namespace Android.Views
         void RequestDisallowInterceptTouchEvent(bool disallowIntercept);
     }
 
-    public interface IViewManager : IJavaObject
-    {
-        void AddView(View view, ViewGroup.LayoutParams @params);
-
-        void RemoveView(View view);
-    }
-
     /// <summary>A node of the view tree: state the app sets and reads back, and its input events.</summary>
     public class View : Java.Lang.Object
     {
         static View focused;
         IOnClickListener clickListener;
         IOnTouchListener touchListener;
-        IOnLongClickListener longClickListener;
         bool pressed;
 
         public View(Context context)
@@ -113,15 +97,7 @@ namespace Android.Views
 
         public virtual float ScaleY { get; set; } = 1;
 
-        public virtual float Alpha { get; set; } = 1;
-
         public virtual int Top => 0;
-
-        public virtual int Width => 0;
-
-        public virtual int Height => 0;
-
-        public virtual bool IsFocused => focused == this;
 
         public virtual IBinder WindowToken => RootView is Window.Decor decor ? decor.Token : null;
 
@@ -158,11 +134,6 @@ namespace Android.Views
             touchListener = l;
         }
 
-        public virtual void SetOnLongClickListener(IOnLongClickListener l)
-        {
-            longClickListener = l;
-        }
-
         /// <summary>Runs the click listener and the Click handlers; false when there are none.</summary>
         public virtual bool PerformClick()
         {
@@ -182,8 +153,6 @@ namespace Android.Views
 
         public virtual bool PerformLongClick()
         {
-            if (longClickListener != null && longClickListener.OnLongClick(this))
-                return true;
             if (LongClick == null)
                 return false;
             var args = new LongClickEventArgs(true);
@@ -245,12 +214,6 @@ namespace Android.Views
             return true;
         }
 
-        public virtual void ClearFocus()
-        {
-            if (focused == this)
-                focused = null;
-        }
-
         static View touchTarget;
 
         internal static View TouchedRow;
@@ -300,12 +263,6 @@ namespace Android.Views
             Background = new ResourceDrawable(resid);
         }
 
-        public virtual void SetBackgroundColor(Color color)
-        {
-            BackgroundResourceId = 0;
-            Background = new ColorDrawable(color);
-        }
-
         public virtual void SetPadding(int left, int top, int right, int bottom)
         {
         }
@@ -314,19 +271,7 @@ namespace Android.Views
         {
         }
 
-        public virtual void SetMinimumHeight(int minHeight)
-        {
-        }
-
-        public virtual void SetMinimumWidth(int minWidth)
-        {
-        }
-
         public virtual void Invalidate()
-        {
-        }
-
-        public virtual void RequestLayout()
         {
         }
 
@@ -342,26 +287,9 @@ namespace Android.Views
             outRect.Set(0, 0, metrics.WidthPixels, metrics.HeightPixels);
         }
 
-        public bool Post(Action action)
-        {
-            UiThread.Post(action);
-            return true;
-        }
-
-        public bool PostDelayed(Action action, long delayMillis)
-        {
-            Task.Delay((int)delayMillis).ContinueWith(t => UiThread.Post(action));
-            return true;
-        }
-
         public interface IOnClickListener : IJavaObject
         {
             void OnClick(View v);
-        }
-
-        public interface IOnLongClickListener : IJavaObject
-        {
-            bool OnLongClick(View v);
         }
 
         public interface IOnTouchListener : IJavaObject
@@ -410,7 +338,7 @@ namespace Android.Views
     }
 
     /// <summary>A view that holds children in order.</summary>
-    public abstract class ViewGroup : View, IViewParent, IViewManager
+    public abstract class ViewGroup : View, IViewParent
     {
         internal readonly List<View> Children = new List<View>();
 
@@ -434,11 +362,6 @@ namespace Android.Views
             AddView(child, positionInParent, child.LayoutParameters ?? GenerateDefaultLayoutParams());
         }
 
-        public virtual void AddView(View child, int width, int height)
-        {
-            AddView(child, -1, GenerateLayoutParams(width, height, 0));
-        }
-
         public virtual void AddView(View child, LayoutParams @params)
         {
             AddView(child, -1, @params);
@@ -460,11 +383,6 @@ namespace Android.Views
         {
             if (Children.Remove(view))
                 view.Parent = null;
-        }
-
-        public virtual void RemoveViewAt(int index)
-        {
-            RemoveView(Children[index]);
         }
 
         public virtual void RemoveAllViews()
@@ -499,7 +417,6 @@ namespace Android.Views
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
-            public const int FillParent = -1;
             public const int WrapContent = -2;
 
             public LayoutParams(int width, int height)
@@ -541,8 +458,7 @@ namespace Android.Views
     {
         Down = 0,
         Up = 1,
-        Move = 2,
-        Cancel = 3
+        Move = 2
     }
 
     /// <summary>A touch at a point; the host aims it at a view (Target) and sends it through the activity.</summary>
@@ -552,17 +468,9 @@ namespace Android.Views
 
         public MotionEventActions Action { get; private set; }
 
-        public MotionEventActions ActionMasked => Action;
-
         public long DownTime { get; private set; }
 
         public long EventTime { get; private set; }
-
-        public float RawX => x;
-
-        public float RawY => y;
-
-        public int PointerCount => 1;
 
         internal View Target { get; set; }
 
@@ -572,10 +480,6 @@ namespace Android.Views
 
         public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) =>
             new MotionEvent { DownTime = downTime, EventTime = eventTime, Action = action, x = x, y = y };
-
-        public void Recycle()
-        {
-        }
     }
 
     public enum KeyEventActions
@@ -604,8 +508,6 @@ namespace Android.Views
         public KeyEventActions Action { get; }
 
         public Keycode KeyCode { get; }
-
-        public int RepeatCount => 0;
 
         /// <summary>The character a key types, 0 for none.</summary>
         public int UnicodeChar
@@ -660,10 +562,6 @@ namespace Android.Views
             this.listener = listener;
         }
 
-        public GestureDetector(IOnGestureListener listener) : this(null, listener)
-        {
-        }
-
         static float Distance(MotionEvent a, MotionEvent b) => Math.Max(Math.Abs(a.GetX() - b.GetX()), Math.Abs(a.GetY() - b.GetY()));
 
         public virtual bool OnTouchEvent(MotionEvent ev)
@@ -703,9 +601,7 @@ namespace Android.Views
         {
             bool OnDown(MotionEvent e);
             bool OnFling(MotionEvent e1, MotionEvent e2, float velocityX, float velocityY);
-            void OnLongPress(MotionEvent e);
             bool OnScroll(MotionEvent e1, MotionEvent e2, float distanceX, float distanceY);
-            void OnShowPress(MotionEvent e);
             bool OnSingleTapUp(MotionEvent e);
         }
 
@@ -715,25 +611,10 @@ namespace Android.Views
 
             public virtual bool OnFling(MotionEvent e1, MotionEvent e2, float velocityX, float velocityY) => false;
 
-            public virtual void OnLongPress(MotionEvent e)
-            {
-            }
-
             public virtual bool OnScroll(MotionEvent e1, MotionEvent e2, float distanceX, float distanceY) => false;
-
-            public virtual void OnShowPress(MotionEvent e)
-            {
-            }
 
             public virtual bool OnSingleTapUp(MotionEvent e) => false;
         }
-    }
-
-    [Flags]
-    public enum WindowManagerFlags
-    {
-        KeepScreenOn = 128,
-        Fullscreen = 1024
     }
 
     /// <summary>An activity's or dialog's window: a decor view holding the content frame (android.R.id.content).</summary>
@@ -766,14 +647,6 @@ namespace Android.Views
         }
 
         public virtual View FindViewById(int id) => Root.FindViewById(id);
-
-        public virtual void AddFlags(WindowManagerFlags flags)
-        {
-        }
-
-        public virtual void ClearFlags(WindowManagerFlags flags)
-        {
-        }
 
         internal sealed class Decor : FrameLayout
         {
@@ -921,18 +794,6 @@ namespace Android.Views
     public interface IMenu : IJavaObject
     {
         IMenuItem FindItem(int id);
-
-        IMenuItem Add(string title);
-
-        IMenuItem Add(int groupId, int itemId, int order, string title);
-
-        IMenuItem GetItem(int index);
-
-        int Size();
-
-        void Clear();
-
-        void RemoveItem(int id);
     }
 
     public interface ISubMenu : IMenu
@@ -947,21 +808,9 @@ namespace Android.Views
 
         bool IsEnabled { get; }
 
-        bool IsChecked { get; }
-
-        bool HasSubMenu { get; }
-
-        ISubMenu SubMenu { get; }
-
         IMenuItem SetVisible(bool visible);
 
-        IMenuItem SetEnabled(bool enabled);
-
-        IMenuItem SetChecked(bool @checked);
-
         IMenuItem SetIcon(int iconRes);
-
-        IMenuItem SetTitle(string title);
     }
 
     /// <summary>The menu behind options menus and popup menus; its items are readable by the host.</summary>
@@ -991,22 +840,12 @@ namespace Android.Views
             return null;
         }
 
-        public IMenuItem Add(string title) => Add(0, 0, 0, title);
-
         public IMenuItem Add(int groupId, int itemId, int order, string title)
         {
             var item = new MenuItemImpl(itemId, title);
             Items.Add(item);
             return item;
         }
-
-        public IMenuItem GetItem(int index) => Items[index];
-
-        public int Size() => Items.Count;
-
-        public void Clear() => Items.Clear();
-
-        public void RemoveItem(int id) => Items.RemoveAll(i => i.ItemId == id);
 
         internal MenuBuilder NewSubMenu() => new MenuBuilder(context, activity);
 
@@ -1037,7 +876,7 @@ namespace Android.Views
 
         public int ItemId { get; }
 
-        public string Title { get; private set; }
+        public string Title { get; }
 
         public int IconId { get; private set; }
 
@@ -1048,8 +887,6 @@ namespace Android.Views
         public bool IsEnabled { get; private set; } = true;
 
         public bool IsChecked { get; private set; }
-
-        public bool HasSubMenu => SubMenu != null;
 
         public ISubMenu SubMenu { get; internal set; }
 
@@ -1074,12 +911,6 @@ namespace Android.Views
         public IMenuItem SetIcon(int iconRes)
         {
             IconId = iconRes;
-            return this;
-        }
-
-        public IMenuItem SetTitle(string title)
-        {
-            Title = title;
             return this;
         }
     }
@@ -1144,14 +975,12 @@ namespace Android.Views.InputMethods
     public enum HideSoftInputFlags
     {
         None = 0,
-        ImplicitOnly = 1,
-        NotAlways = 2
+        ImplicitOnly = 1
     }
 
     [Flags]
     public enum ShowFlags
     {
-        Implicit = 1,
         Forced = 2
     }
 

@@ -56,16 +56,6 @@ namespace Android.Widget
 
         public event EventHandler<TextChangedEventArgs> TextChanged;
 
-        public virtual void SetText(int resid)
-        {
-            Text = Context.GetString(resid);
-        }
-
-        public virtual void Append(string text)
-        {
-            Text += text;
-        }
-
         public virtual void SetTextColor(Color color)
         {
             TextColor = color;
@@ -83,10 +73,6 @@ namespace Android.Widget
         public virtual void SetMaxWidth(int maxPixels)
         {
         }
-
-        public virtual void SetSingleLine(bool singleLine)
-        {
-        }
     }
 
     /// <summary>Typed keys edit the text: Del removes the last character, others append theirs.</summary>
@@ -99,10 +85,6 @@ namespace Android.Widget
         }
 
         public virtual void SetSelection(int index)
-        {
-        }
-
-        public virtual void SelectAll()
         {
         }
 
@@ -202,17 +184,6 @@ namespace Android.Widget
         public Switch(Context context) : base(context)
         {
         }
-
-        public virtual string TextOn { get; set; }
-
-        public virtual string TextOff { get; set; }
-    }
-
-    public class ToggleButton : CompoundButton
-    {
-        public ToggleButton(Context context) : base(context)
-        {
-        }
     }
 
     public class ImageView : View
@@ -239,17 +210,7 @@ namespace Android.Widget
             ImageResourceId = 0;
         }
 
-        public virtual void SetImageDrawable(Drawable drawable)
-        {
-            ImageResourceId = (drawable as ResourceDrawable)?.ResourceId ?? 0;
-            ImageBitmap = null;
-        }
-
         public virtual void SetScaleType(ScaleType scaleType)
-        {
-        }
-
-        public virtual void SetColorFilter(Color color)
         {
         }
 
@@ -260,10 +221,6 @@ namespace Android.Widget
             }
 
             public static ScaleType FitXy { get; } = new ScaleType();
-            public static ScaleType FitCenter { get; } = new ScaleType();
-            public static ScaleType Center { get; } = new ScaleType();
-            public static ScaleType CenterCrop { get; } = new ScaleType();
-            public static ScaleType CenterInside { get; } = new ScaleType();
         }
     }
 
@@ -292,11 +249,6 @@ namespace Android.Widget
             {
             }
 
-            public LayoutParams(int width, int height, GravityFlags gravity) : base(width, height)
-            {
-                Gravity = gravity;
-            }
-
             public GravityFlags Gravity { get; set; }
         }
     }
@@ -308,8 +260,6 @@ namespace Android.Widget
         }
 
         public virtual Orientation Orientation { get; set; }
-
-        public virtual float WeightSum { get; set; }
 
         public virtual void SetGravity(GravityFlags gravity)
         {
@@ -332,8 +282,6 @@ namespace Android.Widget
             }
 
             public float Weight { get; set; }
-
-            public GravityFlags Gravity { get; set; }
         }
     }
 
@@ -348,19 +296,6 @@ namespace Android.Widget
         public virtual int CheckedRadioButtonId { get; private set; } = -1;
 
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
-
-        public virtual void Check(int id)
-        {
-            if (FindViewById(id) is RadioButton button)
-                button.Checked = true;
-        }
-
-        public virtual void ClearCheck()
-        {
-            foreach (var button in Children.OfType<RadioButton>())
-                button.Checked = false;
-            CheckedRadioButtonId = -1;
-        }
 
         public override void AddView(View child, int index, ViewGroup.LayoutParams @params)
         {
@@ -394,8 +329,6 @@ namespace Android.Widget
         {
         }
 
-        internal override ViewGroup.LayoutParams GenerateLayoutParams(int width, int height, float weight) => new LayoutParams(width, height);
-
         public new class LayoutParams : MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height)
@@ -411,13 +344,6 @@ namespace Android.Widget
         }
     }
 
-    public class HorizontalScrollView : FrameLayout
-    {
-        public HorizontalScrollView(Context context) : base(context)
-        {
-        }
-    }
-
     public class GridLayout : ViewGroup
     {
         public GridLayout(Context context) : base(context)
@@ -427,8 +353,6 @@ namespace Android.Widget
         public virtual int ColumnCount { get; set; }
 
         public virtual int RowCount { get; set; }
-
-        public virtual bool UseDefaultMargins { get; set; }
     }
 
     public class TimePicker : FrameLayout
@@ -453,8 +377,6 @@ namespace Android.Widget
         public virtual int MinValue { get; set; }
 
         public virtual int MaxValue { get; set; }
-
-        public virtual bool WrapSelectorWheel { get; set; }
 
         public string[] DisplayedValues { get; private set; }
 
@@ -507,10 +429,6 @@ namespace Android.Widget
         {
             AndroidHost.Print("[video] " + uri);
         }
-
-        public virtual void StopPlayback()
-        {
-        }
     }
 
     public interface IAdapter : IJavaObject
@@ -544,14 +462,7 @@ namespace Android.Widget
 
         public abstract View GetView(int position, View convertView, ViewGroup parent);
 
-        public virtual bool IsEmpty => Count == 0;
-
         public virtual void NotifyDataSetChanged()
-        {
-            Changed?.Invoke();
-        }
-
-        public virtual void NotifyDataSetInvalidated()
         {
             Changed?.Invoke();
         }
@@ -571,22 +482,16 @@ namespace Android.Widget
         internal readonly List<object> Items;
         readonly Context context;
         readonly int resource;
-        readonly int textViewResourceId;
 
-        public ArrayAdapter(Context context, int resource) : this(context, resource, 0, new object[0])
-        {
-        }
-
-        internal ArrayAdapter(Context context, int resource, int textViewResourceId, System.Collections.IEnumerable objects)
+        internal ArrayAdapter(Context context, int resource, System.Collections.IEnumerable objects)
         {
             this.context = context;
             this.resource = resource;
-            this.textViewResourceId = textViewResourceId;
             Items = objects.Cast<object>().ToList();
         }
 
         public static ArrayAdapter CreateFromResource(Context context, int textArrayResId, int textViewResId) =>
-            new ArrayAdapter(context, textViewResId, 0, context.Resources.GetStringArray(textArrayResId));
+            new ArrayAdapter(context, textViewResId, context.Resources.GetStringArray(textArrayResId));
 
         public virtual void SetDropDownViewResource(int resource)
         {
@@ -601,7 +506,7 @@ namespace Android.Widget
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
             var view = convertView ?? (resource >> 24 == 0x01 ? new TextView(context) : LayoutInflater.From(context).Inflate(resource, parent, false));
-            var text = textViewResourceId != 0 ? view.FindViewById<TextView>(textViewResourceId) : view as TextView ?? FirstText(view);
+            var text = view as TextView ?? FirstText(view);
             text.Text = Items[position]?.ToString();
             return view;
         }
@@ -616,39 +521,17 @@ namespace Android.Widget
                         return found;
             return null;
         }
-
-        public virtual void Clear()
-        {
-            Items.Clear();
-            NotifyDataSetChanged();
-        }
     }
 
     public class ArrayAdapter<T> : ArrayAdapter
     {
-        public ArrayAdapter(Context context, int textViewResourceId) : base(context, textViewResourceId)
+        public ArrayAdapter(Context context, int textViewResourceId, T[] objects) : base(context, textViewResourceId, objects)
         {
         }
 
-        public ArrayAdapter(Context context, int textViewResourceId, T[] objects) : base(context, textViewResourceId, 0, objects)
+        public ArrayAdapter(Context context, int textViewResourceId, IList<T> objects) : base(context, textViewResourceId, objects)
         {
         }
-
-        public ArrayAdapter(Context context, int textViewResourceId, IList<T> objects) : base(context, textViewResourceId, 0, objects)
-        {
-        }
-
-        public ArrayAdapter(Context context, int resource, int textViewResourceId, IList<T> objects) : base(context, resource, textViewResourceId, objects)
-        {
-        }
-
-        public virtual void Add(T item)
-        {
-            Items.Add(item);
-            NotifyDataSetChanged();
-        }
-
-        public virtual int GetPosition(T item) => Items.IndexOf(item);
     }
 
     /// <summary>Asks its adapter for rows (GetView) in a layout pass after the adapter is set or changes.</summary>
@@ -689,8 +572,6 @@ namespace Android.Widget
         public virtual int Count => adapter?.Count ?? 0;
 
         public virtual int SelectedItemPosition => Selected;
-
-        public virtual Java.Lang.Object SelectedItem => Selected >= 0 && Selected < Count ? adapter.GetItem(Selected) : null;
 
         public virtual Java.Lang.Object GetItemAtPosition(int position) => adapter == null || position < 0 || position >= adapter.Count ? null : adapter.GetItem(position);
 
@@ -843,9 +724,7 @@ namespace Android.Widget
 
     public enum ScrollState
     {
-        Idle = 0,
-        TouchScroll = 1,
-        Fling = 2
+        Idle = 0
     }
 
     /// <summary>All rows count as shown, so the list is always scrolled to its end.</summary>
@@ -873,19 +752,7 @@ namespace Android.Widget
             return true;
         }
 
-        public virtual void SmoothScrollToPosition(int position)
-        {
-        }
-
         internal void Scrolled() => scrollListener?.OnScroll(this, 0, ChildCount, Count);
-
-        /// <summary>A fling by the user to the end of the list (the host's scroll).</summary>
-        internal void ScrollByUser()
-        {
-            scrollListener?.OnScrollStateChanged(this, ScrollState.TouchScroll);
-            Scrolled();
-            scrollListener?.OnScrollStateChanged(this, ScrollState.Idle);
-        }
 
         public interface IOnScrollListener : IJavaObject
         {
@@ -900,15 +767,6 @@ namespace Android.Widget
         public ListView(Context context) : base(context)
         {
         }
-    }
-
-    public class GridView : AbsListView
-    {
-        public GridView(Context context) : base(context)
-        {
-        }
-
-        public virtual int NumColumns { get; set; }
     }
 
     /// <summary>Shows the selected row; a change of selection raises ItemSelected in the next layout pass.</summary>
@@ -940,13 +798,6 @@ namespace Android.Widget
         string text;
 
         public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast { text = text };
-
-        public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast { text = context.GetString(resId) };
-
-        public virtual void SetText(string s)
-        {
-            text = s;
-        }
 
         public virtual void Show()
         {
