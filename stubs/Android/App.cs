@@ -864,7 +864,7 @@ namespace Android.App
                 var button = new Button(Context) { Id = ButtonId(which), Text = pair.Value.Item1 };
                 button.Click += (s, e) =>
                 {
-                    handler?.Invoke(this, new DialogClickEventArgs(which));
+                    handler?.Invoke(this, new DialogClickEventArgs());
                     Dismiss();
                 };
                 bar.AddView(button);
@@ -990,9 +990,6 @@ namespace Android.App
 
         public virtual bool IsShowing { get; } = true;
 
-        /// <summary>Whether the up (home) button is shown; the host presses it as menu item Android.Resource.Id.Home.</summary>
-        public bool HomeAsUp { get; private set; }
-
         public Drawable Background { get; private set; }
 
         public virtual void SetBackgroundDrawable(Drawable d)
@@ -1002,7 +999,6 @@ namespace Android.App
 
         public virtual void SetDisplayHomeAsUpEnabled(bool showHomeAsUp)
         {
-            HomeAsUp = showHomeAsUp;
         }
 
         public virtual void SetHomeButtonEnabled(bool enabled)
@@ -1125,10 +1121,8 @@ namespace Android.App
     {
         public MetaDataAttribute(string name)
         {
-            Name = name;
         }
 
-        public string Name { get; }
         public string Resource { get; set; }
     }
 }

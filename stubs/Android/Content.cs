@@ -223,15 +223,12 @@ namespace Android.Content
     {
         public ComponentName(string pkg, string cls)
         {
-            PackageName = pkg;
             ClassName = cls;
         }
 
         public ComponentName(Context pkg, string cls) : this(pkg?.PackageName, cls)
         {
         }
-
-        public string PackageName { get; }
 
         public string ClassName { get; }
 
@@ -266,12 +263,6 @@ namespace Android.Content
 
     public class DialogClickEventArgs : EventArgs
     {
-        public DialogClickEventArgs(int which)
-        {
-            Which = which;
-        }
-
-        public int Which { get; }
     }
 
     public abstract class ContentProvider : Java.Lang.Object
@@ -292,11 +283,7 @@ namespace Android.Content.PM
 {
     public class PackageInfo : Java.Lang.Object
     {
-        public string PackageName { get; internal set; }
-
         public string VersionName { get; internal set; }
-
-        public int VersionCode { get; internal set; }
     }
 
     [Flags]
@@ -342,7 +329,7 @@ namespace Android.Content.PM
             public override PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
             {
                 var version = ActivityStack.AppAssembly?.GetName().Version ?? new Version(1, 0);
-                return new PackageInfo { PackageName = packageName, VersionName = version.ToString(3), VersionCode = version.Major };
+                return new PackageInfo { VersionName = version.ToString(3) };
             }
 
             public override Permission CheckPermission(string permName, string packageName) => Permission.Granted;

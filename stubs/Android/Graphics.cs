@@ -106,18 +106,14 @@ namespace Android.Graphics
         {
         }
 
-        public int Left { get; set; }
         public int Top { get; set; }
-        public int Right { get; set; }
         public int Bottom { get; set; }
 
         public int Height() => Bottom - Top;
 
         public void Set(int left, int top, int right, int bottom)
         {
-            Left = left;
             Top = top;
-            Right = right;
             Bottom = bottom;
         }
     }
@@ -172,14 +168,8 @@ namespace Android.Graphics.Drawables
         public virtual Color Color { get; set; }
     }
 
-    /// <summary>A drawable resource by id (the images are placeholders; the id is what is shown).</summary>
+    /// <summary>A drawable resource (the images are placeholders; the view's resource id is what is shown).</summary>
     internal sealed class ResourceDrawable : Drawable
     {
-        internal ResourceDrawable(int id)
-        {
-            ResourceId = id;
-        }
-
-        internal int ResourceId { get; }
     }
 }

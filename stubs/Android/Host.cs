@@ -407,7 +407,6 @@ namespace Android.Host
             lock (Plugin.InAppBilling.CrossInAppBilling.Purchases)
                 Plugin.InAppBilling.CrossInAppBilling.Purchases.Add(Tuple.Create(type, new Plugin.InAppBilling.InAppBillingPurchase
                 {
-                    Id = Guid.NewGuid().ToString("N"),
                     ProductId = productId,
                     PurchaseToken = Guid.NewGuid().ToString("N"),
                     State = Plugin.InAppBilling.PurchaseState.Purchased,

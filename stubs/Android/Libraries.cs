@@ -239,12 +239,10 @@ namespace Plugin.InAppBilling
         public string Description { get; set; }
         public string ProductId { get; set; }
         public string LocalizedPrice { get; set; }
-        public string CurrencyCode { get; set; }
     }
 
     public class InAppBillingPurchase
     {
-        public string Id { get; set; }
         public string ProductId { get; set; }
         public string PurchaseToken { get; set; }
         public PurchaseState State { get; set; }
@@ -292,7 +290,7 @@ namespace Plugin.InAppBilling
             public Task DisconnectAsync() => Task.CompletedTask;
 
             public Task<IEnumerable<InAppBillingProduct>> GetProductInfoAsync(ItemType itemType, params string[] productIds) =>
-                Task.FromResult(productIds.Select(id => new InAppBillingProduct { ProductId = id, Name = id, Description = "", LocalizedPrice = "", CurrencyCode = "" }));
+                Task.FromResult(productIds.Select(id => new InAppBillingProduct { ProductId = id, Name = id, Description = "", LocalizedPrice = "" }));
 
             public Task<IEnumerable<InAppBillingPurchase>> GetPurchasesAsync(ItemType itemType)
             {

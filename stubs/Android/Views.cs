@@ -78,8 +78,6 @@ namespace Android.Views
 
         public virtual bool Clickable { get; set; }
 
-        public virtual bool Focusable { get; set; }
-
         public virtual IViewParent Parent { get; internal set; }
 
         public virtual ViewGroup.LayoutParams LayoutParameters { get; set; }
@@ -196,7 +194,7 @@ namespace Android.Views
         {
             if (Enabled && KeyPress != null)
             {
-                var args = new KeyEventArgs(true, e.KeyCode, e);
+                var args = new KeyEventArgs(true, e.KeyCode);
                 KeyPress(this, args);
                 if (args.Handled)
                     return true;
@@ -260,7 +258,7 @@ namespace Android.Views
         public virtual void SetBackgroundResource(int resid)
         {
             BackgroundResourceId = resid;
-            Background = new ResourceDrawable(resid);
+            Background = new ResourceDrawable();
         }
 
         public virtual void SetPadding(int left, int top, int right, int bottom)
@@ -299,18 +297,15 @@ namespace Android.Views
 
         public class KeyEventArgs : EventArgs
         {
-            public KeyEventArgs(bool handled, Keycode keyCode, KeyEvent e)
+            public KeyEventArgs(bool handled, Keycode keyCode)
             {
                 Handled = handled;
                 KeyCode = keyCode;
-                Event = e;
             }
 
             public bool Handled { get; set; }
 
             public Keycode KeyCode { get; }
-
-            public KeyEvent Event { get; }
         }
 
         public class LongClickEventArgs : EventArgs
@@ -396,10 +391,8 @@ namespace Android.Views
         {
         }
 
-        protected virtual LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
-
-        /// <summary>The layout params a child of this group gets from layout XML.</summary>
-        internal virtual LayoutParams GenerateLayoutParams(int width, int height, float weight) => new MarginLayoutParams(width, height);
+        /// <summary>The layout params a child of this group gets when added without any, or from layout XML.</summary>
+        protected internal virtual LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
 
         internal override View FindViewTraversal(int id)
         {
@@ -421,13 +414,7 @@ namespace Android.Views
 
             public LayoutParams(int width, int height)
             {
-                Width = width;
-                Height = height;
             }
-
-            public int Width { get; set; }
-
-            public int Height { get; set; }
         }
 
         public class MarginLayoutParams : LayoutParams
@@ -436,20 +423,8 @@ namespace Android.Views
             {
             }
 
-            public int LeftMargin { get; set; }
-
-            public int TopMargin { get; set; }
-
-            public int RightMargin { get; set; }
-
-            public int BottomMargin { get; set; }
-
             public virtual void SetMargins(int left, int top, int right, int bottom)
             {
-                LeftMargin = left;
-                TopMargin = top;
-                RightMargin = right;
-                BottomMargin = bottom;
             }
         }
     }
@@ -468,8 +443,6 @@ namespace Android.Views
 
         public MotionEventActions Action { get; private set; }
 
-        public long DownTime { get; private set; }
-
         public long EventTime { get; private set; }
 
         internal View Target { get; set; }
@@ -479,7 +452,7 @@ namespace Android.Views
         public float GetY() => y;
 
         public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) =>
-            new MotionEvent { DownTime = downTime, EventTime = eventTime, Action = action, x = x, y = y };
+            new MotionEvent { EventTime = eventTime, Action = action, x = x, y = y };
     }
 
     public enum KeyEventActions
@@ -634,14 +607,11 @@ namespace Android.Views
 
         internal FrameLayout ContentParent { get; }
 
-        /// <summary>The window title (for an activity also shown in its action bar).</summary>
-        public string Title { get; private set; }
-
         public virtual View DecorView => Root;
 
+        /// <summary>An activity's title is shown in its action bar.</summary>
         public virtual void SetTitle(string title)
         {
-            Title = title;
             if (owner != null)
                 owner.ActionBar.Title = title;
         }
@@ -704,19 +674,8 @@ namespace Android.Views
             }
             Apply(view, e);
             if (parent != null)
-                view.LayoutParameters = parent.GenerateLayoutParams(Size((string)e.Attribute(Ns + "layout_width")), Size((string)e.Attribute(Ns + "layout_height")),
-                    float.TryParse((string)e.Attribute(Ns + "layout_weight"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var weight) ? weight : 0);
+                view.LayoutParameters = parent.GenerateDefaultLayoutParams();
             return view;
-        }
-
-        static int Size(string value)
-        {
-            if (value == null || value == "wrap_content")
-                return ViewGroup.LayoutParams.WrapContent;
-            if (value == "match_parent" || value == "fill_parent")
-                return ViewGroup.LayoutParams.MatchParent;
-            var digits = new string(value.TakeWhile(c => char.IsDigit(c) || c == '.').ToArray());
-            return double.TryParse(digits, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var n) ? (int)n : ViewGroup.LayoutParams.WrapContent;
         }
 
         /// <summary>The framework class a tag names (plain, android.widget./android.view. prefixed) or a custom view by full name.</summary>

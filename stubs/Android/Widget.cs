@@ -35,7 +35,7 @@ namespace Android.Widget
             {
                 var before = text;
                 text = value ?? "";
-                TextChanged?.Invoke(this, new TextChangedEventArgs(text, 0, before.Length, text.Length));
+                TextChanged?.Invoke(this, new TextChangedEventArgs());
             }
         }
 
@@ -49,8 +49,6 @@ namespace Android.Widget
 
         public virtual TextPaint Paint { get; } = new TextPaint(PaintFlags.AntiAlias);
 
-        public virtual Typeface Typeface { get; set; }
-
         /// <summary>The colour last set, for the host to show.</summary>
         public Color TextColor { get; private set; }
 
@@ -63,7 +61,6 @@ namespace Android.Widget
 
         public virtual void SetTypeface(Typeface tf, TypefaceStyle style)
         {
-            Typeface = tf;
         }
 
         public virtual void SetMaxLines(int maxLines)
@@ -80,8 +77,7 @@ namespace Android.Widget
     {
         public EditText(Context context) : base(context)
         {
-            Focusable = true;
-            Background = new ResourceDrawable(0);
+            Background = new ResourceDrawable();
         }
 
         public virtual void SetSelection(int index)
@@ -108,7 +104,7 @@ namespace Android.Widget
         public Button(Context context) : base(context)
         {
             Clickable = true;
-            Background = new ResourceDrawable(0);
+            Background = new ResourceDrawable();
         }
     }
 
@@ -229,7 +225,7 @@ namespace Android.Widget
         public ImageButton(Context context) : base(context)
         {
             Clickable = true;
-            Background = new ResourceDrawable(0);
+            Background = new ResourceDrawable();
         }
     }
 
@@ -239,9 +235,7 @@ namespace Android.Widget
         {
         }
 
-        internal override ViewGroup.LayoutParams GenerateLayoutParams(int width, int height, float weight) => new LayoutParams(width, height);
-
-        protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
+        protected internal override ViewGroup.LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
 
         public new class LayoutParams : MarginLayoutParams
         {
@@ -265,9 +259,7 @@ namespace Android.Widget
         {
         }
 
-        internal override ViewGroup.LayoutParams GenerateLayoutParams(int width, int height, float weight) => new LayoutParams(width, height, weight);
-
-        protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() =>
+        protected internal override ViewGroup.LayoutParams GenerateDefaultLayoutParams() =>
             Orientation == Orientation.Horizontal ? new LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent) : new LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
 
         public new class LayoutParams : MarginLayoutParams
@@ -278,10 +270,7 @@ namespace Android.Widget
 
             public LayoutParams(int width, int height, float weight) : base(width, height)
             {
-                Weight = weight;
             }
-
-            public float Weight { get; set; }
         }
     }
 
@@ -292,8 +281,6 @@ namespace Android.Widget
         {
             Orientation = Orientation.Vertical;
         }
-
-        public virtual int CheckedRadioButtonId { get; private set; } = -1;
 
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
 
@@ -308,18 +295,11 @@ namespace Android.Widget
         {
             foreach (var other in Children.OfType<RadioButton>().Where(b => b != button))
                 other.Checked = false;
-            CheckedRadioButtonId = button.Id;
-            CheckedChange?.Invoke(this, new CheckedChangeEventArgs(button.Id));
+            CheckedChange?.Invoke(this, new CheckedChangeEventArgs());
         }
 
         public class CheckedChangeEventArgs : EventArgs
         {
-            public CheckedChangeEventArgs(int checkedId)
-            {
-                CheckedId = checkedId;
-            }
-
-            public int CheckedId { get; }
         }
     }
 
@@ -619,9 +599,9 @@ namespace Android.Widget
                 {
                     Notified = Selected;
                     if (Selected >= 0)
-                        ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(0), Selected, adapter.GetItemId(Selected)));
+                        ItemSelected?.Invoke(this, new ItemSelectedEventArgs(Selected));
                     else
-                        NothingSelected?.Invoke(this, new NothingSelectedEventArgs(this));
+                        NothingSelected?.Invoke(this, new NothingSelectedEventArgs());
                 }
             }
             (this as AbsListView)?.Scrolled();
@@ -635,7 +615,7 @@ namespace Android.Widget
         {
             if (ItemClick == null)
                 return false;
-            ItemClick(this, new ItemClickEventArgs(this, view, position, id));
+            ItemClick(this, new ItemClickEventArgs(position));
             return true;
         }
 
@@ -643,69 +623,45 @@ namespace Android.Widget
         {
             if (ItemLongClick == null)
                 return false;
-            var args = new ItemLongClickEventArgs(true, this, view, position, id);
+            var args = new ItemLongClickEventArgs(true, position);
             ItemLongClick(this, args);
             return args.Handled;
         }
 
         public class ItemClickEventArgs : EventArgs
         {
-            public ItemClickEventArgs(AdapterView parent, View view, int position, long id)
+            public ItemClickEventArgs(int position)
             {
-                Parent = parent;
-                View = view;
                 Position = position;
-                Id = id;
             }
 
-            public AdapterView Parent { get; }
-            public View View { get; }
             public int Position { get; }
-            public long Id { get; }
         }
 
         public class ItemLongClickEventArgs : EventArgs
         {
-            public ItemLongClickEventArgs(bool handled, AdapterView parent, View view, int position, long id)
+            public ItemLongClickEventArgs(bool handled, int position)
             {
                 Handled = handled;
-                Parent = parent;
-                View = view;
                 Position = position;
-                Id = id;
             }
 
             public bool Handled { get; set; }
-            public AdapterView Parent { get; }
-            public View View { get; }
             public int Position { get; }
-            public long Id { get; }
         }
 
         public class ItemSelectedEventArgs : EventArgs
         {
-            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id)
+            public ItemSelectedEventArgs(int position)
             {
-                Parent = parent;
-                View = view;
                 Position = position;
-                Id = id;
             }
 
-            public AdapterView Parent { get; }
-            public View View { get; }
             public int Position { get; }
-            public long Id { get; }
         }
 
         public class NothingSelectedEventArgs : EventArgs
         {
-            public NothingSelectedEventArgs(AdapterView parent)
-            {
-                Parent = parent;
-            }
-
-            public AdapterView Parent { get; }
         }
     }
 
@@ -813,13 +769,10 @@ namespace Android.Widget
         public PopupMenu(Context context, View anchor)
         {
             this.context = context;
-            Anchor = anchor;
             Menu = new MenuBuilder(context);
         }
 
         internal Activity Owner => context as Activity;
-
-        public View Anchor { get; }
 
         public virtual IMenu Menu { get; }
 
@@ -842,36 +795,27 @@ namespace Android.Widget
         public virtual void Dismiss()
         {
             WindowStack.Remove(this);
-            DismissEvent?.Invoke(this, new DismissEventArgs(this));
+            DismissEvent?.Invoke(this, new DismissEventArgs());
         }
 
         internal void Press(IMenuItem item)
         {
             Dismiss();
-            MenuItemClick?.Invoke(this, new MenuItemClickEventArgs(true, item));
+            MenuItemClick?.Invoke(this, new MenuItemClickEventArgs(item));
         }
 
         public class MenuItemClickEventArgs : EventArgs
         {
-            public MenuItemClickEventArgs(bool handled, IMenuItem item)
+            public MenuItemClickEventArgs(IMenuItem item)
             {
-                Handled = handled;
                 Item = item;
             }
-
-            public bool Handled { get; set; }
 
             public IMenuItem Item { get; }
         }
 
         public class DismissEventArgs : EventArgs
         {
-            public DismissEventArgs(PopupMenu menu)
-            {
-                Menu = menu;
-            }
-
-            public PopupMenu Menu { get; }
         }
     }
 
