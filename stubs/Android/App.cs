@@ -1008,9 +1008,7 @@ namespace Android.App
 
     public class Notification : Java.Lang.Object
     {
-        internal string Title, Text, Ticker;
-        internal int SmallIcon;
-        internal PendingIntent ContentIntent;
+        internal string Title, Text;
     }
 
     /// <summary>Posts notifications to the host's output and keeps them by id.</summary>

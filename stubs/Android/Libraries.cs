@@ -47,11 +47,7 @@ namespace AndroidX.Core.App
 
             public virtual Builder SetAutoCancel(bool autoCancel) => this;
 
-            public virtual Builder SetContentIntent(PendingIntent intent)
-            {
-                notification.ContentIntent = intent;
-                return this;
-            }
+            public virtual Builder SetContentIntent(PendingIntent intent) => this;
 
             public virtual Builder SetContentText(string text)
             {
@@ -65,21 +61,13 @@ namespace AndroidX.Core.App
                 return this;
             }
 
-            public virtual Builder SetSmallIcon(int icon)
-            {
-                notification.SmallIcon = icon;
-                return this;
-            }
+            public virtual Builder SetSmallIcon(int icon) => this;
 
             public virtual Builder SetSound(Android.Net.Uri sound) => this;
 
             public virtual Builder SetStyle(Style style) => this;
 
-            public virtual Builder SetTicker(string tickerText)
-            {
-                notification.Ticker = tickerText;
-                return this;
-            }
+            public virtual Builder SetTicker(string tickerText) => this;
 
             public virtual Notification Build() => notification;
         }
