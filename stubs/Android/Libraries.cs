@@ -45,17 +45,9 @@ namespace AndroidX.Core.App
             {
             }
 
-            public Builder(Context context, string channelId) : this(context)
-            {
-            }
-
             public virtual Builder SetAutoCancel(bool autoCancel) => this;
 
-            public virtual Builder SetContentIntent(PendingIntent intent)
-            {
-                notification.ContentIntent = intent;
-                return this;
-            }
+            public virtual Builder SetContentIntent(PendingIntent intent) => this;
 
             public virtual Builder SetContentText(string text)
             {
@@ -69,21 +61,13 @@ namespace AndroidX.Core.App
                 return this;
             }
 
-            public virtual Builder SetSmallIcon(int icon)
-            {
-                notification.SmallIcon = icon;
-                return this;
-            }
+            public virtual Builder SetSmallIcon(int icon) => this;
 
             public virtual Builder SetSound(Android.Net.Uri sound) => this;
 
             public virtual Builder SetStyle(Style style) => this;
 
-            public virtual Builder SetTicker(string tickerText)
-            {
-                notification.Ticker = tickerText;
-                return this;
-            }
+            public virtual Builder SetTicker(string tickerText) => this;
 
             public virtual Notification Build() => notification;
         }
@@ -208,8 +192,6 @@ namespace Firebase.Messaging
 
         public IDictionary<string, string> Data { get; }
 
-        public string MessageId { get; } = Guid.NewGuid().ToString("N");
-
         public Notification GetNotification() => notification;
 
         public class Notification : Java.Lang.Object
@@ -231,20 +213,12 @@ namespace Plugin.InAppBilling
 
     public enum PurchaseState
     {
-        Purchased = 0,
-        Canceled = 1,
-        Pending = 2,
-        Unknown = 3
+        Purchased = 0
     }
 
     public enum PurchaseError
     {
-        BillingUnavailable = 0,
-        ServiceUnavailable = 1,
-        PaymentInvalid = 2,
-        PaymentNotAllowed = 3,
-        UserCancelled = 4,
-        GeneralError = 5
+        UserCancelled = 4
     }
 
     public class InAppBillingProduct
@@ -253,19 +227,15 @@ namespace Plugin.InAppBilling
         public string Description { get; set; }
         public string ProductId { get; set; }
         public string LocalizedPrice { get; set; }
-        public string CurrencyCode { get; set; }
-        public long MicrosPrice { get; set; }
     }
 
     public class InAppBillingPurchase
     {
-        public string Id { get; set; }
         public string ProductId { get; set; }
         public string PurchaseToken { get; set; }
         public PurchaseState State { get; set; }
         public DateTime TransactionDateUtc { get; set; }
         public bool? IsAcknowledged { get; set; }
-        public bool AutoRenewing { get; set; }
     }
 
     public class InAppBillingPurchaseException : Exception
@@ -308,7 +278,7 @@ namespace Plugin.InAppBilling
             public Task DisconnectAsync() => Task.CompletedTask;
 
             public Task<IEnumerable<InAppBillingProduct>> GetProductInfoAsync(ItemType itemType, params string[] productIds) =>
-                Task.FromResult(productIds.Select(id => new InAppBillingProduct { ProductId = id, Name = id, Description = "", LocalizedPrice = "", CurrencyCode = "" }));
+                Task.FromResult(productIds.Select(id => new InAppBillingProduct { ProductId = id, Name = id, Description = "", LocalizedPrice = "" }));
 
             public Task<IEnumerable<InAppBillingPurchase>> GetPurchasesAsync(ItemType itemType)
             {
@@ -333,14 +303,11 @@ namespace Com.Syncfusion.Sfrangeslider
 {
     public enum SnapsTo
     {
-        None = 0,
-        StepValues = 1,
         Ticks = 2
     }
 
     public enum ValueChangeMode
     {
-        Default = 0,
         OnTouchUp = 1
     }
 

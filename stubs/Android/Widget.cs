@@ -35,7 +35,7 @@ namespace Android.Widget
             {
                 var before = text;
                 text = value ?? "";
-                TextChanged?.Invoke(this, new TextChangedEventArgs(text, 0, before.Length, text.Length));
+                TextChanged?.Invoke(this, new TextChangedEventArgs());
             }
         }
 
@@ -49,22 +49,10 @@ namespace Android.Widget
 
         public virtual TextPaint Paint { get; } = new TextPaint(PaintFlags.AntiAlias);
 
-        public virtual Typeface Typeface { get; set; }
-
         /// <summary>The colour last set, for the host to show.</summary>
         public Color TextColor { get; private set; }
 
         public event EventHandler<TextChangedEventArgs> TextChanged;
-
-        public virtual void SetText(int resid)
-        {
-            Text = Context.GetString(resid);
-        }
-
-        public virtual void Append(string text)
-        {
-            Text += text;
-        }
 
         public virtual void SetTextColor(Color color)
         {
@@ -73,7 +61,6 @@ namespace Android.Widget
 
         public virtual void SetTypeface(Typeface tf, TypefaceStyle style)
         {
-            Typeface = tf;
         }
 
         public virtual void SetMaxLines(int maxLines)
@@ -83,10 +70,6 @@ namespace Android.Widget
         public virtual void SetMaxWidth(int maxPixels)
         {
         }
-
-        public virtual void SetSingleLine(bool singleLine)
-        {
-        }
     }
 
     /// <summary>Typed keys edit the text: Del removes the last character, others append theirs.</summary>
@@ -94,15 +77,10 @@ namespace Android.Widget
     {
         public EditText(Context context) : base(context)
         {
-            Focusable = true;
-            Background = new ResourceDrawable(0);
+            Background = new ResourceDrawable();
         }
 
         public virtual void SetSelection(int index)
-        {
-        }
-
-        public virtual void SelectAll()
         {
         }
 
@@ -126,7 +104,7 @@ namespace Android.Widget
         public Button(Context context) : base(context)
         {
             Clickable = true;
-            Background = new ResourceDrawable(0);
+            Background = new ResourceDrawable();
         }
     }
 
@@ -202,17 +180,6 @@ namespace Android.Widget
         public Switch(Context context) : base(context)
         {
         }
-
-        public virtual string TextOn { get; set; }
-
-        public virtual string TextOff { get; set; }
-    }
-
-    public class ToggleButton : CompoundButton
-    {
-        public ToggleButton(Context context) : base(context)
-        {
-        }
     }
 
     public class ImageView : View
@@ -239,17 +206,7 @@ namespace Android.Widget
             ImageResourceId = 0;
         }
 
-        public virtual void SetImageDrawable(Drawable drawable)
-        {
-            ImageResourceId = (drawable as ResourceDrawable)?.ResourceId ?? 0;
-            ImageBitmap = null;
-        }
-
         public virtual void SetScaleType(ScaleType scaleType)
-        {
-        }
-
-        public virtual void SetColorFilter(Color color)
         {
         }
 
@@ -260,10 +217,6 @@ namespace Android.Widget
             }
 
             public static ScaleType FitXy { get; } = new ScaleType();
-            public static ScaleType FitCenter { get; } = new ScaleType();
-            public static ScaleType Center { get; } = new ScaleType();
-            public static ScaleType CenterCrop { get; } = new ScaleType();
-            public static ScaleType CenterInside { get; } = new ScaleType();
         }
     }
 
@@ -272,7 +225,7 @@ namespace Android.Widget
         public ImageButton(Context context) : base(context)
         {
             Clickable = true;
-            Background = new ResourceDrawable(0);
+            Background = new ResourceDrawable();
         }
     }
 
@@ -282,19 +235,12 @@ namespace Android.Widget
         {
         }
 
-        internal override ViewGroup.LayoutParams GenerateLayoutParams(int width, int height, float weight) => new LayoutParams(width, height);
-
-        protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
+        protected internal override ViewGroup.LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
 
         public new class LayoutParams : MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height)
             {
-            }
-
-            public LayoutParams(int width, int height, GravityFlags gravity) : base(width, height)
-            {
-                Gravity = gravity;
             }
 
             public GravityFlags Gravity { get; set; }
@@ -309,15 +255,11 @@ namespace Android.Widget
 
         public virtual Orientation Orientation { get; set; }
 
-        public virtual float WeightSum { get; set; }
-
         public virtual void SetGravity(GravityFlags gravity)
         {
         }
 
-        internal override ViewGroup.LayoutParams GenerateLayoutParams(int width, int height, float weight) => new LayoutParams(width, height, weight);
-
-        protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() =>
+        protected internal override ViewGroup.LayoutParams GenerateDefaultLayoutParams() =>
             Orientation == Orientation.Horizontal ? new LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent) : new LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
 
         public new class LayoutParams : MarginLayoutParams
@@ -328,12 +270,7 @@ namespace Android.Widget
 
             public LayoutParams(int width, int height, float weight) : base(width, height)
             {
-                Weight = weight;
             }
-
-            public float Weight { get; set; }
-
-            public GravityFlags Gravity { get; set; }
         }
     }
 
@@ -345,22 +282,7 @@ namespace Android.Widget
             Orientation = Orientation.Vertical;
         }
 
-        public virtual int CheckedRadioButtonId { get; private set; } = -1;
-
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
-
-        public virtual void Check(int id)
-        {
-            if (FindViewById(id) is RadioButton button)
-                button.Checked = true;
-        }
-
-        public virtual void ClearCheck()
-        {
-            foreach (var button in Children.OfType<RadioButton>())
-                button.Checked = false;
-            CheckedRadioButtonId = -1;
-        }
 
         public override void AddView(View child, int index, ViewGroup.LayoutParams @params)
         {
@@ -373,18 +295,11 @@ namespace Android.Widget
         {
             foreach (var other in Children.OfType<RadioButton>().Where(b => b != button))
                 other.Checked = false;
-            CheckedRadioButtonId = button.Id;
-            CheckedChange?.Invoke(this, new CheckedChangeEventArgs(button.Id));
+            CheckedChange?.Invoke(this, new CheckedChangeEventArgs());
         }
 
         public class CheckedChangeEventArgs : EventArgs
         {
-            public CheckedChangeEventArgs(int checkedId)
-            {
-                CheckedId = checkedId;
-            }
-
-            public int CheckedId { get; }
         }
     }
 
@@ -393,8 +308,6 @@ namespace Android.Widget
         public RelativeLayout(Context context) : base(context)
         {
         }
-
-        internal override ViewGroup.LayoutParams GenerateLayoutParams(int width, int height, float weight) => new LayoutParams(width, height);
 
         public new class LayoutParams : MarginLayoutParams
         {
@@ -411,13 +324,6 @@ namespace Android.Widget
         }
     }
 
-    public class HorizontalScrollView : FrameLayout
-    {
-        public HorizontalScrollView(Context context) : base(context)
-        {
-        }
-    }
-
     public class GridLayout : ViewGroup
     {
         public GridLayout(Context context) : base(context)
@@ -427,8 +333,6 @@ namespace Android.Widget
         public virtual int ColumnCount { get; set; }
 
         public virtual int RowCount { get; set; }
-
-        public virtual bool UseDefaultMargins { get; set; }
     }
 
     public class TimePicker : FrameLayout
@@ -453,8 +357,6 @@ namespace Android.Widget
         public virtual int MinValue { get; set; }
 
         public virtual int MaxValue { get; set; }
-
-        public virtual bool WrapSelectorWheel { get; set; }
 
         public string[] DisplayedValues { get; private set; }
 
@@ -507,10 +409,6 @@ namespace Android.Widget
         {
             AndroidHost.Print("[video] " + uri);
         }
-
-        public virtual void StopPlayback()
-        {
-        }
     }
 
     public interface IAdapter : IJavaObject
@@ -544,14 +442,7 @@ namespace Android.Widget
 
         public abstract View GetView(int position, View convertView, ViewGroup parent);
 
-        public virtual bool IsEmpty => Count == 0;
-
         public virtual void NotifyDataSetChanged()
-        {
-            Changed?.Invoke();
-        }
-
-        public virtual void NotifyDataSetInvalidated()
         {
             Changed?.Invoke();
         }
@@ -571,22 +462,16 @@ namespace Android.Widget
         internal readonly List<object> Items;
         readonly Context context;
         readonly int resource;
-        readonly int textViewResourceId;
 
-        public ArrayAdapter(Context context, int resource) : this(context, resource, 0, new object[0])
-        {
-        }
-
-        internal ArrayAdapter(Context context, int resource, int textViewResourceId, System.Collections.IEnumerable objects)
+        internal ArrayAdapter(Context context, int resource, System.Collections.IEnumerable objects)
         {
             this.context = context;
             this.resource = resource;
-            this.textViewResourceId = textViewResourceId;
             Items = objects.Cast<object>().ToList();
         }
 
         public static ArrayAdapter CreateFromResource(Context context, int textArrayResId, int textViewResId) =>
-            new ArrayAdapter(context, textViewResId, 0, context.Resources.GetStringArray(textArrayResId));
+            new ArrayAdapter(context, textViewResId, context.Resources.GetStringArray(textArrayResId));
 
         public virtual void SetDropDownViewResource(int resource)
         {
@@ -601,7 +486,7 @@ namespace Android.Widget
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
             var view = convertView ?? (resource >> 24 == 0x01 ? new TextView(context) : LayoutInflater.From(context).Inflate(resource, parent, false));
-            var text = textViewResourceId != 0 ? view.FindViewById<TextView>(textViewResourceId) : view as TextView ?? FirstText(view);
+            var text = view as TextView ?? FirstText(view);
             text.Text = Items[position]?.ToString();
             return view;
         }
@@ -616,39 +501,17 @@ namespace Android.Widget
                         return found;
             return null;
         }
-
-        public virtual void Clear()
-        {
-            Items.Clear();
-            NotifyDataSetChanged();
-        }
     }
 
     public class ArrayAdapter<T> : ArrayAdapter
     {
-        public ArrayAdapter(Context context, int textViewResourceId) : base(context, textViewResourceId)
+        public ArrayAdapter(Context context, int textViewResourceId, T[] objects) : base(context, textViewResourceId, objects)
         {
         }
 
-        public ArrayAdapter(Context context, int textViewResourceId, T[] objects) : base(context, textViewResourceId, 0, objects)
+        public ArrayAdapter(Context context, int textViewResourceId, IList<T> objects) : base(context, textViewResourceId, objects)
         {
         }
-
-        public ArrayAdapter(Context context, int textViewResourceId, IList<T> objects) : base(context, textViewResourceId, 0, objects)
-        {
-        }
-
-        public ArrayAdapter(Context context, int resource, int textViewResourceId, IList<T> objects) : base(context, resource, textViewResourceId, objects)
-        {
-        }
-
-        public virtual void Add(T item)
-        {
-            Items.Add(item);
-            NotifyDataSetChanged();
-        }
-
-        public virtual int GetPosition(T item) => Items.IndexOf(item);
     }
 
     /// <summary>Asks its adapter for rows (GetView) in a layout pass after the adapter is set or changes.</summary>
@@ -689,8 +552,6 @@ namespace Android.Widget
         public virtual int Count => adapter?.Count ?? 0;
 
         public virtual int SelectedItemPosition => Selected;
-
-        public virtual Java.Lang.Object SelectedItem => Selected >= 0 && Selected < Count ? adapter.GetItem(Selected) : null;
 
         public virtual Java.Lang.Object GetItemAtPosition(int position) => adapter == null || position < 0 || position >= adapter.Count ? null : adapter.GetItem(position);
 
@@ -738,9 +599,9 @@ namespace Android.Widget
                 {
                     Notified = Selected;
                     if (Selected >= 0)
-                        ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(0), Selected, adapter.GetItemId(Selected)));
+                        ItemSelected?.Invoke(this, new ItemSelectedEventArgs(Selected));
                     else
-                        NothingSelected?.Invoke(this, new NothingSelectedEventArgs(this));
+                        NothingSelected?.Invoke(this, new NothingSelectedEventArgs());
                 }
             }
             (this as AbsListView)?.Scrolled();
@@ -754,7 +615,7 @@ namespace Android.Widget
         {
             if (ItemClick == null)
                 return false;
-            ItemClick(this, new ItemClickEventArgs(this, view, position, id));
+            ItemClick(this, new ItemClickEventArgs(position));
             return true;
         }
 
@@ -762,69 +623,45 @@ namespace Android.Widget
         {
             if (ItemLongClick == null)
                 return false;
-            var args = new ItemLongClickEventArgs(true, this, view, position, id);
+            var args = new ItemLongClickEventArgs(true, position);
             ItemLongClick(this, args);
             return args.Handled;
         }
 
         public class ItemClickEventArgs : EventArgs
         {
-            public ItemClickEventArgs(AdapterView parent, View view, int position, long id)
+            public ItemClickEventArgs(int position)
             {
-                Parent = parent;
-                View = view;
                 Position = position;
-                Id = id;
             }
 
-            public AdapterView Parent { get; }
-            public View View { get; }
             public int Position { get; }
-            public long Id { get; }
         }
 
         public class ItemLongClickEventArgs : EventArgs
         {
-            public ItemLongClickEventArgs(bool handled, AdapterView parent, View view, int position, long id)
+            public ItemLongClickEventArgs(bool handled, int position)
             {
                 Handled = handled;
-                Parent = parent;
-                View = view;
                 Position = position;
-                Id = id;
             }
 
             public bool Handled { get; set; }
-            public AdapterView Parent { get; }
-            public View View { get; }
             public int Position { get; }
-            public long Id { get; }
         }
 
         public class ItemSelectedEventArgs : EventArgs
         {
-            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id)
+            public ItemSelectedEventArgs(int position)
             {
-                Parent = parent;
-                View = view;
                 Position = position;
-                Id = id;
             }
 
-            public AdapterView Parent { get; }
-            public View View { get; }
             public int Position { get; }
-            public long Id { get; }
         }
 
         public class NothingSelectedEventArgs : EventArgs
         {
-            public NothingSelectedEventArgs(AdapterView parent)
-            {
-                Parent = parent;
-            }
-
-            public AdapterView Parent { get; }
         }
     }
 
@@ -843,9 +680,7 @@ namespace Android.Widget
 
     public enum ScrollState
     {
-        Idle = 0,
-        TouchScroll = 1,
-        Fling = 2
+        Idle = 0
     }
 
     /// <summary>All rows count as shown, so the list is always scrolled to its end.</summary>
@@ -873,19 +708,7 @@ namespace Android.Widget
             return true;
         }
 
-        public virtual void SmoothScrollToPosition(int position)
-        {
-        }
-
         internal void Scrolled() => scrollListener?.OnScroll(this, 0, ChildCount, Count);
-
-        /// <summary>A fling by the user to the end of the list (the host's scroll).</summary>
-        internal void ScrollByUser()
-        {
-            scrollListener?.OnScrollStateChanged(this, ScrollState.TouchScroll);
-            Scrolled();
-            scrollListener?.OnScrollStateChanged(this, ScrollState.Idle);
-        }
 
         public interface IOnScrollListener : IJavaObject
         {
@@ -900,15 +723,6 @@ namespace Android.Widget
         public ListView(Context context) : base(context)
         {
         }
-    }
-
-    public class GridView : AbsListView
-    {
-        public GridView(Context context) : base(context)
-        {
-        }
-
-        public virtual int NumColumns { get; set; }
     }
 
     /// <summary>Shows the selected row; a change of selection raises ItemSelected in the next layout pass.</summary>
@@ -941,13 +755,6 @@ namespace Android.Widget
 
         public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast { text = text };
 
-        public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast { text = context.GetString(resId) };
-
-        public virtual void SetText(string s)
-        {
-            text = s;
-        }
-
         public virtual void Show()
         {
             AndroidHost.Print("[toast] " + text);
@@ -962,13 +769,10 @@ namespace Android.Widget
         public PopupMenu(Context context, View anchor)
         {
             this.context = context;
-            Anchor = anchor;
             Menu = new MenuBuilder(context);
         }
 
         internal Activity Owner => context as Activity;
-
-        public View Anchor { get; }
 
         public virtual IMenu Menu { get; }
 
@@ -991,36 +795,27 @@ namespace Android.Widget
         public virtual void Dismiss()
         {
             WindowStack.Remove(this);
-            DismissEvent?.Invoke(this, new DismissEventArgs(this));
+            DismissEvent?.Invoke(this, new DismissEventArgs());
         }
 
         internal void Press(IMenuItem item)
         {
             Dismiss();
-            MenuItemClick?.Invoke(this, new MenuItemClickEventArgs(true, item));
+            MenuItemClick?.Invoke(this, new MenuItemClickEventArgs(item));
         }
 
         public class MenuItemClickEventArgs : EventArgs
         {
-            public MenuItemClickEventArgs(bool handled, IMenuItem item)
+            public MenuItemClickEventArgs(IMenuItem item)
             {
-                Handled = handled;
                 Item = item;
             }
-
-            public bool Handled { get; set; }
 
             public IMenuItem Item { get; }
         }
 
         public class DismissEventArgs : EventArgs
         {
-            public DismissEventArgs(PopupMenu menu)
-            {
-                Menu = menu;
-            }
-
-            public PopupMenu Menu { get; }
         }
     }
 
