@@ -56,7 +56,7 @@ namespace DraviNor.Droid
             }
             catch (Exception e)
             {
-                Database.Instance.SaveLogItem(new LogItem { Place = "LogsActivity.Reload", Message = e.Message, Type = LogItem.TYPE_ERROR, Time = DateTime.Now });
+                Common.LogError("LogsActivity.Reload", e.Message);
             }
         }
 

@@ -61,7 +61,7 @@ namespace DraviNor.Droid
                 }
                 catch (Exception e)
                 {
-                    Database.Instance.SaveLogItem(new LogItem { Place = "ShopActivity.ProductPurchased", Message = e.Message, Type = LogItem.TYPE_ERROR, Time = DateTime.Now });
+                    Common.LogError("ShopActivity.ProductPurchased", e.Message);
                 }
                 Toast.MakeText(this, GetString(Resource.String.shop_purchased), ToastLength.Long).Show();
                 Refresh();

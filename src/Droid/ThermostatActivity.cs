@@ -78,7 +78,7 @@ namespace DraviNor.Droid
                 }
                 catch (Exception e)
                 {
-                    Database.Instance.SaveLogItem(new LogItem { Place = "ThermostatActivity.OnExtStatus", Message = e.Message, Type = LogItem.TYPE_ERROR, Time = DateTime.Now });
+                    Common.LogError("ThermostatActivity.OnExtStatus", e.Message);
                 }
             });
         }

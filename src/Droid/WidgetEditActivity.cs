@@ -454,7 +454,7 @@ namespace DraviNor.Droid
             }
             catch (Exception e)
             {
-                Database.Instance.SaveLogItem(new LogItem { Place = "WidgetEditActivity.Save", Message = e.Message, Type = LogItem.TYPE_ERROR, Time = DateTime.Now });
+                Common.LogError("WidgetEditActivity.Save", e.Message);
             }
         }
 
