@@ -13,7 +13,6 @@ using Android.Graphics.Drawables;
 using Android.Media;
 using DraviNor.Droid.Views;
 using File = System.IO.File;
-using Log = Android.Util.Log;
 using static Android.Renderscripts.ScriptGroup;
 using Android.Graphics;
 using ZXing;

@@ -13,7 +13,6 @@ using ZXing.Mobile;
 using Android.Media;
 using DraviNor.Droid.Views;
 using File = System.IO.File;
-using Log = Android.Util.Log;
 using Newtonsoft.Json;
 using DraviNor.Model.Beans;
 using static Android.Telephony.CarrierConfigManager;
