@@ -468,7 +468,7 @@ namespace DraviNor.Droid
             {
                 macro.Actions.Clear();
                 macro.Actions.AddRange(Database.Instance.GetMenuItems(item.Site, 2, item.Id).OrderBy(a => a.Column));
-                (macro.Adapter as BaseAdapter).NotifyDataSetChanged();
+                macro.Adapter.NotifyDataSetChanged();
             }
         }
 
