@@ -156,6 +156,20 @@ namespace DraviNor.Tests
             return Screen;
         }
 
+        /// <summary>Waits until the top activity is of that type.</summary>
+        public void WaitForTop<T>() => WaitFor(() => Top is T, typeof(T).Name);
+
+        /// <summary>Taps the image of the first tile of that type on the screen.</summary>
+        public void TapTile<T>() where T : MenuItemWidget =>
+            Assert.True(AndroidHost.Click(AndroidHost.Run(() => AndroidHost.Descendants(AndroidHost.TopView).OfType<T>().First().GetChildAt(0))));
+
+        /// <summary>Types the code into the code dialog and presses Enter, which ends the code.</summary>
+        public void EnterCode(string code = SiteConnection.DemoCode)
+        {
+            WaitForView("codeField");
+            Do("type codeField " + code).Do("key codeField enter");
+        }
+
         /// <summary>The text of the top dialog's message, once a dialog with a message shows.</summary>
         public string WaitForDialogMessage(int timeoutMs = 15000)
         {

@@ -79,12 +79,6 @@ namespace DraviNor.Tests
             app.WaitForScreen("\"" + name + "\"");
         }
 
-        private void TypeCode(string code)
-        {
-            app.WaitForView("codeField");
-            app.Do("type codeField " + code).Do("key codeField Enter");
-        }
-
         [Fact]
         public void DefineModeDeletesCutsCopiesAndPastesTilesThatStayAfterARestart()
         {
@@ -238,7 +232,7 @@ namespace DraviNor.Tests
             app.LogInToDemo();
             ChangeTile("Arm", i => i.CodeRequired = true);
             app.Do("click Arm");
-            TypeCode("9999");
+            app.EnterCode("9999");
             Assert.Equal(AppDriver.Text(Resource.String.user_not_found), app.WaitForDialogMessage());
             Assert.Contains("\"" + AppDriver.Text(Resource.String.access_denied) + "\"", app.Screen);
             // Enter's press and its release each asked the controller; its second "not found"
@@ -251,7 +245,7 @@ namespace DraviNor.Tests
 
             // Piotr's code: only his zone (the ground floor) is armed.
             app.Do("click Arm");
-            TypeCode("2222");
+            app.EnterCode("2222");
             app.WaitFor(() => Zone(0).Armed, "the ground floor armed");
             Assert.False(Zone(1).Armed || Zone(1).ExitTimer > 0);
             Assert.Contains(app.Controller.State.Events, e => e.Name == "Code check failed");
@@ -309,7 +303,7 @@ namespace DraviNor.Tests
                 Database.Instance.SaveZoneSet(zones);
             });
             app.Do("click \"Night arm\"");
-            TypeCode("1111");
+            app.EnterCode("1111");
             Assert.Equal(AppDriver.Text(Resource.String.errors_configure_zones), app.WaitForDialogMessage());
         }
 
@@ -405,20 +399,20 @@ namespace DraviNor.Tests
             app.LogInToDemo();
             AddMacro(true, new MenuItem { Type = 33, Var1U = true });
             app.Do("click Evening");
-            TypeCode("2222");
+            app.EnterCode("2222");
             Assert.Equal(AppDriver.Text(Resource.String.user_not_found), app.WaitForDialogMessage());
             app.Do("dialog OK");
 
             SiteConnection.Instance.Access.UserNo = 32;
             app.Do("click Evening");
-            TypeCode(SiteConnection.DemoCode);
+            app.EnterCode(SiteConnection.DemoCode);
             Assert.Equal(AppDriver.Text(Resource.String.not_authorized), app.WaitForDialogMessage());
             app.Do("dialog " + AppDriver.Text(Resource.String.close));
             Assert.DoesNotContain(app.Controller.State.Events, e => e.Name.StartsWith("Wicket") || e.Name.StartsWith("Code"));
 
             SiteConnection.Instance.Access.UserNo = 0;
             app.Do("click Evening");
-            TypeCode(SiteConnection.DemoCode);
+            app.EnterCode(SiteConnection.DemoCode);
             app.WaitFor(() => app.Controller.State.Events.Any(e => e.Name == "Wicket opened by Manager"), "the wicket opened");
         }
 

@@ -28,8 +28,6 @@ namespace DraviNor.Tests
             return int.Parse(Regex.Matches(app.Log, @"-- widget (\d+) placed").Last().Groups[1].Value);
         }
 
-        private void WaitForTop<T>() => app.WaitFor(() => app.Top is T, typeof(T).Name);
-
         /// <summary>The text of NeoWidgetActivity's message line.</summary>
         private string WidgetMessage() => ((Android.Widget.TextView)AndroidHost.FindView("message"))?.Text;
 
@@ -59,14 +57,14 @@ namespace DraviNor.Tests
             Assert.Contains("[widget " + id + "] widget_text=\"DraviNor widget\"", app.Log);
 
             app.Do("widget tap");
-            WaitForTop<SitesActivity>();
+            app.WaitForTop<SitesActivity>();
             app.Do("item sitesView 0");
-            WaitForTop<MainActivity>();
+            app.WaitForTop<MainActivity>();
             Assert.Equal(site.Id, Database.Instance.GetMenuItemWidget(id).Site);
 
             // The widget still takes taps: an item without a type opens the tile editor.
             app.Do("widget tap");
-            WaitForTop<WidgetEditActivity>();
+            app.WaitForTop<WidgetEditActivity>();
             app.Do("check \"" + string.Format(Text(Resource.String.Zone), 1) + "\" on").Do("type widgetEditName Arm house").Do("menu miSave");
             app.WaitFor(() => app.Log.Contains("[widget " + id + "] widget_text=\"Arm house\", ibIcon=@arm_process"), "the widget redrawn");
             var item = Database.Instance.GetMenuItemWidget(id);
@@ -80,7 +78,7 @@ namespace DraviNor.Tests
             app.WaitForView("startDemo");
             AddWidget();
             app.Do("widget tap");
-            WaitForTop<NeoWidgetActivity>();
+            app.WaitForTop<NeoWidgetActivity>();
             Assert.Equal("Edycja widgetów wyłączona!", app.WaitForDialogMessage());
             app.Do("dialog OK");
             app.WaitFor(() => !AndroidHost.Activities.Any(a => a is NeoWidgetActivity), "the widget window closed");
@@ -99,7 +97,7 @@ namespace DraviNor.Tests
             Database.Instance.SaveMenuItem(new MenuItem { Site = site.Id, Place = 2, PageNo = macro.Id, Column = 1, Type = Constants.MenuItemWicket, Var1U = true });
 
             app.Do("widget tap");
-            WaitForTop<NeoWidgetActivity>();
+            app.WaitForTop<NeoWidgetActivity>();
             app.WaitFor(() => app.Log.Contains("[speech] " + Text(Resource.String.operation_armed) + "\n"), "the arming told");
             app.WaitFor(() => app.Log.Contains("[speech] " + Text(Resource.String.open_wicket_sent) + "\n"), "the wicket told");
             app.WaitFor(() =>
@@ -124,7 +122,7 @@ namespace DraviNor.Tests
 
             // The controller refuses the TCP code: the window tells of it and stays, nothing is sent.
             app.Do("widget tap");
-            WaitForTop<NeoWidgetActivity>();
+            app.WaitForTop<NeoWidgetActivity>();
             app.WaitFor(() => WidgetMessage() == "Problemy z logowaniem", "the login problem told");
             lock (app.Controller.State)
                 Assert.DoesNotContain(app.Controller.State.Events, e => e.Name.StartsWith("Fire alarm"));
@@ -148,7 +146,7 @@ namespace DraviNor.Tests
         {
             app.LogInToDemo();
             app.Do("start DraviNor.Droid.VideoActivity");
-            WaitForTop<VideoActivity>();
+            app.WaitForTop<VideoActivity>();
             Assert.Matches(@"\[video\] https?://\S+\.flv", app.Log);
             app.Controller.Stop();
             app.WaitFor(() => !AndroidHost.Activities.Any(a => a is VideoActivity), "the video screen closed");

@@ -122,22 +122,19 @@ namespace DraviNor.Tests
             // 0-31, so the number is set on the link's rights.
             SiteConnection.Instance.Access.UserNo = 40;
             Act(app, "click", Tile<OneZeroWidget>(1).GetChildAt(0));
-            app.WaitForView("codeField");
-            app.Do("type codeField 2222").Do("key codeField enter");
+            app.EnterCode("2222");
             Assert.Empty(AndroidHost.Dialogs);
 
             // A wrong code is refused with a message.
             SiteConnection.Instance.Access.UserNo = 2;
             Act(app, "click", Tile<OneZeroWidget>(1).GetChildAt(0));
-            app.WaitForView("codeField");
-            app.Do("type codeField 1234").Do("key codeField enter");
+            app.EnterCode("1234");
             Assert.Equal(AppDriver.Text(Resource.String.user_not_found), app.WaitForDialogMessage());
             app.Do("dialog " + AppDriver.Text(Resource.String.Ok));
 
             // The right code switches an output: the first and only command the controller got.
             Act(app, "click", Tile<OneZeroWidget>(2).GetChildAt(0));
-            app.WaitForView("codeField");
-            app.Do("type codeField 2222").Do("key codeField enter");
+            app.EnterCode("2222");
             app.WaitFor(() => State.Outputs[3].On, "output 4 on");
             lock (State)
             {

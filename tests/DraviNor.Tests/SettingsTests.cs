@@ -65,13 +65,6 @@ namespace DraviNor.Tests
             Assert.Empty(AndroidHost.Crashes);
         }
 
-        /// <summary>Answers the app password dialog (Enter ends the code).</summary>
-        private void EnterAppPassword(string code)
-        {
-            app.WaitForView("codeField");
-            app.Do("type codeField " + code).Do("key codeField enter");
-        }
-
         [Fact]
         public void TheSettingsHubTilesOpenWhatTheyName()
         {
@@ -237,7 +230,7 @@ namespace DraviNor.Tests
             app.Launch();
             OpenLoginSettings();
             app.Do("click login_settings_export");
-            EnterAppPassword("4321");
+            app.EnterCode("4321");
             app.WaitForView("export_backup");
 
             app.Do("check export_encrypt on").Do("type export_enc_key 0123456789abcde").Do("click export_backup");

@@ -56,15 +56,13 @@ namespace DraviNor.Tests
             app.WaitForView("qraccess");
 
             app.Do("click qraccess");
-            app.WaitForView("codeField");
-            app.Do("type codeField 1111").Do("key codeField enter");
+            app.EnterCode("1111");
             Assert.Equal(AppDriver.Text(Resource.String.user_not_found), app.WaitForDialogMessage());
             app.Do("dialog " + AppDriver.Text(Resource.String.Ok));
             Assert.Null(AndroidHost.FindView("call_neo_map"));
 
             app.Do("click qraccess");
-            app.WaitForView("codeField");
-            app.Do("type codeField 4321").Do("key codeField enter");
+            app.EnterCode("4321");
             Assert.Equal("ABCD1234;500600700;0000000000000001;127.0.0.9;Test site;False;127.0.0.1;" + app.Controller.Port + ";", ReadQr(app, "call_neo_map"));
         }
 

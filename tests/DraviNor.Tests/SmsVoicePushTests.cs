@@ -25,10 +25,6 @@ namespace DraviNor.Tests
 
         private static string Text(int id) => AppDriver.Text(id);
 
-        /// <summary>Taps the image of the first tile of that type on the screen.</summary>
-        private static void TapTile<T>() where T : MenuItemWidget =>
-            Assert.True(AndroidHost.Click(AndroidHost.Run(() => AndroidHost.Descendants(AndroidHost.TopView).OfType<T>().First().GetChildAt(0))));
-
         /// <summary>A site with the controller's phone whose code is not saved, so the app starts at the Login view.</summary>
         private Site AddSiteWithPhone(string code = null, bool saveCode = false)
         {
@@ -54,9 +50,8 @@ namespace DraviNor.Tests
             app.WaitFor(() => app.Top is SmsControlActivity, "the SMS panel");
             Assert.Equal(new byte[] { 1, 2, 3 }, Database.Instance.GetMenuItems(site.Id, 1, 0).OrderBy(i => i.Column).Select(i => i.Type));
 
-            TapTile<ArmWidget>();
-            app.WaitForView("codeField");
-            app.Do("type codeField 4321").Do("key codeField enter");
+            app.TapTile<ArmWidget>();
+            app.EnterCode("4321");
             // No device language: the Polish command, with the first zone of the tile.
             app.WaitFor(() => app.Log.Contains("dat=smsto:" + Phone + " extras={ sms_body=4321 uzbroj 1 }"), "the arm SMS handed to the SMS app");
 
@@ -134,17 +129,17 @@ namespace DraviNor.Tests
             // wicket, with its voice command.
             app.Do("click menu_site").Do("menu site_menu_define_begin");
             app.WaitForTilesDrawn();
-            TapTile<ArmWidget>();
+            app.TapTile<ArmWidget>();
             app.Do("menu popup_edit");
             app.WaitFor(() => app.Top is WidgetEditActivity, "the tile editor");
-            TapTile<PrevWidget>();
+            app.TapTile<PrevWidget>();
             app.WaitForScreen("MacroView");
             app.Do("type widgetEditName Evening");
             var macroEditor = app.Top;
             AndroidHost.Click(AndroidHost.Run(() => AndroidHost.Descendants(AndroidHost.TopView.FindViewById(Resource.Id.widgetEditSettings)).OfType<ImageView>().First()));
             app.WaitFor(() => app.Top != macroEditor, "the step editor");
             for (int i = 0; i < 3; i++)
-                TapTile<NextWidget>();
+                app.TapTile<NextWidget>();
             app.WaitForScreen("WicketWidget");
             app.Do("menu miSave");
             app.WaitFor(() => app.Top == macroEditor, "back in the macro editor");

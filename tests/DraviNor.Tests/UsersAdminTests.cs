@@ -40,13 +40,6 @@ namespace DraviNor.Tests
             Tap(tile);
         }
 
-        /// <summary>Types a code into the code dialog and presses Enter.</summary>
-        private void EnterCode(string code = SiteConnection.DemoCode)
-        {
-            app.WaitForView("codeField");
-            app.Do("type codeField " + code).Do("key codeField enter");
-        }
-
         /// <summary>The text of a view of the top window (null while another window is on top).</summary>
         private static string TextOf(string idName) => (AndroidHost.FindView(idName) as TextView)?.Text;
 
@@ -78,7 +71,7 @@ namespace DraviNor.Tests
         public void Job52_TheUsersTileOpensUserManagementWithTheManagersButtons()
         {
             OpenTile("Users");
-            EnterCode();
+            app.EnterCode();
             app.WaitForView("users_management_new_user_button");
             Assert.NotNull(AndroidHost.FindView("users_management_users_button"));
             Assert.Equal(T(Resource.String.users_management_change_codes_btn), ((Button)AndroidHost.FindView("users_management_change_code_button")).Text);
@@ -91,7 +84,7 @@ namespace DraviNor.Tests
             LogInAgain("1111");
             app.Do("swipe left");
             Tap("Users");
-            EnterCode("1111");
+            app.EnterCode("1111");
             app.WaitForView("users_management_change_code_button");
             Assert.Equal(T(Resource.String.users_management_change_code_btn), ((Button)AndroidHost.FindView("users_management_change_code_button")).Text);
             Assert.DoesNotContain("users_management_new_user_button", app.Screen);
@@ -101,7 +94,7 @@ namespace DraviNor.Tests
             // The code number comes from the login; a controller may number a code above 31.
             SiteConnection.Instance.Access.UserNo = 32;
             Tap("Users");
-            EnterCode("1111");
+            app.EnterCode("1111");
             Assert.Equal(T(Resource.String.not_authorized), app.WaitForDialogMessage());
             Assert.IsType<MainActivity>(app.Top);
         }
@@ -126,7 +119,7 @@ namespace DraviNor.Tests
         public void Job53_InUserManagementANewCodeNeeds4CharactersAndThreeWrongOldCodesLockTheDialog()
         {
             OpenTile("Users");
-            EnterCode();
+            app.EnterCode();
             app.WaitForView("users_management_change_code_button");
             app.Do("click users_management_change_code_button");
             app.WaitForView("change_code_old");
@@ -153,7 +146,7 @@ namespace DraviNor.Tests
         public void Job54_AnExistingCodeFillsTheFormAndSavingChangesItAtTheController()
         {
             OpenTile("Users");
-            EnterCode();
+            app.EnterCode();
             app.WaitForView("users_management_users_button");
             app.Do("click users_management_users_button");
             app.WaitForScreen("\"Piotr\"");
@@ -177,7 +170,7 @@ namespace DraviNor.Tests
         public void Job54_ANewUserNeedsANameAndACodeAndIsAddedAtTheController()
         {
             OpenTile("Users");
-            EnterCode();
+            app.EnterCode();
             app.WaitForView("users_management_new_user_button");
             app.Do("click users_management_new_user_button");
             app.WaitForView("user_name");
@@ -207,7 +200,7 @@ namespace DraviNor.Tests
         public void Job55_TheUserListShowsTheControllersCodesAndDeletesTheSelectedOnes()
         {
             OpenTile("Users");
-            EnterCode();
+            app.EnterCode();
             app.WaitForView("users_management_users_button");
             app.Do("click users_management_users_button");
             var screen = app.WaitForScreen("\"Cleaner\"");
@@ -235,7 +228,7 @@ namespace DraviNor.Tests
             OpenSettingsTile(Resource.String.card_menu_settings_13);
             Assert.Equal(T(Resource.String.dialog_info_settings_11), app.WaitForDialogMessage());
             app.Do("dialog OK");
-            EnterCode();
+            app.EnterCode();
             Assert.Equal(string.Format(T(Resource.String.alarms_auto_access_failed_with_error), "RESTART"), app.WaitForDialogMessage());
             app.WaitFor(() => Event("Restart by Manager"), "the restart at the controller");
             app.WaitFor(() => !SiteConnection.Instance.Connected && app.Top is MainActivity && AndroidHost.FindView("gridLayout") == null, "the dashboard closed");
@@ -247,7 +240,7 @@ namespace DraviNor.Tests
             OpenSettingsTile(Resource.String.card_menu_settings_13);
             app.WaitForDialogMessage();
             app.Do("dialog OK");
-            EnterCode("1111");
+            app.EnterCode("1111");
             Expect(Resource.String.dialog_info_settings_13);
             Assert.True(SiteConnection.Instance.Connected);
             Assert.False(Event("Restart by Manager"));
@@ -306,7 +299,7 @@ namespace DraviNor.Tests
             app.Do("click btnServiceProgramming");
             Assert.Equal(T(Resource.String.service_programming_warning), app.WaitForDialogMessage());
             app.Do("dialog \"" + T(Resource.String.yes_conf) + "\"");
-            EnterCode();
+            app.EnterCode();
             app.WaitFor(() => Event("Service connection requested by Manager"), "the request at the controller");
             app.WaitFor(() => !SiteConnection.Instance.Connected, "the connection closed");
         }
