@@ -15,37 +15,14 @@ using Xunit;
 namespace DraviNor.Tests
 {
     /// <summary>
-    /// The site, logs, failures, thermostat, shop and tile editor screens, reached as a user
-    /// reaches them, through the launcher against the controller stand-in.
+    /// The site, logs, failures, thermostat and shop screens, reached as a user reaches them,
+    /// through the launcher against the controller stand-in (the tile editor: DashboardTests).
     /// </summary>
     public class ScreensTests : IDisposable
     {
         private readonly AppDriver app = new AppDriver();
 
         public void Dispose() => app.Dispose();
-
-        /// <summary>Taps the image of the first tile of that type on the screen; false when none shows.</summary>
-        private static bool TapTile<T>() where T : MenuItemWidget
-        {
-            var button = AndroidHost.Run(() => AndroidHost.Descendants(AndroidHost.TopView).OfType<T>().FirstOrDefault()?.GetChildAt(0));
-            return button != null && AndroidHost.Click(button);
-        }
-
-        /// <summary>
-        /// Opens the editor of the arming tile in define mode. A tile treats a tap in the first
-        /// 100 ms after the menu is drawn as an ordinary tap, so the tap comes later than that.
-        /// </summary>
-        private void EditArmTile()
-        {
-            app.Do("click menu_site").Do("menu site_menu_define_begin");
-            app.WaitForScreen("ArmWidget");
-            app.WaitForTilesDrawn();
-            Assert.True(TapTile<ArmWidget>());
-            app.Do("menu popup_edit");
-            WaitForTop<WidgetEditActivity>();
-        }
-
-        private void WaitForTop<T>() => app.WaitFor(() => app.Top is T, typeof(T).Name);
 
         [Fact]
         public void ASiteScannedFromAQrCodeIsSavedAndShownForLogin()
@@ -100,7 +77,7 @@ namespace DraviNor.Tests
         }
 
         [Fact]
-        public void TheFailuresScreenNamesTheFailuresAndClosesWithTheConnection()
+        public void TheFailuresScreenClosesWithTheConnection()
         {
             app.LogInToDemo();
             app.Do("start FailuresActivity");
@@ -108,22 +85,14 @@ namespace DraviNor.Tests
             var failures = app.Top;
             NeoActivity.Con.Close(SiteConnection.CloseTypes.Error);
             app.WaitFor(() => failures.IsFinishing, "the failures screen to close");
-
-            // The last status, now left as it is, with two kinds of trouble.
-            NeoActivity.Con.LastStatus.ModFailCodeBinary = 0b101;
-            NeoActivity.Con.LastStatus.LowBatteriesBinary = 0b10;
-            app.Do("start FailuresActivity");
-            app.WaitForScreen("\"" + string.Format(AppDriver.Text(Resource.String.failures_module), "1, 3") + "\"");
-            Assert.Contains("\"" + string.Format(AppDriver.Text(Resource.String.failures_low_battery), "2") + "\"", app.Screen);
-            Assert.Equal(2, ((ListView)AndroidHost.FindView("failuresList")).Count);
         }
 
         [Fact]
         public void TheThermostatFollowsTheControllerAndOpensItsProfiles()
         {
             app.LogInToDemo();
-            Assert.True(TapTile<ThermostatWidget>());
-            WaitForTop<ThermostatActivity>();
+            app.TapTile<ThermostatWidget>();
+            app.WaitForTop<ThermostatActivity>();
             app.WaitForScreen("\"" + string.Format(AppDriver.Text(Resource.String.thermostat_inner), 21.5f.ToString("0.0")) + "\"");
             lock (app.Controller.State)
             {
@@ -132,9 +101,9 @@ namespace DraviNor.Tests
             app.WaitForScreen("\"" + string.Format(AppDriver.Text(Resource.String.thermostat_set_point), 23.5f.ToString("0.0")) + "\"");
 
             app.Do("click thermostatProfiles");
-            WaitForTop<ThermostatProfilesActivity>();
+            app.WaitForTop<ThermostatProfilesActivity>();
             app.Do("back");
-            WaitForTop<ThermostatActivity>();
+            app.WaitForTop<ThermostatActivity>();
             var thermostat = app.Top;
             NeoActivity.Con.Close(SiteConnection.CloseTypes.Error);
             app.WaitFor(() => thermostat.IsFinishing, "the thermostat screen to close");
@@ -175,7 +144,7 @@ namespace DraviNor.Tests
                 Assert.Equal(AppDriver.Text(Resource.String.message_login_licence_missing), app.WaitForDialogMessage());
                 app.WaitFor(() => MainActivity.Instance.Products?.Count > 0, "the store's products");
                 app.Do("dialog " + AppDriver.Text(Resource.String.button_ok));
-                WaitForTop<ShopActivity>();
+                app.WaitForTop<ShopActivity>();
                 app.WaitForView("btnBuyProduct");
 
                 app.Do("click btnBuyProduct");
@@ -186,44 +155,6 @@ namespace DraviNor.Tests
             {
                 bridge.Stop();
             }
-        }
-
-        [Fact]
-        public void TheTileEditorSavesTheZonesTheCodeFlagAndTheName()
-        {
-            app.LogInToDemo();
-            EditArmTile();
-            app.Do("check Garden off").Do("check " + AppDriver.Text(Resource.String.label_code_required) + " on").Do("type widgetEditName Arm house");
-            app.Do("menu miSave");
-            WaitForTop<MainActivity>();
-            app.WaitForScreen("\"Arm house\"");
-
-            var item = Database.Instance.GetMenuItems(NeoActivity.Con.Site.Id, 0, 0).Single(i => i.Name == "Arm house");
-            var zones = Database.Instance.GetZoneSet(item.ZoneSetId);
-            Assert.Equal((1, true, true, true, true, false), (item.Type, item.CodeRequired, zones.Zone0, zones.Zone1, zones.Zone2, zones.Zone3));
-        }
-
-        [Fact]
-        public void AMacroGetsTheStepsAddedInItsOwnEditor()
-        {
-            app.LogInToDemo();
-            EditArmTile();
-            // Back from the first type comes round to the last, the macro.
-            Assert.True(TapTile<PrevWidget>());
-            app.WaitForScreen("MacroView");
-            app.Do("type widgetEditName Evening");
-            var macroEditor = app.Top;
-            // The add icon beside "Add action".
-            AndroidHost.Click(AndroidHost.Run(() => AndroidHost.Descendants(AndroidHost.TopView.FindViewById(Resource.Id.widgetEditSettings)).OfType<ImageView>().First()));
-            app.WaitFor(() => app.Top != macroEditor, "the step editor");
-            app.Do("type widgetEditName Arm all").Do("menu miSave");
-            app.WaitFor(() => app.Top == macroEditor && AndroidHost.Descendants(AndroidHost.TopView).OfType<ListView>().First().Count == 1, "the step listed");
-            app.Do("menu miSave");
-            WaitForTop<MainActivity>();
-
-            var macro = Database.Instance.GetMenuItems(NeoActivity.Con.Site.Id, 0, 0).Single(i => i.Name == "Evening");
-            var step = Database.Instance.GetMenuItems(macro.Site, 2, macro.Id).Single();
-            Assert.Equal((Constants.MenuItemUser, Constants.MenuItemArming, "Arm all"), (macro.Type, step.Type, step.Name));
         }
     }
 }

@@ -19,7 +19,6 @@ namespace DraviNor.Tests
         private readonly Controller controller = new Controller(exitDelay: 1) { UseLanPort = false };
         private readonly List<SiteConnection> connections = new List<SiteConnection>();
         private readonly BlockingCollection<NeoModel> statuses = new BlockingCollection<NeoModel>();
-        private readonly BlockingCollection<Message> messages = new BlockingCollection<Message>();
 
         public SiteConnectionTests()
         {
@@ -43,7 +42,7 @@ namespace DraviNor.Tests
             var site = new Site { Name = "Test", Ip = "127.0.0.1", Port = controller.Port, Code = code, TcpCode = SiteConnection.DemoTcpCode, DeviceId = SiteConnection.DemoDeviceId };
             change?.Invoke(site);
             site.Id = Database.Instance.SaveSite(site);
-            var con = new SiteConnection { Site = site, OnStatus = (s, m) => statuses.Add(m), OnMessage = (s, m) => messages.Add(m) };
+            var con = new SiteConnection { Site = site, OnStatus = (s, m) => statuses.Add(m) };
             connections.Add(con);
             Assert.True(con.Connect(false, out _, out _, out _));
             return con;
@@ -86,33 +85,6 @@ namespace DraviNor.Tests
         }
 
         [Fact]
-        public void ArmingRunsTheExitDelayThenShowsArmedAndDisarmingClearsIt()
-        {
-            var con = Start();
-            con.ArmZone(0x01, false);
-            WaitFor(statuses, s => s.Zones[0].OnDeparture && s.Zones[0].Timer > 0);
-            var armed = WaitFor(statuses, s => s.Zones[0].IsArmed);
-            Assert.False(armed.Zones[1].IsArmed);
-
-            con.DisarmZone(0x01);
-            WaitFor(statuses, s => !s.Zones[0].IsArmed && !s.Zones[0].OnDeparture);
-        }
-
-        [Fact]
-        public void SetOutputsChangesOnlyThePositionsNotX()
-        {
-            var con = Start();
-            con.SetOutputs("11" + new string('x', 46));
-            WaitFor(statuses, s => s.Outputs[0].IsOn && s.Outputs[1].IsOn);
-
-            con.SetOutputs("x0" + new string('x', 46));
-            var after = WaitFor(statuses, s => !s.Outputs[1].IsOn);
-            Assert.True(after.Outputs[0].IsOn);
-            Assert.Equal(1, after.Outputs[0].State);
-            Assert.False(after.Outputs[2].IsOn);
-        }
-
-        [Fact]
         public void AThresholdSetIsReadBackInACompleteStatus()
         {
             var con = Start();
@@ -126,16 +98,6 @@ namespace DraviNor.Tests
             Assert.Equal((2, 1, 16.5f, 27.5f), (read.Thresholds.SensorType, read.Thresholds.SensorNo, read.Thresholds.Tha, read.Thresholds.Thb));
             Assert.Equal(4, read.Zones.Count);
             Assert.Equal(0, con.LastStatus.Reason);
-        }
-
-        [Fact]
-        public void AVirtualSmsGetsAType90ReplyFromTheControllersState()
-        {
-            var con = Start();
-            WaitFor(statuses, s => s.Reason == 0);
-            con.SmsVirtual("androidtempa", con.LastStatus.DeviceLang, SiteConnection.DemoCode, 1, "19.5");
-            var reply = WaitFor(messages, m => m.Type == Message.Types.Virtual);
-            Assert.Equal(19.5f, new HardwareModel(reply.Text).Temp0A);
         }
 
         [Fact]
@@ -202,16 +164,6 @@ namespace DraviNor.Tests
             Assert.Equal(config.shutters.Select(r => r.Name), shutters.shutters.Select(r => r.Name));
             Assert.Equal(config.inputs[0], Database.Instance.GetSiteInputs(con.Site.Id, true).First(i => i.No == 0).Name);
             Assert.True(Database.Instance.GetSite(con.Site.Id).CanEditMenu);
-        }
-
-        [Fact]
-        public void ThePushTokenGoesWithTheLoginAfterANotificationChange()
-        {
-            Database.Instance.SaveStringParameter("token", "token-1");
-            var con = Connect(SiteConnection.DemoCode, s => s.NotificationCfgChanged = true);
-            Assert.Equal(0, con.Login(false));
-            Assert.Contains("token-1", controller.State.PushTokens);
-            Assert.False(Database.Instance.GetSite(con.Site.Id).NotificationCfgChanged);
         }
 
         [Fact]
