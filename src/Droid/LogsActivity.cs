@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.OS;
@@ -56,7 +55,7 @@ namespace DraviNor.Droid
             }
             catch (Exception e)
             {
-                Database.Instance.SaveLogItem(new LogItem { Place = "LogsActivity.Reload", Message = e.Message, Type = LogItem.TYPE_ERROR, Time = DateTime.Now });
+                Common.LogError("LogsActivity.Reload", e.Message);
             }
         }
 

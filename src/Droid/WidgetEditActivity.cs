@@ -454,7 +454,7 @@ namespace DraviNor.Droid
             }
             catch (Exception e)
             {
-                Database.Instance.SaveLogItem(new LogItem { Place = "WidgetEditActivity.Save", Message = e.Message, Type = LogItem.TYPE_ERROR, Time = DateTime.Now });
+                Common.LogError("WidgetEditActivity.Save", e.Message);
             }
         }
 
@@ -468,7 +468,7 @@ namespace DraviNor.Droid
             {
                 macro.Actions.Clear();
                 macro.Actions.AddRange(Database.Instance.GetMenuItems(item.Site, 2, item.Id).OrderBy(a => a.Column));
-                (macro.Adapter as BaseAdapter).NotifyDataSetChanged();
+                macro.Adapter.NotifyDataSetChanged();
             }
         }
 
