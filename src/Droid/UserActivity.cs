@@ -37,9 +37,9 @@ namespace DraviNor.Droid
 
 			CheckBox chkZone3 = FindViewById<CheckBox>(Resource.Id.user_zone3);
 			CheckBox chkZone4 = FindViewById<CheckBox>(Resource.Id.user_zone4);
-			// Zones 3 and 4 are hidden on Neo64, but their check states are still read and sent on
-			// save.
-			if (Con.RemoteDeviceType == SiteConnection.RemoteDeviceTypes.Neo64)
+			// Zones 3 and 4 are hidden on panels other than the Neo64, but their check states are
+			// still read and sent on save.
+			if (Con.RemoteDeviceType != SiteConnection.RemoteDeviceTypes.Neo64)
 			{
 				chkZone3.Visibility = ViewStates.Gone;
 				chkZone4.Visibility = ViewStates.Gone;

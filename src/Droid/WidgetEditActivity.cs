@@ -50,6 +50,10 @@ namespace DraviNor.Droid
         MenuItem item;
         MacroView macro;
         /// <summary>
+        /// A new tile not saved yet; the preview stores it when its icon is changed.
+        /// </summary>
+        bool unsaved;
+        /// <summary>
         /// Write the shown pickers and fields into the item on save.
         /// </summary>
         List<Action> savers = new List<Action>();
@@ -67,6 +71,7 @@ namespace DraviNor.Droid
             ActionBar.SetDisplayHomeAsUpEnabled(true);
 
             int widgetId = Intent.GetIntExtra("widgetId", 0);
+            unsaved = widgetId == 0;
             place = Intent.GetIntExtra("place", 0);
             pageNo = Intent.GetIntExtra("pageNo", 0);
             column = Intent.GetIntExtra("column", 0);
@@ -439,6 +444,7 @@ namespace DraviNor.Droid
                     Common.DeleteMenuItem(stored);
                 Common.ResetMenuItem(item);
                 Common.AddMenuItem(item);
+                unsaved = false;
 
                 if (desktopWidgetId > 0)
                 {
@@ -490,6 +496,16 @@ namespace DraviNor.Droid
                     return true;
             }
             return base.OnOptionsItemSelected(menuItem);
+        }
+
+        /// <summary>
+        /// A new tile left without Save does not stay on the dashboard.
+        /// </summary>
+        protected override void OnDestroy()
+        {
+            if (unsaved && item.Id > 0)
+                Common.DeleteMenuItem(item);
+            base.OnDestroy();
         }
 
         protected override void OnClosed(Site site, int reason)

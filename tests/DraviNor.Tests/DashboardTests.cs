@@ -193,6 +193,24 @@ namespace DraviNor.Tests
         }
 
         [Fact]
+        public void BackFromTheEditorAfterTappingANewTilesPreviewLeavesTheDashboardAsItWas()
+        {
+            app.LogInToDemo();
+            EnterDefineMode();
+            app.Do("swipe left").Do("swipe left");
+            app.WaitForScreen("\"Battery limits\"");
+            Popup(() => EmptyCell(0), "dodaj_imgbackground");
+            app.WaitForView("widgetEditName");
+            app.Do("click " + Ref(AndroidHost.Run(() => AndroidHost.Descendants(AndroidHost.FindView("widgetEditTiles")).OfType<Droid.Widgets.PrevWidget>().First().GetChildAt(0))));
+            app.WaitForScreen("MacroWidget");
+            // A tap on the preview cycles its icon, which the tile stores.
+            app.Do("click " + Ref(AndroidHost.Run(() => AndroidHost.Descendants(AndroidHost.FindView("widgetEditTiles")).OfType<Droid.Widgets.MacroWidget>().First().GetChildAt(0))));
+            app.Do("back");
+            app.WaitForView("gridLayout");
+            Assert.DoesNotContain(Database.Instance.GetMenuItems(Demo.Id, 0, 2), i => i.Type == 98);
+        }
+
+        [Fact]
         public void RebuildingTheMenuTakesTheTilesFromTheControllersConfig()
         {
             app.LogInToDemo();

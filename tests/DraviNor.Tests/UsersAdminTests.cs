@@ -187,12 +187,13 @@ namespace DraviNor.Tests
 
             app.Do("click users_management_new_user_button");
             app.WaitForView("user_name");
-            app.Do("type user_name Ewelina").Do("type user_code 4444").Do("check user_zone1 on").Do("check user_remote on").Do("menu user_save");
+            // The Neo64 has four zones: all four boxes show.
+            app.Do("type user_name Ewelina").Do("type user_code 4444").Do("check user_zone1 on").Do("check user_zone4 on").Do("check user_remote on").Do("menu user_save");
             Assert.Equal(T(Resource.String.UserActivity_NewUserCodeOK), app.WaitForDialogMessage());
             lock (app.Controller.State)
             {
                 var user = app.Controller.State.Users[4];
-                Assert.Equal(("Ewelina", "4444", (byte)1, true), (user.Name, user.Code, user.Zones, user.Remote));
+                Assert.Equal(("Ewelina", "4444", (byte)9, true), (user.Name, user.Code, user.Zones, user.Remote));
             }
         }
 
