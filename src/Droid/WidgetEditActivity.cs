@@ -304,8 +304,9 @@ namespace DraviNor.Droid
                 if (Con.LastExtStatus != null)
                     widget.OnExtStatus(Con.Site, Con.LastExtStatus);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Common.LogError("WidgetEditActivity.Tile", e.Message);
             }
             return widget;
         }

@@ -141,6 +141,9 @@ namespace DraviNor.Tests
             }
             app.Do("swipe left").Do("click Failures");
             app.WaitForScreen("\"" + AppDriver.Text(Resource.String.failures_none) + "\"");
+            var failures = app.Top;
+            NeoActivity.Con.Close(SiteConnection.CloseTypes.Error);
+            app.WaitFor(() => failures.IsFinishing, "the failures screen to close with the connection");
         }
 
         [Fact]

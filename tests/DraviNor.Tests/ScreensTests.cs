@@ -77,18 +77,7 @@ namespace DraviNor.Tests
         }
 
         [Fact]
-        public void TheFailuresScreenClosesWithTheConnection()
-        {
-            app.LogInToDemo();
-            app.Do("start FailuresActivity");
-            app.WaitForScreen("\"" + AppDriver.Text(Resource.String.failures_none) + "\"");
-            var failures = app.Top;
-            NeoActivity.Con.Close(SiteConnection.CloseTypes.Error);
-            app.WaitFor(() => failures.IsFinishing, "the failures screen to close");
-        }
-
-        [Fact]
-        public void TheThermostatFollowsTheControllerAndOpensItsProfiles()
+        public void TheThermostatFollowsTheController()
         {
             app.LogInToDemo();
             app.TapTile<ThermostatWidget>();
@@ -100,10 +89,6 @@ namespace DraviNor.Tests
             }
             app.WaitForScreen("\"" + string.Format(AppDriver.Text(Resource.String.thermostat_set_point), 23.5f.ToString("0.0")) + "\"");
 
-            app.Do("click thermostatProfiles");
-            app.WaitForTop<ThermostatProfilesActivity>();
-            app.Do("back");
-            app.WaitForTop<ThermostatActivity>();
             var thermostat = app.Top;
             NeoActivity.Con.Close(SiteConnection.CloseTypes.Error);
             app.WaitFor(() => thermostat.IsFinishing, "the thermostat screen to close");

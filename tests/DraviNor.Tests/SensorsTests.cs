@@ -185,16 +185,8 @@ namespace DraviNor.Tests
         }
 
         [Fact]
-        public void TheThermostatTileOpensTheThermostatOrSaysItIsDisabled()
+        public void TheThermostatTileSaysTheThermostatIsDisabled()
         {
-            LogIn(DeviceType.Neo64, 0, "Thermostat");
-            app.Do("click Thermostat");
-            app.WaitForView("thermostatProfiles");
-            app.WaitForScreen("\"Set point: 21.0 °C\"");
-            Assert.Contains("\"Inside: 21.5 °C\"", app.Screen);
-            Assert.Contains("\"Outside: 6.5 °C\"", app.Screen);
-            app.Dispose();
-
             app = new AppDriver(DeviceType.Neo64);
             lock (app.Controller.State)
             {

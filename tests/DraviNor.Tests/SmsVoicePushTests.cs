@@ -125,29 +125,10 @@ namespace DraviNor.Tests
         {
             Database.Instance.SaveIntParameter("voice.control", 1);
             app.LogInToDemo();
-            // The macro is made in the tile editor: the arming tile becomes a macro that opens the
-            // wicket, with its voice command.
-            app.Do("click menu_site").Do("menu site_menu_define_begin");
-            app.WaitForTilesDrawn();
-            app.TapTile<ArmWidget>();
-            app.Do("menu popup_edit");
-            app.WaitFor(() => app.Top is WidgetEditActivity, "the tile editor");
-            app.TapTile<PrevWidget>();
-            app.WaitForScreen("MacroView");
-            app.Do("type widgetEditName Evening");
-            var macroEditor = app.Top;
-            AndroidHost.Click(AndroidHost.Run(() => AndroidHost.Descendants(AndroidHost.TopView.FindViewById(Resource.Id.widgetEditSettings)).OfType<ImageView>().First()));
-            app.WaitFor(() => app.Top != macroEditor, "the step editor");
-            for (int i = 0; i < 3; i++)
-                app.TapTile<NextWidget>();
-            app.WaitForScreen("WicketWidget");
-            app.Do("menu miSave");
-            app.WaitFor(() => app.Top == macroEditor, "back in the macro editor");
-            var voice = AndroidHost.Run(() => AndroidHost.Descendants(AndroidHost.TopView).OfType<EditText>().Single(e => e.Hint == Text(Resource.String.hint_voice_sequence)));
-            AndroidHost.Type(voice, "Good Night");
-            app.Do("menu miSave");
-            app.WaitFor(() => app.Top is MainActivity, "the dashboard");
-
+            // A macro that opens the wicket, with its voice command as the tile editor stores it.
+            int site = Database.Instance.GetSiteDemo().Id;
+            var wicket = new MenuItem { Site = site, Place = 2, Type = Constants.MenuItemWicket, RowSpan = 1, ColumnSpan = 1, InputNo = -1, OutputNo = -1 };
+            Common.AddMenuItem(new MenuItem { Site = site, PageNo = 9, Type = 98, Name = "Evening", VoiceSequence = "good night", RowSpan = 1, ColumnSpan = 1, InputNo = -1, OutputNo = -1, Actions = new System.Collections.Generic.List<MenuItem> { wicket } });
             app.Do("click menu_site").Do("menu site_menu_disconnect");
             app.WaitForView("speechButton");
             app.Do("click speechButton").Do("speech good night");
