@@ -3514,7 +3514,8 @@ namespace DraviNor.Droid
                         }
                         else if (ss.Contains(GetString(Resource.String.message_voice_arm_1).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_arm_2).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_arm_3).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_arm_4).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_arm_5).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_disarm_1).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_disarm_2).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_disarm_3).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_disarm_4).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_disarm_5).ToLower()))
                         {
-                            bool armCtx = ss.Contains(GetString(Resource.String.message_voice_arm_1).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_arm_2).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_arm_3).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_arm_4).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_arm_5).ToLower());
+                            // "disarm" holds "arm": a disarm phrase decides.
+                            bool armCtx = !(ss.Contains(GetString(Resource.String.message_voice_disarm_1).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_disarm_2).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_disarm_3).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_disarm_4).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_disarm_5).ToLower()));
                             bool force = false;
                             bool night = false;
                             int zone = -1;

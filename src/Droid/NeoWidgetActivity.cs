@@ -298,6 +298,10 @@ namespace DraviNor.Droid
                                                                 messageView.Text = string.Format(GetString(Resource.String.operation_film_start));
                                                             }
                                                         }));
+                                                        // The video screen opens over this window, which stays so
+                                                        // that closing its task does not close the video too.
+                                                        exit = false;
+                                                        StartActivity(new Intent(this, typeof(VideoActivity)));
                                                     }
                                                     else if (action.Type == Model.Constants.MenuItemOutputAll)
                                                     {
@@ -827,7 +831,7 @@ namespace DraviNor.Droid
                                             con.Close(1);
                                             Task.Delay(1000).Wait();
                                             // The window closes by itself only if no action
-                                            // aborted because of service mode.
+                                            // aborted because of service mode or opened the video.
                                             if (exit)
                                             {
                                                 RunOnUiThread(new Action(() => {

@@ -142,14 +142,21 @@ namespace DraviNor.Tests
         }
 
         [Fact]
-        public void TheVideoScreenPlaysItsStreamAndClosesWithTheConnection()
+        public void AFilmingStartWidgetOpensTheVideoScreenWhichPlaysItsStreamAndClosesWithUp()
         {
-            app.LogInToDemo();
-            app.Do("start DraviNor.Droid.VideoActivity");
+            var site = StartForTheWidgetOnly();
+            Database.Instance.SaveIntParameter("desktop.widget.mode", 1);
+            int id = AddWidget();
+            Database.Instance.SaveMenuItem(new MenuItem { Site = site.Id, Place = (int)PlaceType.DesktopWidget, PageNo = id, Type = Constants.MenuItemFilmingStart });
+
+            app.Do("widget tap");
             app.WaitForTop<VideoActivity>();
             Assert.Matches(@"\[video\] https?://\S+\.flv", app.Log);
-            app.Controller.Stop();
-            app.WaitFor(() => !AndroidHost.Activities.Any(a => a is VideoActivity), "the video screen closed");
+            // The widget's run ends (closing its connection) under the video screen, which stays.
+            app.Do("wait 2000");
+            Assert.IsType<VideoActivity>(app.Top);
+            app.Do("menu up");
+            app.WaitForTop<NeoWidgetActivity>();
         }
     }
 }

@@ -87,14 +87,14 @@ namespace DraviNor.Tests
         }
 
         [Fact]
-        public void APhraseArmsTheZoneNamedAndTheResultIsSpoken()
+        public void APhraseArmsTheZoneNamedDisarmDisarmsAndTheResultsAreSpoken()
         {
             AddSiteWithPhone(SiteConnection.DemoCode, true);
             // Voice mode 2 listens at the start.
             Database.Instance.SaveIntParameter("voice.control", 2);
             app.Launch();
             WaitForListening();
-            app.Do("speech " + (Text(Resource.String.message_voice_arm_1) + " 1").ToLower());
+            app.Do("speech arm zone 1");
             WaitForSpeech(Text(Resource.String.message_voice_zone_arm));
             app.WaitFor(() =>
             {
@@ -103,6 +103,14 @@ namespace DraviNor.Tests
             }, "zone 1 armed");
             WaitForSpeech(Text(Resource.String.message_voice_zone_arm_done));
             app.WaitFor(() => AndroidHost.Activities.Count == 0, "the app to close");
+
+            // "disarm" holds "arm", yet it disarms.
+            app.Do("start DraviNor.Droid.SplashActivity");
+            WaitForListening(2);
+            app.Do("speech disarm");
+            WaitForSpeech(Text(Resource.String.message_voice_zone_disarm_done));
+            lock (app.Controller.State)
+                Assert.False(app.Controller.State.Zones[0].Armed);
         }
 
         [Fact]
