@@ -1622,7 +1622,7 @@ namespace DraviNor
 
         /// <summary>
         /// Attaches the set objects an item refers to so they are written inline in the export. Ids
-        /// of 0 or less mean no set. Co2 and Hvoc sets are not attached here.
+        /// of 0 or less mean no set.
         /// </summary>
         private static void LoadMenuItemDetails(MenuItem item)
         {
@@ -1645,6 +1645,14 @@ namespace DraviNor
             if (item.HumiditySensorSetId > 0)
             {
                 item.HumiditySensorSet = Database.Instance.GetSensorSet(item.HumiditySensorSetId);
+            }
+            if (item.Co2SensorSetId > 0)
+            {
+                item.Co2SensorSet = Database.Instance.GetSensorSet(item.Co2SensorSetId);
+            }
+            if (item.HvocSensorSetId > 0)
+            {
+                item.HvocSensorSet = Database.Instance.GetSensorSet(item.HvocSensorSetId);
             }
             if (item.WirelessSensorSetId > 0)
             {

@@ -193,6 +193,7 @@ namespace DraviNor.Droid
                     break;
                 case TemperatureWidget _:
                     AddSensor(Sensor.Types.Temperature, item.TempSensorNo, n => item.TempSensorNo = n);
+                    AddListSensors(Sensor.Types.Temperature, item.TempSensorSet, set => item.TempSensorSet = set);
                     AddSensorMode();
                     break;
                 case HumidityThresholdsWidget _:
@@ -202,14 +203,17 @@ namespace DraviNor.Droid
                     break;
                 case HumidityWidget _:
                     AddSensor(Sensor.Types.Humidity, item.HumiditySensorNo, n => item.HumiditySensorNo = n);
+                    AddListSensors(Sensor.Types.Humidity, item.HumiditySensorSet, set => item.HumiditySensorSet = set);
                     AddSensorMode();
                     break;
                 case Co2Widget _:
                     AddSensor(Sensor.Types.Co2, item.Co2SensorNo, n => item.Co2SensorNo = n);
+                    AddSensors(Sensor.Types.Co2, item.Co2SensorSet, set => item.Co2SensorSet = set);
                     AddSensorMode();
                     break;
                 case HvocWidget _:
                     AddSensor(Sensor.Types.Hvoc, item.HvocSensorNo, n => item.HvocSensorNo = n);
+                    AddSensors(Sensor.Types.Hvoc, item.HvocSensorSet, set => item.HvocSensorSet = set);
                     AddSensorMode();
                     break;
                 case PmWidget _:
@@ -348,6 +352,24 @@ namespace DraviNor.Droid
                 sensors.SelectedSensors = set;
             settings.AddView(sensors);
             savers.Add(() => save(sensors.SelectedSensors));
+        }
+
+        /// <summary>
+        /// The sensors a tile lists in its list mode, from the set its list reads: on a Neo64 the
+        /// set of the tile's type, on other devices the wireless sensor set.
+        /// </summary>
+        private void AddListSensors(Sensor.Types type, SensorSet set, Action<SensorSet> save)
+        {
+            if (Con.RemoteDeviceType == SiteConnection.RemoteDeviceTypes.Neo64)
+            {
+                AddSensors(type, set, save);
+                return;
+            }
+            var wireless = new SelectWirelessSensorsView(this, SelectWirelessSensorsView.Modes.MultipleSelection);
+            if (item.WirelessSensorSetId > 0)
+                wireless.SelectedWirelessSensors = Database.Instance.GetWirelessSensorSet(item.WirelessSensorSetId);
+            settings.AddView(wireless);
+            savers.Add(() => item.WirelessSensorSet = wireless.SelectedWirelessSensors);
         }
 
         /// <summary>

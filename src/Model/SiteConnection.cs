@@ -21,10 +21,10 @@ namespace DraviNor.Model
     public class SiteConnection
     {
         /// <summary>
-        /// Device families. Neo32 and Basic are other names of Neo, the default family: the threshold
-        /// screens take the same path for Basic as for every device that is not a Neo64.
+        /// Device families. Neo32, Basic and Ellelio are other names of Neo, the default family: the
+        /// threshold screens take the same path for Basic as for every device that is not a Neo64.
         /// </summary>
-        public enum RemoteDeviceTypes : byte { Neo = 0, Neo32 = Neo, Basic = Neo, Neo64 = 1, Ellelio = 2 }
+        public enum RemoteDeviceTypes : byte { Neo = 0, Neo32 = Neo, Basic = Neo, Neo64 = 1, Ellelio = Neo }
 
         /// <summary>
         /// The route of the connection: direct TCP (also on the local network) or the Bridge.

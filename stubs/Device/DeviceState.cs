@@ -12,7 +12,7 @@ namespace DraviNor.Device
     /// <summary>
     /// Device families, numbered as SiteConnection.RemoteDeviceTypes numbers them.
     /// </summary>
-    public enum DeviceType : byte { Neo = 0, Basic = Neo, Neo64 = 1, Ellelio = 2 }
+    public enum DeviceType : byte { Neo = 0, Basic = Neo, Neo64 = 1 }
 
     /// <summary>
     /// One user code slot. Slot 0 is the manager; a slot with no code is free.

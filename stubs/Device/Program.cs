@@ -7,7 +7,7 @@ namespace DraviNor.Device
 {
     public static class Program
     {
-        private const string Usage = "usage: <port> [--type Neo64|Neo|Basic|Ellelio] [--id <device id>] [--tcpcode <code>] [--lang en|pl] [--exit <seconds>] [--bridge <port>] [--no-lan]";
+        private const string Usage = "usage: <port> [--type Neo64|Neo|Basic] [--id <device id>] [--tcpcode <code>] [--lang en|pl] [--exit <seconds>] [--bridge <port>] [--no-lan]";
 
         public static int Main(string[] args)
         {

@@ -39,6 +39,30 @@ namespace DraviNor.Tests
             return "#" + (views.IndexOf(field) + (up ? 0 : 2));
         }
 
+        private void EnterDefineMode()
+        {
+            app.Do("click menu_site").Do("menu site_menu_define_begin");
+            app.WaitForScreen(AppDriver.Text(Resource.String.info_prog_mode));
+        }
+
+        /// <summary>
+        /// Opens the tile's editor, checks the last box of each text (the list's picker follows
+        /// the tile's own sensor), sets the tile to list its sensors (mode 1) and saves.
+        /// </summary>
+        private void EditToList(string tile, params string[] boxes)
+        {
+            app.WaitForTilesDrawn();
+            app.Do("click " + tile).Do("menu popup_edit");
+            app.WaitForView("widgetEditSettings");
+            var views = ScreenText.Listed();
+            foreach (var box in boxes)
+            {
+                app.Do("check #" + (views.FindLastIndex(v => v is CheckBox c && c.Text == box) + 1) + " on");
+            }
+            app.Do("select #" + (views.FindIndex(v => v is Spinner) + 1) + " 1").Do("menu miSave");
+            app.WaitForView("gridLayout");
+        }
+
         private (float A, float B) Threshold(int type, int no)
         {
             lock (app.Controller.State)
@@ -89,28 +113,36 @@ namespace DraviNor.Tests
         }
 
         [Fact]
-        public void ThePmTileSetToListModeOpensTheDustSensor()
+        public void TilesSetToListModeInTheEditorListTheSensorsPicked()
         {
             LogIn(DeviceType.Neo64, 2, "Dust");
             app.WaitForScreen("\"12 µg/m3\"");
-            app.Do("click menu_site").Do("menu site_menu_define_begin");
-            app.WaitForScreen("bg=add");
-            // A tile ignores taps in its first 100 ms; a person taps again.
-            var until = DateTime.UtcNow.AddSeconds(5);
-            while (!AndroidHost.Run(() => AndroidHost.PopupMenus.Count > 0))
-            {
-                Assert.True(DateTime.UtcNow < until, "no popup menu on the tile");
-                app.Do("click Dust");
-            }
-            app.Do("menu popup_edit");
-            app.WaitForView("widgetEditSettings");
-            var spinner = ScreenText.Listed().FindIndex(v => v is Spinner) + 1;
-            app.Do("select #" + spinner + " 1").Do("menu miSave");
-            app.WaitForView("gridLayout");
+            EnterDefineMode();
+            // The PM tile on its second box, the PM10 sensor; the VOC tile lists the sensor picked.
+            EditToList("Dust", "Outdoor dust");
+            EditToList("VOC", "Living room");
             app.Do("click menu_site").Do("menu site_menu_define_end").Do("click Dust");
             app.WaitForView("sensors_list");
             app.WaitForScreen("\"Outdoor dust\"");
-            app.WaitForScreen("\"12 µg/m3\"");
+            app.WaitForScreen("\"20 µg/m3\"");
+            app.Do("back");
+            app.WaitForTilesDrawn();
+            app.Do("click VOC");
+            app.WaitForView("sensors_list");
+            app.WaitForScreen("\"120.0 ppb\"");
+        }
+
+        [Fact]
+        public void TheTemperatureTileOfANeoSetToListModeListsTheWirelessSensorsPicked()
+        {
+            LogIn(DeviceType.Neo, 1, "Wireless");
+            EnterDefineMode();
+            EditToList("Wireless", "Wireless 2");
+            app.Do("click menu_site").Do("menu site_menu_define_end").Do("click Wireless");
+            app.WaitForView("reg_list");
+            app.WaitForScreen("\"23.0 °C\"");
+            Assert.Contains("\"Bathroom\"", app.Screen);
+            Assert.Contains("rows=1", app.Screen);
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using Android.Widget;
 using DraviNor.Droid;
 using DraviNor.Droid.Widgets;
 using DraviNor.Model;
+using DraviNor.Model.Beans;
 using Xunit;
 
 namespace DraviNor.Tests
@@ -265,6 +266,15 @@ namespace DraviNor.Tests
             string Tiles(int siteId) => string.Join(",", Database.Instance.GetSitePageItems(siteId)
                 .SelectMany(p => Database.Instance.GetMenuItems(siteId, p.Place, p.No)).Select(i => i.Type + ":" + i.Name).OrderBy(t => t));
             var tiles = Tiles(exported.Id);
+            // The CO2 and VOC tiles list sensor 0: the file carries their sets.
+            MenuItem Item(int siteId, byte type) => Database.Instance.GetSitePageItems(siteId)
+                .SelectMany(p => Database.Instance.GetMenuItems(siteId, p.Place, p.No)).Single(i => i.Type == type);
+            var co2 = Item(exported.Id, 48);
+            var voc = Item(exported.Id, 50);
+            co2.Co2SensorSetId = Database.Instance.SaveSensorSet(new SensorSet { Site = exported.Id, Sensor0 = true });
+            voc.HvocSensorSetId = Database.Instance.SaveSensorSet(new SensorSet { Site = exported.Id, Sensor0 = true });
+            Database.Instance.SaveMenuItem(co2);
+            Database.Instance.SaveMenuItem(voc);
             app.Do("click menu_site").Do("menu site_menu_disconnect");
             OpenLoginSettings();
             app.Do("click login_settings_export");
@@ -301,6 +311,8 @@ namespace DraviNor.Tests
             Assert.Equal(exported.Name, site.Name);
             Assert.Equal(exported.Port, site.Port);
             Assert.Equal(tiles, Tiles(site.Id));
+            Assert.True(Database.Instance.GetSensorSet(Item(site.Id, 48).Co2SensorSetId).Sensor0);
+            Assert.True(Database.Instance.GetSensorSet(Item(site.Id, 50).HvocSensorSetId).Sensor0);
             app.Do("back");
             app.WaitForScreen("TextView loginSiteName \"" + exported.Name + "\"");
         }

@@ -39,8 +39,8 @@ namespace DraviNor.Droid.Views
 
 			SiteConnection con = NeoActivity.Con;
 
-			// These lists are loaded only for this device type. The labels in the non-Neo64 branch
-			// index into them.
+			// These lists are loaded for the Neo family (Ellelio is one of its names). The labels in
+			// the non-Neo64 branch index into them.
 			if (con.RemoteDeviceType==SiteConnection.RemoteDeviceTypes.Ellelio)
 			{
 				tempSensors = Database.Instance.GetSiteTempSensors(SiteConnection.Instance.Site.Id).ToList();

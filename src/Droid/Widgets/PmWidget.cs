@@ -345,7 +345,7 @@ namespace DraviNor.Droid.Widgets
 					var intent = new Intent(this.Ctx, typeof(SensorsActivity));
 					intent.PutExtra("menuItemId", this.Item.Id);
 					intent.PutExtra("siteId", this.Item.Site);
-					intent.PutExtra("type", (int)Sensor.Types.Pm25);
+					intent.PutExtra("type", (int)(Item.PmSensorNo == 1 ? Sensor.Types.Pm10 : Sensor.Types.Pm25));
 					Ctx.StartActivity(intent);
                 }
 			}
