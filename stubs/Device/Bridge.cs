@@ -11,8 +11,9 @@ namespace DraviNor.Device
 {
     /// <summary>
     /// The relay on 127.0.0.1. The app's first frame is BridgeHello with the device id and its
-    /// licence; the Bridge answers a 16-bit result (0, -201 device not connected, -203 no
-    /// licence) and then passes bytes both ways between the app and that controller.
+    /// licence; the Bridge answers a 16-bit result (0, -201 device not connected, -203 no paid
+    /// licence: only types 1 and 2, bought or the demo's, and 8 and 9, imported, pass) and then
+    /// passes bytes both ways between the app and that controller.
     /// </summary>
     public class Bridge
     {
@@ -67,7 +68,7 @@ namespace DraviNor.Device
                 {
                     result = -201;
                 }
-                else if ((int?)hello["licenseType"] is null or 0)
+                else if ((int?)hello["licenseType"] is not (1 or 2 or 8 or 9))
                 {
                     result = -203;
                 }

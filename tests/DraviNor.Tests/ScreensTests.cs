@@ -1,11 +1,9 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using Android.Host;
 using Android.Views;
 using Android.Widget;
+using DraviNor.Device;
 using DraviNor.Droid;
 using DraviNor.Droid.Widgets;
 using DraviNor.Model;
@@ -112,33 +110,12 @@ namespace DraviNor.Tests
         [Fact]
         public void AMissingLicenceOpensTheShopWhereAPurchaseEndsUnpaid()
         {
-            // A Bridge that refuses every device for want of a licence (-203).
-            var bridge = new TcpListener(IPAddress.Loopback, 0);
-            bridge.Start();
-            new Thread(() =>
-            {
-                try
-                {
-                    while (true)
-                    {
-                        using (var client = bridge.AcceptTcpClient())
-                        {
-                            var stream = client.GetStream();
-                            var header = new byte[4];
-                            for (int read = 0; read < 4; read += stream.Read(header, read, 4 - read)) { }
-                            for (int left = header[2] | header[3] << 8; left > 0; left -= stream.Read(new byte[left], 0, left)) { }
-                            stream.Write(new byte[] { 0xA5, 0xBF, 2, 0, unchecked((byte)-203), 0xFF }, 0, 6);
-                        }
-                    }
-                }
-                catch (Exception)
-                {
-                }
-            }) { IsBackground = true }.Start();
-            SiteConnection.BridgePort = ((IPEndPoint)bridge.LocalEndpoint).Port;
+            // A controller of the user's own, which the Bridge relays only with a paid licence.
+            var own = new Controller(deviceId: "00000000000000AB") { UseLanPort = false };
+            own.Start(0);
             try
             {
-                var site = new Site { Name = "Remote", ViaBridge = true, DeviceId = SiteConnection.DemoDeviceId, TcpCode = SiteConnection.DemoTcpCode, Code = SiteConnection.DemoCode, SaveCode = true };
+                var site = new Site { Name = "Remote", ViaBridge = true, DeviceId = own.State.DeviceId, TcpCode = SiteConnection.DemoTcpCode, Code = SiteConnection.DemoCode, SaveCode = true };
                 Database.Instance.SaveIntParameter("start.site.id", Database.Instance.SaveSite(site));
                 app.Launch();
                 Assert.Equal(AppDriver.Text(Resource.String.message_login_licence_missing), app.WaitForDialogMessage());
@@ -153,7 +130,7 @@ namespace DraviNor.Tests
             }
             finally
             {
-                bridge.Stop();
+                own.Stop();
             }
         }
     }

@@ -181,7 +181,7 @@ namespace DraviNor.Tests
                 Assert.False(con.Connect(false, out _, out _, out _));
 
                 con.IsNeoLicence = true;
-                con.LicenseType = 20;
+                con.LicenseType = 2;
                 Assert.True(con.Connect(false, out _, out _, out _));
                 Assert.Equal(SiteConnection.Channels.Bridge, con.Channel);
                 Assert.Equal(0, con.Login(false));
