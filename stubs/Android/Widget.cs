@@ -111,12 +111,16 @@ namespace Android.Widget
     public abstract class CompoundButton : Button
     {
         bool isChecked;
+        bool broadcasting;
 
         protected CompoundButton(Context context) : base(context)
         {
         }
 
-        /// <summary>CheckedChange fires only when the value changes, as on Android.</summary>
+        /// <summary>
+        /// CheckedChange fires only when the value changes and, as on Android, not again for a
+        /// change made while it runs (the value still changes).
+        /// </summary>
         public virtual bool Checked
         {
             get => isChecked;
@@ -125,9 +129,13 @@ namespace Android.Widget
                 if (isChecked == value)
                     return;
                 isChecked = value;
+                if (broadcasting)
+                    return;
+                broadcasting = true;
                 if (value && this is RadioButton && Parent is RadioGroup group)
                     group.ChildChecked(this);
                 CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+                broadcasting = false;
             }
         }
 

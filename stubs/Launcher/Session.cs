@@ -24,7 +24,7 @@ namespace DraviNor.Launcher
     {
         /// <summary>The action words with their arguments.</summary>
         public const string Help =
-            "screen | click <id|#n|text> | longclick <id|#n|text> | touch <id|#n|text> [ms] | swipe left|right | " +
+            "screen | click <id|#n|text> | double click <id|#n|text> | double widget tap [<widget id>] | longclick <id|#n|text> | touch <id|#n|text> [ms] | swipe left|right | " +
             "type <id|#n> <text> | key <id|#n> <key, e.g. enter> | slide <id|#n> <value> | check <id|#n> [on|off] | select <spinner id> <position> | item <list id> <position> | " +
             "menu [<item id>|up] | dialog <button or item text> | back | sms <from> <text> | " +
             "push <deviceId> <class> <title> <body> | scan <text> | speech <phrase> | widget add|tap <widget id> | " +
@@ -51,14 +51,17 @@ namespace DraviNor.Launcher
             Print(false);
         }
 
-        /// <summary>Runs one action line and prints the screen after it; false after quit.</summary>
-        public bool Execute(string line)
+        /// <summary>Runs one action line and prints the screen after it (unless print is false); false after quit.</summary>
+        public bool Execute(string line, bool print = true)
         {
             line = line.Trim();
             if (line.Length == 0 || line.StartsWith("#"))
                 return true;
             var word = line.Split(' ')[0].ToLowerInvariant();
             var rest = line.Substring(word.Length).Trim();
+            // A double tap: the tap twice with no settle between ("double click <view>", "double widget tap").
+            if (word == "double")
+                return Execute(rest, false) && Execute(rest);
             bool withMenu = false;
             try
             {
@@ -211,7 +214,8 @@ namespace DraviNor.Launcher
                 lock (output)
                     output.WriteLine("[crash] " + e);
             }
-            Print(withMenu);
+            if (print)
+                Print(withMenu);
             return true;
         }
 

@@ -177,6 +177,20 @@ namespace DraviNor.Tests
         }
 
         [Fact]
+        public void ACodeProtectedSwitchTileStaysOffUntilTheCodeSwitchesItsOutput()
+        {
+            app.LogInToDemo();
+            ShowTiles(app, new MenuItem { Type = 32, Name = "Heating", OutputNo = 3, InputNo = -1, CodeRequired = true });
+            var sw = AndroidHost.Run(() => AndroidHost.Descendants(Tile<SwitchWidget>()).OfType<Switch>().First());
+            app.WaitFor(() => AndroidHost.Shown(sw) && sw.Enabled, "the switch shown");
+            Act(app, "check", sw);
+            Assert.False(AndroidHost.Run(() => sw.Checked));
+            app.EnterCode();
+            app.WaitFor(() => State.Outputs[3].On, "output 4 on");
+            app.WaitFor(() => sw.Checked, "the switch on with the output");
+        }
+
+        [Fact]
         public void TheWicketTileOpensTheWicketOrTogglesItsOutput()
         {
             app.LogInToDemo();
