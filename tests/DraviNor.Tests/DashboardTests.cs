@@ -79,6 +79,24 @@ namespace DraviNor.Tests
             app.WaitForScreen("\"" + name + "\"");
         }
 
+        /// <summary>
+        /// Opens the tile editor on a new tile in the first empty cell of page 2 and steps back to
+        /// the macro type; returns the previous-type tile's reference.
+        /// </summary>
+        private string NewMacroTile()
+        {
+            app.LogInToDemo();
+            EnterDefineMode();
+            app.Do("swipe left").Do("swipe left");
+            app.WaitForScreen("\"Battery limits\"");
+            Popup(() => EmptyCell(0), "dodaj_imgbackground");
+            app.WaitForView("widgetEditName");
+            string prev = Ref(AndroidHost.Run(() => AndroidHost.Descendants(AndroidHost.FindView("widgetEditTiles")).OfType<Droid.Widgets.PrevWidget>().First().GetChildAt(0)));
+            app.Do("click " + prev);
+            app.WaitForScreen("MacroView");
+            return prev;
+        }
+
         [Fact]
         public void DefineModeDeletesCutsCopiesAndPastesTilesThatStayAfterARestart()
         {
@@ -142,15 +160,7 @@ namespace DraviNor.Tests
         [Fact]
         public void TheMacroEditorAddsEditsMovesAndDeletesSteps()
         {
-            app.LogInToDemo();
-            EnterDefineMode();
-            app.Do("swipe left").Do("swipe left");
-            app.WaitForScreen("\"Battery limits\"");
-            Popup(() => EmptyCell(0), "dodaj_imgbackground");
-            app.WaitForView("widgetEditName");
-            string prev = Ref(AndroidHost.Run(() => AndroidHost.Descendants(AndroidHost.FindView("widgetEditTiles")).OfType<Droid.Widgets.PrevWidget>().First().GetChildAt(0)));
-            app.Do("click " + prev);
-            app.WaitForScreen("MacroView");
+            string prev = NewMacroTile();
             app.Do("type widgetEditName Evening");
             string add = Ref(AndroidHost.Run(() => AndroidHost.Descendants(AndroidHost.FindView("widgetEditSettings")).OfType<ImageView>().First()));
 
@@ -195,14 +205,7 @@ namespace DraviNor.Tests
         [Fact]
         public void BackFromTheEditorAfterTappingANewTilesPreviewLeavesTheDashboardAsItWas()
         {
-            app.LogInToDemo();
-            EnterDefineMode();
-            app.Do("swipe left").Do("swipe left");
-            app.WaitForScreen("\"Battery limits\"");
-            Popup(() => EmptyCell(0), "dodaj_imgbackground");
-            app.WaitForView("widgetEditName");
-            app.Do("click " + Ref(AndroidHost.Run(() => AndroidHost.Descendants(AndroidHost.FindView("widgetEditTiles")).OfType<Droid.Widgets.PrevWidget>().First().GetChildAt(0))));
-            app.WaitForScreen("MacroWidget");
+            NewMacroTile();
             // A tap on the preview cycles its icon, which the tile stores.
             app.Do("click " + Ref(AndroidHost.Run(() => AndroidHost.Descendants(AndroidHost.FindView("widgetEditTiles")).OfType<Droid.Widgets.MacroWidget>().First().GetChildAt(0))));
             app.Do("back");
