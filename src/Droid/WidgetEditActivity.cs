@@ -240,13 +240,7 @@ namespace DraviNor.Droid
                     // As WidgetFactory loads them: a Neo uses the wireless sensor set, other
                     // devices the temperature and humidity sets.
                     if (Con.RemoteDeviceType == SiteConnection.RemoteDeviceTypes.Neo)
-                    {
-                        var wireless = new SelectWirelessSensorsView(this, SelectWirelessSensorsView.Modes.MultipleSelection);
-                        if (item.WirelessSensorSet != null)
-                            wireless.SelectedWirelessSensors = item.WirelessSensorSet;
-                        settings.AddView(wireless);
-                        savers.Add(() => item.WirelessSensorSet = wireless.SelectedWirelessSensors);
-                    }
+                        AddWirelessSensors();
                     else
                     {
                         AddSensors(Sensor.Types.Temperature, item.TempSensorSet, set => item.TempSensorSet = set);
@@ -367,13 +361,21 @@ namespace DraviNor.Droid
         private void AddListSensors(Sensor.Types type, SensorSet set, Action<SensorSet> save)
         {
             if (Con.RemoteDeviceType == SiteConnection.RemoteDeviceTypes.Neo64)
-            {
                 AddSensors(type, set, save);
-                return;
-            }
+            else
+                AddWirelessSensors();
+        }
+
+        /// <summary>
+        /// The wireless sensor set; WidgetFactory attaches it only to the wireless sensors tile, so
+        /// for the other tiles it is read by its id.
+        /// </summary>
+        private void AddWirelessSensors()
+        {
             var wireless = new SelectWirelessSensorsView(this, SelectWirelessSensorsView.Modes.MultipleSelection);
-            if (item.WirelessSensorSetId > 0)
-                wireless.SelectedWirelessSensors = Database.Instance.GetWirelessSensorSet(item.WirelessSensorSetId);
+            var set = item.WirelessSensorSet ?? (item.WirelessSensorSetId > 0 ? Database.Instance.GetWirelessSensorSet(item.WirelessSensorSetId) : null);
+            if (set != null)
+                wireless.SelectedWirelessSensors = set;
             settings.AddView(wireless);
             savers.Add(() => item.WirelessSensorSet = wireless.SelectedWirelessSensors);
         }
