@@ -163,6 +163,13 @@ namespace DraviNor.Tests
         public void TapTile<T>() where T : MenuItemWidget =>
             Assert.True(AndroidHost.Click(AndroidHost.Run(() => AndroidHost.Descendants(AndroidHost.TopView).OfType<T>().First().GetChildAt(0))));
 
+        /// <summary>Starts editing the dashboard from the site menu (the title shows the mode).</summary>
+        public void EnterDefineMode()
+        {
+            Do("click menu_site").Do("menu site_menu_define_begin");
+            WaitForScreen(Text(Resource.String.info_prog_mode));
+        }
+
         /// <summary>Types the code into the code dialog and presses Enter, which ends the code.</summary>
         public void EnterCode(string code = SiteConnection.DemoCode)
         {

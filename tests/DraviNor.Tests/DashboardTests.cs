@@ -63,12 +63,6 @@ namespace DraviNor.Tests
             app.Do("menu " + item);
         }
 
-        private void EnterDefineMode()
-        {
-            app.Do("click menu_site").Do("menu site_menu_define_begin");
-            app.WaitForScreen(AppDriver.Text(Resource.String.info_prog_mode));
-        }
-
         /// <summary>Changes a dashboard tile as stored, then redraws the page.</summary>
         private void ChangeTile(string name, System.Action<MenuItem> change)
         {
@@ -86,7 +80,7 @@ namespace DraviNor.Tests
         private string NewMacroTile()
         {
             app.LogInToDemo();
-            EnterDefineMode();
+            app.EnterDefineMode();
             app.Do("swipe left").Do("swipe left");
             app.WaitForScreen("\"Battery limits\"");
             Popup(() => EmptyCell(0), "dodaj_imgbackground");
@@ -101,7 +95,7 @@ namespace DraviNor.Tests
         public void DefineModeDeletesCutsCopiesAndPastesTilesThatStayAfterARestart()
         {
             app.LogInToDemo();
-            EnterDefineMode();
+            app.EnterDefineMode();
             Popup(() => Tile("Arm"), "popup_delete");
             app.WaitFor(() => Captions().FirstOrDefault() == "", "the first cell empty");
             Popup(() => Tile("Night arm"), "popup_cut");
@@ -130,7 +124,7 @@ namespace DraviNor.Tests
         public void TheTileEditorSetsTheTypeNameAndSetsOfATile()
         {
             app.LogInToDemo();
-            EnterDefineMode();
+            app.EnterDefineMode();
             Popup(() => Tile("Hall light"), "popup_edit");
             app.WaitForView("widgetEditName");
             // The next type (1/0 switch) starts blank: its output, input and code flag are set anew.

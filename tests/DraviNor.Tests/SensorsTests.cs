@@ -39,12 +39,6 @@ namespace DraviNor.Tests
             return "#" + (views.IndexOf(field) + (up ? 0 : 2));
         }
 
-        private void EnterDefineMode()
-        {
-            app.Do("click menu_site").Do("menu site_menu_define_begin");
-            app.WaitForScreen(AppDriver.Text(Resource.String.info_prog_mode));
-        }
-
         /// <summary>
         /// Opens the tile's editor, checks the last box of each text (the list's picker follows
         /// the tile's own sensor), sets the tile to list its sensors (mode 1) and saves.
@@ -117,7 +111,7 @@ namespace DraviNor.Tests
         {
             LogIn(DeviceType.Neo64, 2, "Dust");
             app.WaitForScreen("\"12 µg/m3\"");
-            EnterDefineMode();
+            app.EnterDefineMode();
             // The PM tile on its second box, the PM10 sensor; the VOC tile lists the sensor picked.
             EditToList("Dust", "Outdoor dust");
             EditToList("VOC", "Living room");
@@ -136,7 +130,7 @@ namespace DraviNor.Tests
         public void TheTemperatureTileOfANeoSetToListModeListsTheWirelessSensorsPicked()
         {
             LogIn(DeviceType.Neo, 1, "Wireless");
-            EnterDefineMode();
+            app.EnterDefineMode();
             EditToList("Wireless", "Wireless 2");
             app.Do("click menu_site").Do("menu site_menu_define_end").Do("click Wireless");
             app.WaitForView("reg_list");
