@@ -1370,7 +1370,6 @@ namespace DraviNor.Droid
                                         try { progressDialog.Dismiss(); } catch { /**/ }
                                     }
                                     onFailure?.Invoke();
-                                    onFailure?.Invoke();
                                     if (demo) { ShowStartView(); } else { ShowLoginView(); }
                                     new AlertDialog.Builder(this)
                                     .SetPositiveButton(GetString(Resource.String.button_ok), delegate (object sender, DialogClickEventArgs args)
@@ -3514,8 +3513,7 @@ namespace DraviNor.Droid
                         }
                         else if (ss.Contains(GetString(Resource.String.message_voice_arm_1).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_arm_2).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_arm_3).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_arm_4).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_arm_5).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_disarm_1).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_disarm_2).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_disarm_3).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_disarm_4).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_disarm_5).ToLower()))
                         {
-                            // "disarm" holds "arm": a disarm phrase decides.
-                            bool armCtx = !(ss.Contains(GetString(Resource.String.message_voice_disarm_1).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_disarm_2).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_disarm_3).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_disarm_4).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_disarm_5).ToLower()));
+                            bool armCtx = ss.Contains(GetString(Resource.String.message_voice_arm_1).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_arm_2).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_arm_3).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_arm_4).ToLower()) || ss.Contains(GetString(Resource.String.message_voice_arm_5).ToLower());
                             bool force = false;
                             bool night = false;
                             int zone = -1;

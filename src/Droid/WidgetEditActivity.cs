@@ -207,7 +207,11 @@ namespace DraviNor.Droid
                     AddDecimals();
                     break;
                 case HumidityWidget _:
-                    AddSensor(Sensor.Types.Humidity, item.HumiditySensorNo, n => item.HumiditySensorNo = n);
+                    // As the tile reads it: on a Neo64 the humidity sensor, on other devices the wireless sensor number.
+                    if (Con.RemoteDeviceType == SiteConnection.RemoteDeviceTypes.Neo64)
+                        AddSensor(Sensor.Types.Humidity, item.HumiditySensorNo, n => item.HumiditySensorNo = n);
+                    else
+                        AddSensor(Sensor.Types.Humidity, item.WirelessSensorNo, n => item.WirelessSensorNo = n);
                     AddListSensors(Sensor.Types.Humidity, item.HumiditySensorSet, set => item.HumiditySensorSet = set);
                     AddSensorMode();
                     break;

@@ -23,6 +23,7 @@ namespace DraviNor.Tests
     {
         private readonly StringWriter log = new StringWriter();
         private readonly TextWriter output;
+        private Controller own;
 
         /// <summary>
         /// Starts the controller stand-in (exit delay 1 s, off the LAN port) and the Bridge, points
@@ -84,6 +85,18 @@ namespace DraviNor.Tests
             site.Id = Database.Instance.SaveSite(site);
             Database.Instance.SaveIntParameter("start.site.id", site.Id);
             return site;
+        }
+
+        /// <summary>
+        /// Starts a controller of the user's own, which the Bridge relays only with a paid licence,
+        /// and saves a site that reaches it through the Bridge as the start site.
+        /// </summary>
+        public void AddUnlicensedBridgeSite()
+        {
+            own = new Controller(deviceId: "00000000000000AB") { UseLanPort = false };
+            own.Start(0);
+            var site = new Site { Name = "Remote", ViaBridge = true, DeviceId = own.State.DeviceId, TcpCode = SiteConnection.DemoTcpCode, Code = SiteConnection.DemoCode, SaveCode = true };
+            Database.Instance.SaveIntParameter("start.site.id", Database.Instance.SaveSite(site));
         }
 
         /// <summary>Starts the app as Android does (Application, then the MainLauncher activity).</summary>
@@ -196,6 +209,7 @@ namespace DraviNor.Tests
             AndroidHost.Output = Console.Out;
             Bridge.Stop();
             Controller.Stop();
+            own?.Stop();
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Linq;
 using Android.Host;
 using Android.Views;
 using Android.Widget;
-using DraviNor.Device;
 using DraviNor.Droid;
 using DraviNor.Droid.Widgets;
 using DraviNor.Model;
@@ -95,28 +94,17 @@ namespace DraviNor.Tests
         [Fact]
         public void AMissingLicenceOpensTheShopWhereAPurchaseEndsUnpaid()
         {
-            // A controller of the user's own, which the Bridge relays only with a paid licence.
-            var own = new Controller(deviceId: "00000000000000AB") { UseLanPort = false };
-            own.Start(0);
-            try
-            {
-                var site = new Site { Name = "Remote", ViaBridge = true, DeviceId = own.State.DeviceId, TcpCode = SiteConnection.DemoTcpCode, Code = SiteConnection.DemoCode, SaveCode = true };
-                Database.Instance.SaveIntParameter("start.site.id", Database.Instance.SaveSite(site));
-                app.Launch();
-                Assert.Equal(AppDriver.Text(Resource.String.message_login_licence_missing), app.WaitForDialogMessage());
-                app.WaitFor(() => MainActivity.Instance.Products?.Count > 0, "the store's products");
-                app.Do("dialog " + AppDriver.Text(Resource.String.button_ok));
-                app.WaitForTop<ShopActivity>();
-                app.WaitForView("btnBuyProduct");
+            app.AddUnlicensedBridgeSite();
+            app.Launch();
+            Assert.Equal(AppDriver.Text(Resource.String.message_login_licence_missing), app.WaitForDialogMessage());
+            app.WaitFor(() => MainActivity.Instance.Products?.Count > 0, "the store's products");
+            app.Do("dialog " + AppDriver.Text(Resource.String.button_ok));
+            app.WaitForTop<ShopActivity>();
+            app.WaitForView("btnBuyProduct");
 
-                app.Do("click btnBuyProduct");
-                app.WaitFor(() => app.Log.Contains("[toast] " + AppDriver.Text(Resource.String.shop_cancelled)), "the cancelled purchase told");
-                Assert.DoesNotContain(Database.Instance.GetProducts(), p => p.Purchased);
-            }
-            finally
-            {
-                own.Stop();
-            }
+            app.Do("click btnBuyProduct");
+            app.WaitFor(() => app.Log.Contains("[toast] " + AppDriver.Text(Resource.String.shop_cancelled)), "the cancelled purchase told");
+            Assert.DoesNotContain(Database.Instance.GetProducts(), p => p.Purchased);
         }
     }
 }

@@ -140,6 +140,21 @@ namespace DraviNor.Tests
         }
 
         [Fact]
+        public void TheHumidityTileOfANeoShowsTheSensorPickedInItsEditor()
+        {
+            LogIn(DeviceType.Neo, 1, "Humidity");
+            app.WaitForScreen("\"45.0 %\"");
+            app.EnterDefineMode();
+            app.WaitForTilesDrawn();
+            app.Do("click Humidity").Do("menu popup_edit");
+            app.WaitForView("widgetEditSettings");
+            app.Do("check #" + (ScreenText.Listed().FindIndex(v => v is CheckBox c && c.Text == "Bedroom") + 1) + " on").Do("menu miSave");
+            app.WaitForView("gridLayout");
+            app.Do("click menu_site").Do("menu site_menu_define_end");
+            app.WaitForScreen("\"62.0 %\"");
+        }
+
+        [Fact]
         public void TemperatureThresholdsOfANeo64AreReadAndSaved()
         {
             LogIn(DeviceType.Neo64, 2, "Temp limits");

@@ -87,30 +87,44 @@ namespace DraviNor.Tests
         }
 
         [Fact]
-        public void APhraseArmsTheZoneNamedDisarmDisarmsAndTheResultsAreSpoken()
+        public void AnArmPhraseArmsTheZoneNamedAtNightADisarmPhraseDisarmsAndTheResultsAreSpoken()
         {
             AddSiteWithPhone(SiteConnection.DemoCode, true);
             // Voice mode 2 listens at the start.
             Database.Instance.SaveIntParameter("voice.control", 2);
             app.Launch();
             WaitForListening();
-            app.Do("speech arm zone 1");
-            WaitForSpeech(Text(Resource.String.message_voice_zone_arm));
+            // "alarm" holds no arm phrase.
+            app.Do("speech is the alarm on");
+            WaitForSpeech(Text(Resource.String.message_voice_not_found));
+            app.Do("click speechButton").Do("speech night " + Text(Resource.String.message_voice_arm_1).ToLower() + " in " + Text(Resource.String.message_voice_all_1).ToLower());
+            WaitForSpeech(Text(Resource.String.message_voice_all_arm) + " " + Text(Resource.String.info_night));
             app.WaitFor(() =>
             {
                 lock (app.Controller.State)
-                    return app.Controller.State.Zones[0].Armed && !app.Controller.State.Zones[1].Armed;
-            }, "zone 1 armed");
-            WaitForSpeech(Text(Resource.String.message_voice_zone_arm_done));
+                    return app.Controller.State.Zones[1].Armed && app.Controller.State.Zones[1].Night && !app.Controller.State.Zones[0].Armed;
+            }, "zone 2 night armed");
+            WaitForSpeech(Text(Resource.String.message_voice_zone_arm_done) + " " + Text(Resource.String.info_night));
             app.WaitFor(() => AndroidHost.Activities.Count == 0, "the app to close");
 
-            // "disarm" holds "arm", yet it disarms.
             app.Do("start DraviNor.Droid.SplashActivity");
-            WaitForListening(2);
-            app.Do("speech disarm");
+            WaitForListening(3);
+            app.Do("speech " + Text(Resource.String.message_voice_disarm_2).ToLower());
             WaitForSpeech(Text(Resource.String.message_voice_zone_disarm_done));
             lock (app.Controller.State)
-                Assert.False(app.Controller.State.Zones[0].Armed);
+                Assert.False(app.Controller.State.Zones[1].Armed);
+        }
+
+        [Fact]
+        public void AVoiceCommandOnABridgeSiteWithoutALicenceReportsTheFailureOnce()
+        {
+            app.AddUnlicensedBridgeSite();
+            Database.Instance.SaveIntParameter("voice.control", 2);
+            app.Launch();
+            WaitForListening();
+            app.Do("speech " + Text(Resource.String.message_voice_arm_1).ToLower());
+            Assert.Equal(Text(Resource.String.message_login_licence_missing), app.WaitForDialogMessage());
+            Assert.Equal(2, app.Log.Split("[speech] " + Text(Resource.String.message_voice_execute_error) + "\n").Length);
         }
 
         [Fact]
