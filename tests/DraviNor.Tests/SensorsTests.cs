@@ -41,9 +41,9 @@ namespace DraviNor.Tests
 
         /// <summary>
         /// Opens the tile's editor, checks the last box of each text (the list's picker follows
-        /// the tile's own sensor), sets the tile to list its sensors (mode 1) and saves.
+        /// the tile's own sensor), sets the tile to list its sensors (mode 1) if toList, and saves.
         /// </summary>
-        private void EditToList(string tile, params string[] boxes)
+        private void Edit(string tile, bool toList, params string[] boxes)
         {
             app.WaitForTilesDrawn();
             app.Do("click " + tile).Do("menu popup_edit");
@@ -53,7 +53,11 @@ namespace DraviNor.Tests
             {
                 app.Do("check #" + (views.FindLastIndex(v => v is CheckBox c && c.Text == box) + 1) + " on");
             }
-            app.Do("select #" + (views.FindIndex(v => v is Spinner) + 1) + " 1").Do("menu miSave");
+            if (toList)
+            {
+                app.Do("select #" + (views.FindIndex(v => v is Spinner) + 1) + " 1");
+            }
+            app.Do("menu miSave");
             app.WaitForView("gridLayout");
         }
 
@@ -113,8 +117,8 @@ namespace DraviNor.Tests
             app.WaitForScreen("\"12 µg/m3\"");
             app.EnterDefineMode();
             // The PM tile on its second box, the PM10 sensor; the VOC tile lists the sensor picked.
-            EditToList("Dust", "Outdoor dust");
-            EditToList("VOC", "Living room");
+            Edit("Dust", true, "Outdoor dust");
+            Edit("VOC", true, "Living room");
             app.Do("click menu_site").Do("menu site_menu_define_end").Do("click Dust");
             app.WaitForView("sensors_list");
             app.WaitForScreen("\"Outdoor dust\"");
@@ -131,7 +135,7 @@ namespace DraviNor.Tests
         {
             LogIn(DeviceType.Neo, 1, "Wireless");
             app.EnterDefineMode();
-            EditToList("Wireless", "Wireless 2");
+            Edit("Wireless", true, "Wireless 2");
             app.Do("click menu_site").Do("menu site_menu_define_end").Do("click Wireless");
             app.WaitForView("reg_list");
             app.WaitForScreen("\"23.0 °C\"");
@@ -145,11 +149,7 @@ namespace DraviNor.Tests
             LogIn(DeviceType.Neo, 1, "Humidity");
             app.WaitForScreen("\"45.0 %\"");
             app.EnterDefineMode();
-            app.WaitForTilesDrawn();
-            app.Do("click Humidity").Do("menu popup_edit");
-            app.WaitForView("widgetEditSettings");
-            app.Do("check #" + (ScreenText.Listed().FindIndex(v => v is CheckBox c && c.Text == "Bedroom") + 1) + " on").Do("menu miSave");
-            app.WaitForView("gridLayout");
+            Edit("Humidity", false, "Bedroom");
             app.Do("click menu_site").Do("menu site_menu_define_end");
             app.WaitForScreen("\"62.0 %\"");
         }
