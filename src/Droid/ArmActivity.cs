@@ -304,7 +304,7 @@ namespace DraviNor.Droid
                 check = view.FindViewById<CheckBox>(Resource.Id.arm_zone_check);
                 check.Click += delegate
                 {
-                    zones[position].Selected = check.Checked;
+                    zones[(int)check.Tag].Selected = check.Checked;
                 };
             }
             else
@@ -315,6 +315,7 @@ namespace DraviNor.Droid
             check = view.FindViewById<CheckBox>(Resource.Id.arm_zone_check);
             check.Text = zones[position].Name;
             check.Checked = zones[position].Selected;
+            check.Tag = position;
 
             var image = view.FindViewById<ImageView>(Resource.Id.arm_alarm_img);
             image.Visibility = zones[position].IsAlarm ? ViewStates.Visible : ViewStates.Invisible;
