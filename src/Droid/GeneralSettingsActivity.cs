@@ -19,6 +19,7 @@ namespace DraviNor.Droid
     public class GeneralSettingsActivity : NeoActivity
     {
         private Views.CodeDialog codeDialog;
+        private int loadedPasswordMode;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -200,6 +201,7 @@ namespace DraviNor.Droid
             // Password field is loaded before the mode is applied, so a mode of 0 still shows any
             // stored text, but with the field disabled.
             var passwordMode = Database.Instance.GetIntParameter("app.password.mode", 0); // 0 - be slaptažodžio, 1 - pagrindinis režimas, 2 - sudėtingas režimas
+            loadedPasswordMode = passwordMode;
             FindViewById<EditText>(Resource.Id.etPassword).Text = Database.Instance.GetStringParameter("app.password", "");
             switch (passwordMode)
             {
@@ -327,6 +329,11 @@ namespace DraviNor.Droid
             if (string.IsNullOrEmpty(FindViewById<EditText>(Resource.Id.etPassword).Text))
             {
                 Database.Instance.SaveIntParameter("app.password.mode", 0);
+            }
+            // A password that was typed but not saved does not keep a newly chosen mode.
+            else if (FindViewById<EditText>(Resource.Id.etPassword).Text != Database.Instance.GetStringParameter("app.password", ""))
+            {
+                Database.Instance.SaveIntParameter("app.password.mode", loadedPasswordMode);
             }
             
         }

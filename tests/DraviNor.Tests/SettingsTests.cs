@@ -400,6 +400,13 @@ namespace DraviNor.Tests
             app.Do("back");
             app.WaitFor(() => app.Top is SettingsActivity, "the hub");
             Assert.Equal(0, Database.Instance.GetIntParameter("app.password.mode", 1));
+
+            // Nor with a password typed but not saved.
+            TapTile(Resource.String.card_menu_settings_10);
+            app.WaitForView("etPassword");
+            app.Do("click rbBasicPasswordMode").Do("type etPassword 12").Do("back");
+            app.WaitFor(() => app.Top is SettingsActivity, "the hub");
+            Assert.Equal(0, Database.Instance.GetIntParameter("app.password.mode", 1));
         }
 
         [Fact]
