@@ -310,12 +310,12 @@ namespace DraviNor.Droid {
 						var sb = new System.Text.StringBuilder();
 						// A side whose picker was never built is skipped. Its ThaValue or ThbValue
 						// would read a null picker.
-						if (thPicker[0] != null && ThaValue != loadedThaValue) {
+						if (thPicker[0] != null && thPicker[0].Value != (int)((loadedThaValue - HumidityMinValue) / 5)) {
 							tryChangeTha = 2; // gonder
 							sb.Append("A");
 						}
 
-						if (thPicker[1] != null && ThbValue != loadedThbValue) {
+						if (thPicker[1] != null && thPicker[1].Value != (int)((loadedThbValue - HumidityMinValue) / 5)) {
 							tryChangeThb = 2; // gonder
 							if (sb.Length == 0) {
 								sb.Append("B");
@@ -358,11 +358,11 @@ namespace DraviNor.Droid {
 						tryChangeTha = 0;
 						tryChangeThb = 0;
 
-						if (thPicker[0] != null && ThaValue != loadedThaValue) {
+						if (thPicker[0] != null && thPicker[0].Value != (int)((loadedThaValue - HumidityMinValue) / 5)) {
 							tryChangeTha = 2; // gonder
 						}
 
-						if (thPicker[1] != null && ThbValue != loadedThbValue) {
+						if (thPicker[1] != null && thPicker[1].Value != (int)((loadedThbValue - HumidityMinValue) / 5)) {
 							tryChangeThb = 2; // gonder
 						}
 
@@ -386,6 +386,7 @@ namespace DraviNor.Droid {
 												Finish();
 											}).SetMessage(string.Format(GetString(Resource.String.threshold_save_timeout), "A")).SetTitle(Title).Show();
 										});
+										tryChangeTha = -1;
 									}
 									await System.Threading.Tasks.Task.Delay(TimeSpan.FromSeconds(1));
 								}
@@ -405,6 +406,7 @@ namespace DraviNor.Droid {
 												Finish();
 											}).SetMessage(string.Format(GetString(Resource.String.threshold_save_timeout), "B")).SetTitle(Title).Show();
 										});
+										tryChangeThb = -1;
 									}
 									await System.Threading.Tasks.Task.Delay(TimeSpan.FromSeconds(1));
 								}

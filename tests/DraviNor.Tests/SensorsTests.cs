@@ -212,6 +212,18 @@ namespace DraviNor.Tests
             app.Do("click " + Arrow(0, true)).Do("click " + Arrow(1, false)).Do("menu menu_save");
             Assert.Equal(AppDriver.Text(Resource.String.threshold_save_ok), app.WaitForDialogMessage());
             Assert.Equal((35f, 65f), Threshold(3, 0));
+
+            // A value between the picker's steps, set at the panel, stays when only B changes.
+            app.Do("dialog " + AppDriver.Text(Resource.String.ok)).Do("back");
+            lock (app.Controller.State)
+            {
+                app.Controller.State.GetThreshold(3, 0).A = 42f;
+            }
+            app.Do("click Humidity limits");
+            app.WaitForScreen("\"40 %\"");
+            app.Do("click " + Arrow(1, false)).Do("menu menu_save");
+            Assert.Equal(AppDriver.Text(Resource.String.threshold_save_ok), app.WaitForDialogMessage());
+            Assert.Equal((42f, 60f), Threshold(3, 0));
         }
 
         [Fact]
