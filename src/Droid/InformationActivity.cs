@@ -121,7 +121,10 @@ namespace DraviNor.Droid
                 var neo64 = NeoActivity.Con.RemoteDeviceType == SiteConnection.RemoteDeviceTypes.Neo64;
                 var lastConfig = SiteConnection.Instance.LastConfig;
                 
-                this.FindViewById<TextView>(Resource.Id.textViewZoneDescription).Text = this.analogInput.Name;
+                if (this.analogInput != null)
+                {
+                    this.FindViewById<TextView>(Resource.Id.textViewZoneDescription).Text = this.analogInput.Name;
+                }
                 this.FindViewById<TextView>(Resource.Id.textViewZone).Text = model.AnalogInputs[0].ValueAndUnit;
 
                 this.FindViewById<TextView>(Resource.Id.textNameValue).Text = site.Name;
