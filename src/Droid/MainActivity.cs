@@ -1066,6 +1066,10 @@ namespace DraviNor.Droid
                             {
                                 RunOnUiThread(() =>
                                 {
+                                    if (progressDialog != null && progressDialog.IsShowing)
+                                    {
+                                        try { progressDialog.Dismiss(); } catch { /**/ }
+                                    }
                                     new AlertDialog.Builder(this)
                                     .SetPositiveButton(GetString(Resource.String.button_ok), delegate (object sender, DialogClickEventArgs args)
                                     {
