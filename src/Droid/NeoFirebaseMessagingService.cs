@@ -28,17 +28,16 @@ namespace DraviNor.Droid
 			var intent = new Intent(this, typeof(MainActivity));
 			intent.AddFlags(ActivityFlags.ClearTop | ActivityFlags.SingleTop | ActivityFlags.NewTask);
 
-			// GetNotification is called for title and body; a data-only message without a
-			// notification payload would return null here.
+			// A data-only message has no notification payload; its title and body are left empty.
 			var notification = new NotificationCompat.Builder(this)
 				.SetContentIntent(PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.UpdateCurrent))
 				.SetSmallIcon(Resource.Drawable.icon_notification)
 				.SetTicker("message")
-				.SetContentTitle(message.GetNotification().Title)
-				.SetContentText(message.GetNotification().Body)
+				.SetContentTitle(message.GetNotification()?.Title)
+				.SetContentText(message.GetNotification()?.Body)
 				.SetSound(RingtoneManager.GetDefaultUri(RingtoneType.Notification))
 				.SetStyle(new NotificationCompat.BigTextStyle()
-				.BigText(message.GetNotification().Body))
+				.BigText(message.GetNotification()?.Body))
 				.SetAutoCancel(true)
 				.Build();
 
@@ -63,7 +62,7 @@ namespace DraviNor.Droid
 					{
 						Channel = (short)MessageChannel.SERVER,
 						Site = site.Id,
-						Text = message.GetNotification().Body,
+						Text = message.GetNotification()?.Body,
 						Type = messageClass,
 						Time = DateTime.Now
 					};
