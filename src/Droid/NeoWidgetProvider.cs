@@ -79,6 +79,7 @@ namespace DraviNor.Droid
                 try
                 {
                     var item = Database.Instance.GetMenuItemWidget(appWidgetId);
+                    remoteViews.SetOnClickPendingIntent(Resource.Id.ibIcon, BuildPendingIntent(context, appWidgetId, ActionClick));
                     UpdateWidgetState(context, remoteViews, appWidgetId, item);
                 }
                 catch (Exception ex)
@@ -245,6 +246,7 @@ namespace DraviNor.Droid
 
                         // The redraw always runs, even when the tap starts an activity, so a newly
                         // created placeholder shows its default label.
+                        remoteViews.SetOnClickPendingIntent(Resource.Id.ibIcon, BuildPendingIntent(context, appWidgetId, ActionClick));
                         UpdateWidgetState(context, remoteViews, appWidgetId, item);
                     }
                 }
