@@ -345,7 +345,11 @@ namespace DraviNor.Droid
 
                             // The stored code is only replaced once the panel replies.
                             // StringBinding holds the new code staged at the send step.
-                            Con.Site.Code = item.StringBinding;
+                            if (item.StringBinding != null)
+                            {
+                                Con.Site.Code = item.StringBinding;
+                                item.StringBinding = null;
+                            }
                         }
                     },
                     OnClick = delegate
@@ -413,14 +417,13 @@ namespace DraviNor.Droid
                                         }
                                         else if (!Con.Site.Code.Equals(oldCode.Text))
                                         {
+                                            // The failure is recorded before the alert is shown,
+                                            // however the alert is then dismissed.
+                                            Database.Instance.SaveIntParameter("change.code.badtrycnt", badTryCnt + 1);
+                                            Database.Instance.SaveDateParameter("change.code.badtrydate", DateTime.Now);
                                             new AlertDialog.Builder(this)
                                                     .SetPositiveButton("OK", (object sender, DialogClickEventArgs args) =>
                                                     {
-                                                        // The failure is only recorded when the alert's OK
-                                                        // button is tapped. Dismissing the alert another way
-                                                        // leaves the counter unchanged.
-                                                        Database.Instance.SaveIntParameter("change.code.badtrycnt", badTryCnt + 1);
-                                                        Database.Instance.SaveDateParameter("change.code.badtrydate", DateTime.Now);
                                                         oldCode.RequestFocus();
                                                     })
                                                     .SetMessage(GetString(Resource.String.dialog_info_settings_04))
@@ -456,6 +459,7 @@ namespace DraviNor.Droid
                                             // IntBinding and Binding2.
                                             item.IntBinding2 = 0;
                                             item.DateBinding = null;
+                                            Database.Instance.SaveIntParameter("change.code.badtrycnt", 0);
 
                                             InputMethodManager inputManager = (InputMethodManager)this.GetSystemService(Context.InputMethodService);
 

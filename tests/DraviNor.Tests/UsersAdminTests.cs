@@ -226,13 +226,19 @@ namespace DraviNor.Tests
         [Fact]
         public void Job56_TheManagersCodeRestartsTheControllerAndTheConnectionCloses()
         {
-            OpenSettingsTile(Resource.String.card_menu_settings_13);
+            // A code change opened and cancelled first: the controller's reply to the restart
+            // leaves the site's code as it is.
+            OpenSettingsTile(Resource.String.card_menu_settings_03);
+            app.WaitForView("oldCode");
+            app.Do("click rsc_button_cancel");
+            Tap(T(Resource.String.card_menu_settings_13));
             Assert.Equal(T(Resource.String.dialog_info_settings_11), app.WaitForDialogMessage());
             app.Do("dialog OK");
             app.EnterCode();
             Assert.Equal(string.Format(T(Resource.String.alarms_auto_access_failed_with_error), "RESTART"), app.WaitForDialogMessage());
             app.WaitFor(() => Event("Restart by Manager"), "the restart at the controller");
             app.WaitFor(() => !SiteConnection.Instance.Connected && app.Top is MainActivity && AndroidHost.FindView("gridLayout") == null, "the dashboard closed");
+            Assert.Equal(SiteConnection.DemoCode, SiteConnection.Instance.Site.Code);
         }
 
         [Fact]
