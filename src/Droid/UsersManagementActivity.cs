@@ -123,13 +123,12 @@ namespace DraviNor.Droid
                                 return;
                             }
                             // Only a mismatch with the stored site code counts toward the lockout.
-                            // The count and time are saved when the warning's OK button is
-                            // pressed.
+                            // The count and time are saved before the warning is shown.
                             if (!NeoActivity.Con.Site.Code.Equals(curCode.Text))
                             {
+                                Database.Instance.SaveIntParameter("change.code.badtrycnt", (badTryCnt + 1));
+                                Database.Instance.SaveDateParameter("change.code.badtrydate", DateTime.Now);
                                 new AlertDialog.Builder(this).SetPositiveButton("OK", delegate (object sender, DialogClickEventArgs args) {
-                                    Database.Instance.SaveIntParameter("change.code.badtrycnt", (badTryCnt + 1));
-                                    Database.Instance.SaveDateParameter("change.code.badtrydate", DateTime.Now);
                                     curCode.RequestFocus();
                                 }).SetMessage(GetString(Resource.String.ellelio_change_bad_code_signs)).SetTitle(GetString(Resource.String.global_warning_title)).Show();
                                 return;
@@ -152,6 +151,7 @@ namespace DraviNor.Droid
 
                             // This point is reached only after every check has passed.
                             badTryCnt = 0;
+                            Database.Instance.SaveIntParameter("change.code.badtrycnt", 0);
                             InputMethodManager inputMgr = (InputMethodManager)GetSystemService(Context.InputMethodService);
                             View view = changeCodeDialog.CurrentFocus;
                             if (view != null)

@@ -123,16 +123,25 @@ namespace DraviNor.Tests
             app.WaitForView("users_management_change_code_button");
             app.Do("click users_management_change_code_button");
             app.WaitForView("change_code_old");
+            // Two wrong old codes before the change: the change starts the count again.
+            app.Do("type change_code_old 1111");
+            for (int i = 0; i < 2; i++)
+            {
+                app.Do("click change_code_ok");
+                Expect(Resource.String.ellelio_change_bad_code_signs);
+            }
             app.Do("type change_code_old 1234").Do("type change_code_new 12345").Do("click change_code_ok");
             Expect(Resource.String.ellelio_change_bad_new_code_signs);
             app.Do("type change_code_new 5678").Do("click change_code_ok");
             app.WaitFor(() => TextOf("change_code_message") == "Code changed for Manager", "the controller's reply");
 
-            // The code is now 5678: the old one counts as wrong.
+            // The code is now 5678: the old one counts as wrong, also when its warning is closed
+            // with Back.
             for (int i = 0; i < 3; i++)
             {
                 app.Do("click change_code_ok");
-                Expect(Resource.String.ellelio_change_bad_code_signs);
+                Assert.Equal(T(Resource.String.ellelio_change_bad_code_signs), app.WaitForDialogMessage());
+                app.Do("back");
             }
             app.Do("type change_code_old 5678").Do("type change_code_new 4321").Do("click change_code_ok");
             Expect(Resource.String.ellelio_change_bad_too_many);
