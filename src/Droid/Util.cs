@@ -201,6 +201,10 @@ namespace DraviNor.Droid
                             catch (Exception)
                             {
                             }
+                            finally
+                            {
+                                client?.Close();
+                            }
                         }
                     }
                 }
