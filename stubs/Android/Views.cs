@@ -194,7 +194,7 @@ namespace Android.Views
         {
             if (Enabled && KeyPress != null)
             {
-                var args = new KeyEventArgs(true, e.KeyCode);
+                var args = new KeyEventArgs(true, e.KeyCode, e);
                 KeyPress(this, args);
                 if (args.Handled)
                     return true;
@@ -297,15 +297,18 @@ namespace Android.Views
 
         public class KeyEventArgs : EventArgs
         {
-            public KeyEventArgs(bool handled, Keycode keyCode)
+            public KeyEventArgs(bool handled, Keycode keyCode, KeyEvent e)
             {
                 Handled = handled;
                 KeyCode = keyCode;
+                Event = e;
             }
 
             public bool Handled { get; set; }
 
             public Keycode KeyCode { get; }
+
+            public KeyEvent Event { get; }
         }
 
         public class LongClickEventArgs : EventArgs

@@ -250,12 +250,15 @@ namespace DraviNor.Tests
             app.EnterCode("9999");
             Assert.Equal(AppDriver.Text(Resource.String.user_not_found), app.WaitForDialogMessage());
             Assert.Contains("\"" + AppDriver.Text(Resource.String.access_denied) + "\"", app.Screen);
-            // Enter's press and its release each asked the controller; its second "not found"
-            // would answer the next code dialog. Wait for it, then for a status pushed after it
-            // (read in order, so that reply has reached the tile by then).
-            app.WaitFor(() => !SiteConnection.Instance.LongTakingAction, "the second reply to the code");
+            // Only Enter's press asks the controller, not its release: one failed check by the
+            // time a status pushed after the reply has come (read in order).
+            app.WaitFor(() => !SiteConnection.Instance.LongTakingAction, "the reply to the code");
             var status = SiteConnection.Instance.LastStatus;
             app.WaitFor(() => SiteConnection.Instance.LastStatus != status, "a status after that reply");
+            lock (app.Controller.State)
+            {
+                Assert.Single(app.Controller.State.Events, e => e.Name == "Code check failed");
+            }
             app.Do("dialog OK");
 
             // Piotr's code: only his zone (the ground floor) is armed.

@@ -76,7 +76,7 @@ namespace DraviNor.Droid.Views
 
             codeField.KeyPress += (o, e) =>
             {
-                if (e.KeyCode == Keycode.Enter)
+                if (e.KeyCode == Keycode.Enter && e.Event.Action == KeyEventActions.Down)
                 {
                     // Enter is ignored until exactly four digits are typed; the digit handler
                     // below never lets the text grow past four.
