@@ -129,16 +129,15 @@ namespace DraviNor.Droid.Widgets
                             (Context as Activity).RunOnUiThread(() =>
                             {
                                 string codeText = "";
-                                // The else-if chain puts only the first selected zone into the
-                                // message, numbered from 1, so the list always holds exactly one
-                                // entry.
+                                // Every selected zone goes into the message, numbered from 1,
+                                // each followed by a comma.
                                 if (Item.ZoneSet.Zone0)
                                     codeText += "1,";
-                                else if (Item.ZoneSet.Zone1)
+                                if (Item.ZoneSet.Zone1)
                                     codeText += "2,";
-                                else if (Item.ZoneSet.Zone2)
+                                if (Item.ZoneSet.Zone2)
                                     codeText += "3,";
-                                else if (Item.ZoneSet.Zone3)
+                                if (Item.ZoneSet.Zone3)
                                     codeText += "4,";
                                 // Strips the trailing comma. The outer condition guarantees that
                                 // one zone was appended, so the string is never empty here.
@@ -390,22 +389,22 @@ namespace DraviNor.Droid.Widgets
                             {
                                 // An armed zone is treated as ready, so arming again never
                                 // triggers the not-ready warning.
-                                zoneSet.IsReady = Con.LastStatus.Zones[0].IsReady || Con.LastStatus.Zones[0].IsArmed;
+                                zoneSet.IsReady = Con.LastStatus != null && (Con.LastStatus.Zones[0].IsReady || Con.LastStatus.Zones[0].IsArmed);
                                 zones.Add(zoneSet);
                             }
                             if (zoneSet.No == 1 && zone2)
                             {
-                                zoneSet.IsReady = Con.LastStatus.Zones[1].IsReady || Con.LastStatus.Zones[1].IsArmed;
+                                zoneSet.IsReady = Con.LastStatus != null && (Con.LastStatus.Zones[1].IsReady || Con.LastStatus.Zones[1].IsArmed);
                                 zones.Add(zoneSet);
                             }
                             if (zoneSet.No == 2 && zone3)
                             {
-                                zoneSet.IsReady = Con.LastStatus.Zones[2].IsReady || Con.LastStatus.Zones[2].IsArmed;
+                                zoneSet.IsReady = Con.LastStatus != null && (Con.LastStatus.Zones[2].IsReady || Con.LastStatus.Zones[2].IsArmed);
                                 zones.Add(zoneSet);
                             }
                             if (zoneSet.No == 3 && zone4)
                             {
-                                zoneSet.IsReady = Con.LastStatus.Zones[3].IsReady || Con.LastStatus.Zones[3].IsArmed;
+                                zoneSet.IsReady = Con.LastStatus != null && (Con.LastStatus.Zones[3].IsReady || Con.LastStatus.Zones[3].IsArmed);
                                 zones.Add(zoneSet);
                             }
                         }
