@@ -52,8 +52,8 @@ namespace DraviNor.Tests
 
             app.TapTile<ArmWidget>();
             app.EnterCode("4321");
-            // No device language: the Polish command, with the first zone of the tile.
-            app.WaitFor(() => app.Log.Contains("dat=smsto:" + Phone + " extras={ sms_body=4321 uzbroj 1 }"), "the arm SMS handed to the SMS app");
+            // No device language: the Polish command, with every zone of the tile.
+            app.WaitFor(() => app.Log.Contains("dat=smsto:" + Phone + " extras={ sms_body=4321 uzbroj 1,2 }"), "the arm SMS handed to the SMS app");
 
             app.Do("menu edit").Do("menu menu_define_menu");
             Assert.Equal(Text(Resource.String.sms_control_define_title), app.Top.Title);

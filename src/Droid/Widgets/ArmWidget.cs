@@ -95,12 +95,12 @@ namespace DraviNor.Droid.Widgets
                             ((Activity)Context).RunOnUiThread(() =>
                             {
                                 var zones = "";
-                                // The else-if chain sends only the first selected zone, numbered
-                                // from 1. The trailing comma is then cut off.
+                                // Every selected zone is added, numbered from 1. The trailing
+                                // comma is then cut off.
                                 if (Item.ZoneSet.Zone0) zones += "1,";
-                                else if (Item.ZoneSet.Zone1) zones += "2,";
-                                else if (Item.ZoneSet.Zone2) zones += "3,";
-                                else if (Item.ZoneSet.Zone3) zones += "4,";
+                                if (Item.ZoneSet.Zone1) zones += "2,";
+                                if (Item.ZoneSet.Zone2) zones += "3,";
+                                if (Item.ZoneSet.Zone3) zones += "4,";
 
                                 zones = zones.Substring(0, zones.Length - 1);
                                 Util.SendSmsCommand(Context, Con.Site.DevicePhone, "arm", Con.Site.DeviceLang, code, zones, "");
@@ -314,22 +314,22 @@ namespace DraviNor.Droid.Widgets
                         {
                             // An already armed zone counts as ready, so re-arming it does not
                             // trigger the not-ready warning.
-                            item.IsReady = Con.LastStatus.Zones[0].IsReady || Con.LastStatus.Zones[0].IsArmed;
+                            item.IsReady = Con.LastStatus != null && (Con.LastStatus.Zones[0].IsReady || Con.LastStatus.Zones[0].IsArmed);
                             zones.Add(item);
                         }
                         if (item.No == 1 & zone2)
                         {
-                            item.IsReady = Con.LastStatus.Zones[1].IsReady || Con.LastStatus.Zones[1].IsArmed;
+                            item.IsReady = Con.LastStatus != null && (Con.LastStatus.Zones[1].IsReady || Con.LastStatus.Zones[1].IsArmed);
                             zones.Add(item);
                         }
                         if (item.No == 2 & zone3)
                         {
-                            item.IsReady = Con.LastStatus.Zones[2].IsReady || Con.LastStatus.Zones[2].IsArmed;
+                            item.IsReady = Con.LastStatus != null && (Con.LastStatus.Zones[2].IsReady || Con.LastStatus.Zones[2].IsArmed);
                             zones.Add(item);
                         }
                         if (item.No == 3 & zone4)
                         {
-                            item.IsReady = Con.LastStatus.Zones[3].IsReady || Con.LastStatus.Zones[3].IsArmed;
+                            item.IsReady = Con.LastStatus != null && (Con.LastStatus.Zones[3].IsReady || Con.LastStatus.Zones[3].IsArmed);
                             zones.Add(item);
                         }
                     }
