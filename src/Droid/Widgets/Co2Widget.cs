@@ -442,6 +442,7 @@ namespace DraviNor.Droid.Widgets
                                 }
                                 else
                                 {
+                                    level = sensor.Value >= 50000.0 ? 4 : sensor.Value >= 10000.0 ? 3 : sensor.Value >= 1000.0 ? 2 : sensor.Value >= 600.0 ? 1 : 0;
                                     if (co2 != null)
                                     {
                                         co2.Text = "";
