@@ -266,6 +266,18 @@ namespace DraviNor.Tests
             app.EnterCode("2222");
             app.WaitFor(() => Zone(0).Armed, "the ground floor armed");
             Assert.False(Zone(1).Armed || Zone(1).ExitTimer > 0);
+
+            // His code disarms his zone only, though the login's code could disarm both.
+            app.WaitFor(() => AndroidHost.Dialogs.Count == 0, "the arming dialog gone");
+            lock (app.Controller.State)
+            {
+                app.Controller.State.Zones[1].Armed = true;
+            }
+            ChangeTile("Disarm", i => i.CodeRequired = true);
+            app.Do("click Disarm");
+            app.EnterCode("2222");
+            app.WaitFor(() => !Zone(0).Armed, "the ground floor disarmed");
+            Assert.True(Zone(1).Armed);
             Assert.Contains(app.Controller.State.Events, e => e.Name == "Code check failed");
         }
 

@@ -79,12 +79,11 @@ namespace DraviNor.Droid.Widgets
                             ((Activity)Context).RunOnUiThread(() =>
                             {
                                 var zones = "";
-                                // Only the first selected zone, numbered from 1, goes into the
-                                // SMS.
+                                // Every selected zone, numbered from 1, goes into the SMS.
                                 if (Item.ZoneSet.Zone0) zones += "1,";
-                                else if (Item.ZoneSet.Zone1) zones += "2,";
-                                else if (Item.ZoneSet.Zone2) zones += "3,";
-                                else if (Item.ZoneSet.Zone3) zones += "4,";
+                                if (Item.ZoneSet.Zone1) zones += "2,";
+                                if (Item.ZoneSet.Zone2) zones += "3,";
+                                if (Item.ZoneSet.Zone3) zones += "4,";
 
                                 zones = zones.Substring(0, zones.Length - 1);
                                 Util.SendSmsCommand(Context, Con.Site.DevicePhone, "disarm", Con.Site.DeviceLang, code, zones);
@@ -267,14 +266,13 @@ namespace DraviNor.Droid.Widgets
                 {
                     var zoneItems = Database.Instance.GetSetZones(Con.Site.Id, Item.ZoneSetId, Con.RemoteDeviceType == SiteConnection.RemoteDeviceTypes.Neo64);
                     zones.Clear();
-                    // Zone choices from the code dialog are not used here. Disarm takes every zone
-                    // of the set that the connection's access rights allow.
+                    // Disarm takes every zone of the set that the given zone flags allow.
                     foreach (var item in zoneItems)
                     {
-                        if (item.No == 0 && Con.Access.IsZone1) zones.Add(item);
-                        if (item.No == 1 && Con.Access.IsZone2) zones.Add(item);
-                        if (item.No == 2 && Con.Access.IsZone3) zones.Add(item);
-                        if (item.No == 3 && Con.Access.IsZone4) zones.Add(item);
+                        if (item.No == 0 && zone1) zones.Add(item);
+                        if (item.No == 1 && zone2) zones.Add(item);
+                        if (item.No == 2 && zone3) zones.Add(item);
+                        if (item.No == 3 && zone4) zones.Add(item);
                     }
                     // Bit n stands for zone No n. For example, zones 1 and 3 give 2 + 8 = 10.
                     byte mask = 0; 
