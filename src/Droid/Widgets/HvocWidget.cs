@@ -501,6 +501,7 @@ namespace DraviNor.Droid.Widgets
                             }
                             else
                             {
+                                level = stemp.Value >= 2200 ? 4 : stemp.Value >= 660 ? 3 : stemp.Value >= 220 ? 2 : stemp.Value >= 65 ? 1 : 0;
                                 if (hvoc != null)
                                 {
                                     hvoc.Text = "";
