@@ -50,6 +50,11 @@ namespace DraviNor.Droid.Widgets
         /// countdowns in the progress text.
         /// </summary>
         private readonly List<Zone> zones = new List<Zone>();
+        /// <summary>
+        /// Raised each time a macro run starts. A run that sees another value has been replaced
+        /// and stops at its next step or wait.
+        /// </summary>
+        private volatile int runId;
 
         public MacroWidget(Context context, MenuItem item) : base(context, item)
         {
@@ -325,6 +330,7 @@ namespace DraviNor.Droid.Widgets
                 }
                 else
                 {
+                    var run = ++runId;
                     Activity.RunOnUiThread(() =>
                     {
                         progress.Show();
@@ -340,6 +346,10 @@ namespace DraviNor.Droid.Widgets
                         var withoutGuard = false;
                         foreach (var action in Item.Actions)
                         {
+                            if (run != runId)
+                            {
+                                break;
+                            }
                             try
                             {
                                 // A step that throws is logged and skipped, and the next step
@@ -759,7 +769,7 @@ namespace DraviNor.Droid.Widgets
                                         working = true;
                                         // Blocks the worker until OnStatus sees no countdowns, or
                                         // the dialog is dismissed.
-                                        while (working)
+                                        while (working && run == runId)
                                         {
                                             Thread.Sleep(100);
                                         }
@@ -782,6 +792,10 @@ namespace DraviNor.Droid.Widgets
                         // and stops OnStatus from reacting.
                         Activity.RunOnUiThread(() =>
                         {
+                            if (run != runId)
+                            {
+                                return;
+                            }
                             if (progress != null)
                             {
                                 if (progress.IsShowing)
