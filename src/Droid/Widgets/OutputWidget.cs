@@ -92,7 +92,7 @@ namespace DraviNor.Droid.Widgets
                 // subclasses can react to a rejected press.
                 if (Con.LastStatus != null && Con.LastConfig != null)
                 {
-                    if (Item.OutputNo > -1)
+                    if (Item.OutputNo > -1 && Con.LastStatus.Outputs.Count > Item.OutputNo)
                     {
                         var noControl = Con.LastStatus.Outputs[Item.OutputNo].NoControl;
                         var noAccess = !(Con.LastConfig.Zone1Outputs[Item.OutputNo] && Con.Access.IsZone1 ||
