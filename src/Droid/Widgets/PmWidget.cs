@@ -481,6 +481,9 @@ namespace DraviNor.Droid.Widgets
 						else
 						{
 							if (pm != null) pm.Text = "";
+							level = Item.PmSensorNo == 0
+								? (s.Value > 121.0 ? 4 : s.Value > 85.0 ? 3 : s.Value > 37.0 ? 2 : s.Value > 13.0 ? 1 : 0)
+								: (s.Value > 201.0 ? 4 : s.Value > 141.0 ? 3 : s.Value >= 61.0 ? 2 : s.Value >= 21.0 ? 1 : 0);
 						}
 					}
 					else if (s.State == 1)
