@@ -372,12 +372,17 @@ namespace DraviNor.Droid.Widgets
                                 {
                                     // Calibration takes priority over the position. A negative
                                     // value clears the label.
+                                    string text;
                                     if (rs.Calibration)
-                                        val.Text = "<<>>";
+                                        text = "<<>>";
                                     else if (rs.Val >= 0)
-                                        val.Text = rs.Val + "";
+                                        text = rs.Val + "";
                                     else
-                                        val.Text = "";
+                                        text = "";
+                                    Activity.RunOnUiThread(() =>
+                                    {
+                                        val.Text = text;
+                                    });
                                 }
                             }
                         }
