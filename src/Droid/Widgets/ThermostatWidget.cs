@@ -63,8 +63,8 @@ namespace DraviNor.Droid.Widgets
                         // Neo64 keeps a thermostat per sensor number, so the tile's sensor number
                         // doubles as the thermostat index and must be in range of the received
                         // config.
-                        Thermostat th = Con.LastConfig.thermostats[Item.TempSensorNo];
-                        if (th.th_en)
+                        Thermostat th = Con.LastConfig?.thermostats[Item.TempSensorNo];
+                        if (th != null && th.th_en)
                         {
                             Intent intent = new Intent(Ctx, typeof(ThermostatActivity));
                             intent.PutExtra("itemId",       Item.Id);
@@ -234,9 +234,12 @@ namespace DraviNor.Droid.Widgets
                 {
                     if (Item.ThresholdNo == 0) //ОС
                     {
-                        // This reads the top-level config flag even on Neo64, where taps use the
-                        // per-thermostat flag.
-                        if (Con.LastConfig != null && Con.LastConfig.th_en)
+                        // On Neo64 this reads the tile's own thermostat flag, as taps do; other
+                        // devices use the top-level config flag.
+                        if (Con.LastConfig != null &&
+                            (Con.RemoteDeviceType == SiteConnection.RemoteDeviceTypes.Neo64
+                                ? Con.LastConfig.thermostats[Item.TempSensorNo].th_en
+                                : Con.LastConfig.th_en))
                         {
                             button.Background.ClearColorFilter();
                             button.Invalidate();
@@ -253,7 +256,9 @@ namespace DraviNor.Droid.Widgets
                     {
                         int Sno = Item.ThresholdNo == 1 || Item.ThresholdNo == 2 || Item.ThresholdNo == 3 ? 0 : 1;
 
-                        if (model.TempSensors[Sno].State == 0)
+                        if (Con.RemoteDeviceType == SiteConnection.RemoteDeviceTypes.Neo64
+                                ? Con.LastExtStatus != null && Con.LastExtStatus.TempSensors[Item.TempSensorNo].State == 0
+                                : model.TempSensors[Sno].State == 0)
                         {
                             button.Background.ClearColorFilter();
                             button.Invalidate();
