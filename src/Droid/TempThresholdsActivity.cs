@@ -307,12 +307,12 @@ namespace DraviNor.Droid
                             tryChangeTha = 0;
                             tryChangeThb = 0;
                             var sb = new StringBuilder();
-                            if (thPicker[0] != null && ThaValue != loadedThaValue)
+                            if (thPicker[0] != null && thPicker[0].Value != (int)((loadedThaValue - TempMinValue) * 2))
                             {
                                 tryChangeTha = 2;
                                 sb.Append("A");
                             }
-                            if (thPicker[1] != null && ThbValue != loadedThbValue)
+                            if (thPicker[1] != null && thPicker[1].Value != (int)((loadedThbValue - TempMinValue) * 2))
                             {
                                 tryChangeThb = 2;
                                 if (sb.Length == 0)
@@ -367,11 +367,11 @@ namespace DraviNor.Droid
                             // reply has arrived.
                             tryChangeTha = 0;
                             tryChangeThb = 0;
-                            if (thPicker[0] != null && ThaValue != loadedThaValue)
+                            if (thPicker[0] != null && thPicker[0].Value != (int)((loadedThaValue - TempMinValue) * 2))
                             {
                                 tryChangeTha = 2;
                             }
-                            if (thPicker[1] != null && ThbValue != loadedThbValue)
+                            if (thPicker[1] != null && thPicker[1].Value != (int)((loadedThbValue - TempMinValue) * 2))
                             {
                                 tryChangeThb = 2;
                             }
