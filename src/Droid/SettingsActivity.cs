@@ -324,7 +324,7 @@ namespace DraviNor.Droid
                         // Type 90 is the reply this tile waits for after sending the code change.
                         // Other message types are ignored here even though every tile receives
                         // every message.
-                        if (message.Type == 90)
+                        if (message.Type == Message.Types.Virtual)
                         {
                             // If the progress dialog is present, the reply arrived, so IntBinding
                             // is bumped. That makes the pending 15-second timeout see a changed
@@ -795,7 +795,7 @@ namespace DraviNor.Droid
                         // This reuses the type-90 reply path of the code-change tile. Both tiles
                         // receive the same message, and each acts only if its own dialog and
                         // progress state exist.
-                        if (message.Type == 90)
+                        if (message.Type == Message.Types.Virtual)
                         {
                             ProgressDialog progressDialog = item.Binding2 as ProgressDialog;
                             if (progressDialog != null)

@@ -178,7 +178,7 @@ namespace DraviNor.Droid
 			RunOnUiThread(() =>
 			{
 				// Only messages of type 90 are shown as a reply; all other types are ignored here.
-				if (message.Type == 90)
+				if (message.Type == Message.Types.Virtual)
 				{
 					if (progressDialog != null && progressDialog.IsShowing)
 					{

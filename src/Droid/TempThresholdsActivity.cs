@@ -652,7 +652,7 @@ namespace DraviNor.Droid
                     // Type 90 is the panel's SMS reply. Text starting with "*" is a hardware
                     // report carrying the thresholds and their modes. Any other text is shown as a
                     // toast.
-                    if (message.Type == 90)     //Central response sms
+                    if (message.Type == Message.Types.Virtual)     //Central response sms
                     {
                         if (message.Text.StartsWith("*"))   //Hardware
                         {
