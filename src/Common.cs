@@ -198,7 +198,7 @@ namespace DraviNor
             Database.Instance.SaveLogItem(new LogItem()
             {
                 Time = DateTime.Now,
-                Type = 3,
+                Type = LogItem.TYPE_ERROR,
                 Place = place,
                 Message = message
             });

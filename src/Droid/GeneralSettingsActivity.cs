@@ -141,7 +141,7 @@ namespace DraviNor.Droid
                                         }
                                         catch (Exception ex)
                                         {
-                                            Database.Instance.SaveLogItem(new Model.Beans.LogItem { Place = "GeneralSettingsActivity.ServiceProgrammingButton.Click", Type = 3, Time = DateTime.Now, Message = ex.Message });
+                                            Database.Instance.SaveLogItem(new Model.Beans.LogItem { Place = "GeneralSettingsActivity.ServiceProgrammingButton.Click", Type = Model.Beans.LogItem.TYPE_ERROR, Time = DateTime.Now, Message = ex.Message });
                                         }
                                     }
                                 }

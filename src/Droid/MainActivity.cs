@@ -134,7 +134,7 @@ namespace DraviNor.Droid
             }
             catch (Exception e)
             {
-                Database.Instance.SaveLogItem(new LogItem { Place = "MainActivity.OnCreate", Message = e.Message, Type = 3, Time = DateTime.Now });
+                Database.Instance.SaveLogItem(new LogItem { Place = "MainActivity.OnCreate", Message = e.Message, Type = LogItem.TYPE_ERROR, Time = DateTime.Now });
             }
         }
 
@@ -998,7 +998,7 @@ namespace DraviNor.Droid
             }
             catch (Exception e)
             {
-                Database.Instance.SaveLogItem(new LogItem { Place = "MainActivity.GenerateMenu", Type = 3, Time = DateTime.Now, Message = e.Message });
+                Database.Instance.SaveLogItem(new LogItem { Place = "MainActivity.GenerateMenu", Type = LogItem.TYPE_ERROR, Time = DateTime.Now, Message = e.Message });
             }
         }
 
@@ -2380,7 +2380,7 @@ namespace DraviNor.Droid
             }
             catch (Exception e)
             {
-                Database.Instance.SaveLogItem(new LogItem { Message = e.Message, Place = "MainActivity.ScanCode", Type = 3, Time = DateTime.Now });
+                Database.Instance.SaveLogItem(new LogItem { Message = e.Message, Place = "MainActivity.ScanCode", Type = LogItem.TYPE_ERROR, Time = DateTime.Now });
             }
         }
 
@@ -2851,7 +2851,7 @@ namespace DraviNor.Droid
                 }
                 catch (Exception ex)
                 {
-                    Database.Instance.SaveLogItem(new LogItem { Place = "MainActivity.StartSetup", Message = ex.Message, Type = 3, Time = DateTime.Now });
+                    Database.Instance.SaveLogItem(new LogItem { Place = "MainActivity.StartSetup", Message = ex.Message, Type = LogItem.TYPE_ERROR, Time = DateTime.Now });
                 }
                 finally
                 {
@@ -3223,7 +3223,7 @@ namespace DraviNor.Droid
                                                                 }
                                                                 catch (Exception e)
                                                                 {
-                                                                    Database.Instance.SaveLogItem(new LogItem { Place = "MainActivity.Macro", Type = 3, Time = DateTime.Now, Message = e.Message });
+                                                                    Database.Instance.SaveLogItem(new LogItem { Place = "MainActivity.Macro", Type = LogItem.TYPE_ERROR, Time = DateTime.Now, Message = e.Message });
                                                                 }
                                                             }
 
@@ -3664,7 +3664,7 @@ namespace DraviNor.Droid
                                                                         }
                                                                         catch (Exception e)
                                                                         {
-                                                                            Database.Instance.SaveLogItem(new LogItem { Place = "MainActivity.ArmZone", Type = 3, Time = DateTime.Now, Message = e.Message });
+                                                                            Database.Instance.SaveLogItem(new LogItem { Place = "MainActivity.ArmZone", Type = LogItem.TYPE_ERROR, Time = DateTime.Now, Message = e.Message });
                                                                         }
                                                                     }
                                                                     else
@@ -3675,7 +3675,7 @@ namespace DraviNor.Droid
                                                                         }
                                                                         catch (Exception e)
                                                                         {
-                                                                            Database.Instance.SaveLogItem(new LogItem { Place = "MainActivity.DisarmZone", Type = 3, Time = DateTime.Now, Message = e.Message });
+                                                                            Database.Instance.SaveLogItem(new LogItem { Place = "MainActivity.DisarmZone", Type = LogItem.TYPE_ERROR, Time = DateTime.Now, Message = e.Message });
                                                                         }
                                                                     }
                                                                 }
@@ -3814,7 +3814,7 @@ namespace DraviNor.Droid
                 }
                 catch (Exception ex)
                 {
-                    Database.Instance.SaveLogItem(new LogItem { Place = "MainActivity.StartSetup", Message = ex.Message, Type = 3, Time = DateTime.Now });
+                    Database.Instance.SaveLogItem(new LogItem { Place = "MainActivity.StartSetup", Message = ex.Message, Type = LogItem.TYPE_ERROR, Time = DateTime.Now });
                 }
                 finally
                 {
@@ -3870,7 +3870,7 @@ namespace DraviNor.Droid
             catch (Exception e)
             {
                 Console.WriteLine("Error query inventory {0}", e.Message);
-                Database.Instance.SaveLogItem(new LogItem { Place = "MainActivity.GetInventory", Type = 3, Time = DateTime.Now, Message = string.Format("Error query inventory {0}", e.Message) });
+                Database.Instance.SaveLogItem(new LogItem { Place = "MainActivity.GetInventory", Type = LogItem.TYPE_ERROR, Time = DateTime.Now, Message = string.Format("Error query inventory {0}", e.Message) });
             }
         }
 
@@ -3913,7 +3913,7 @@ namespace DraviNor.Droid
             catch (Exception e)
             {
                 Console.WriteLine("Error query purchases {0}", e.Message);
-                Database.Instance.SaveLogItem(new LogItem { Place = "MainActivity.LoadPurchasedItems", Type = 3, Time = DateTime.Now, Message = string.Format("Error query purchases {0}", e.Message) });
+                Database.Instance.SaveLogItem(new LogItem { Place = "MainActivity.LoadPurchasedItems", Type = LogItem.TYPE_ERROR, Time = DateTime.Now, Message = string.Format("Error query purchases {0}", e.Message) });
             }
         }
 

@@ -812,7 +812,7 @@ namespace DraviNor.Droid
                                                     Model.Database.Instance.SaveLogItem(new Model.Beans.LogItem()
                                                     {
                                                         Place = "NeoWidgetActivity.Process",
-                                                        Type = 3,
+                                                        Type = Model.Beans.LogItem.TYPE_ERROR,
                                                         Time = DateTime.Now,
                                                         Message = e.StackTrace
                                                     });
@@ -976,7 +976,7 @@ namespace DraviNor.Droid
                     Model.Database.Instance.SaveLogItem(new Model.Beans.LogItem()
                     {
                         Place = "NeoWidgetActivity.OnStart",
-                        Type = 3,
+                        Type = Model.Beans.LogItem.TYPE_ERROR,
                         Time = DateTime.Now,
                         Message = e.StackTrace
                     });

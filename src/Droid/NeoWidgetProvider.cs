@@ -56,7 +56,7 @@ namespace DraviNor.Droid
                 }
                 catch (Exception ex)
                 {
-                    Database.Instance.SaveLogItem(new Model.Beans.LogItem { Place = "NeoDesktopWidget.OnUpdate", Message = ex.Message, Type = 3, Time = DateTime.Now });
+                    Database.Instance.SaveLogItem(new Model.Beans.LogItem { Place = "NeoDesktopWidget.OnUpdate", Message = ex.Message, Type = Model.Beans.LogItem.TYPE_ERROR, Time = DateTime.Now });
                 }
             }
         }
@@ -84,7 +84,7 @@ namespace DraviNor.Droid
                 }
                 catch (Exception ex)
                 {
-                    Database.Instance.SaveLogItem(new Model.Beans.LogItem { Place = "NeoDesktopWidget.ActionReconfigured", Message = ex.Message, Type = 3, Time = DateTime.Now });
+                    Database.Instance.SaveLogItem(new Model.Beans.LogItem { Place = "NeoDesktopWidget.ActionReconfigured", Message = ex.Message, Type = Model.Beans.LogItem.TYPE_ERROR, Time = DateTime.Now });
                 }
             }
             else if (intent.Action == ActionClick)
@@ -252,7 +252,7 @@ namespace DraviNor.Droid
                 }
                 catch (Exception ex)
                 {
-                    Database.Instance.SaveLogItem(new Model.Beans.LogItem { Place = "NeoDesktopWidget.ActionClick", Message = ex.Message, Type = 3, Time = DateTime.Now });
+                    Database.Instance.SaveLogItem(new Model.Beans.LogItem { Place = "NeoDesktopWidget.ActionClick", Message = ex.Message, Type = Model.Beans.LogItem.TYPE_ERROR, Time = DateTime.Now });
                 }
             }
         }

@@ -182,7 +182,7 @@ namespace DraviNor.Droid
                 {
                     // A failed request is only logged. The screen still opens, showing the presets
                     // held in the config.
-                    Database.Instance.SaveLogItem(new LogItem() { Type = 3, Time = DateTime.Now, Message = ex.Message, Place = "RollerShuttersActivity.OnStart" });
+                    Database.Instance.SaveLogItem(new LogItem() { Type = LogItem.TYPE_ERROR, Time = DateTime.Now, Message = ex.Message, Place = "RollerShuttersActivity.OnStart" });
                 }
             }
 
@@ -236,7 +236,7 @@ namespace DraviNor.Droid
                         }
                         catch (Exception ex)
                         {
-                            Database.Instance.SaveLogItem(new LogItem() { Type = 3, Time = DateTime.Now, Message = ex.Message, Place = "RollerShuttersPresetsActivity.OnSave" });
+                            Database.Instance.SaveLogItem(new LogItem() { Type = LogItem.TYPE_ERROR, Time = DateTime.Now, Message = ex.Message, Place = "RollerShuttersPresetsActivity.OnSave" });
                         }
                     }
                     // The screen closes whether or not anything was sent.

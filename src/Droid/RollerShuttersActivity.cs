@@ -151,7 +151,7 @@ namespace DraviNor.Droid
                 }
                 catch (Exception ex)
                 {
-                    Database.Instance.SaveLogItem(new LogItem { Type = 3, Time = DateTime.Now, Message = ex.Message, Place = "RollerShuttersActivity.OnStart" });
+                    Database.Instance.SaveLogItem(new LogItem { Type = LogItem.TYPE_ERROR, Time = DateTime.Now, Message = ex.Message, Place = "RollerShuttersActivity.OnStart" });
                 }
             }
 

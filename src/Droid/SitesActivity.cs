@@ -127,7 +127,7 @@ namespace DraviNor.Droid
             }
             catch (Exception e)
             {
-                Database.Instance.SaveLogItem(new LogItem() { Place = "SitesActivity.OnCreate", Message = e.Message, Type = 3, Time = DateTime.Now });
+                Database.Instance.SaveLogItem(new LogItem() { Place = "SitesActivity.OnCreate", Message = e.Message, Type = LogItem.TYPE_ERROR, Time = DateTime.Now });
             }
 
         }
@@ -149,7 +149,7 @@ namespace DraviNor.Droid
             }
             catch (Exception e)
             {
-                Database.Instance.SaveLogItem(new LogItem() { Place = "SitesActivity.OnStart", Message = e.Message, Type = 3, Time = DateTime.Now });
+                Database.Instance.SaveLogItem(new LogItem() { Place = "SitesActivity.OnStart", Message = e.Message, Type = LogItem.TYPE_ERROR, Time = DateTime.Now });
             }
 
         }

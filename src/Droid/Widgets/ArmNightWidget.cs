@@ -344,7 +344,7 @@ namespace DraviNor.Droid.Widgets
             {
                 Database.Instance.SaveLogItem(new LogItem
                 {
-                    Type = 3,
+                    Type = LogItem.TYPE_ERROR,
                     Time = DateTime.Now,
                     Message = ex.Message,
                     Place = "ArmNightWidget.Send"

@@ -406,7 +406,7 @@ namespace DraviNor.Droid.Widgets
             }
             catch (Exception e)
             {
-                Database.Instance.SaveLogItem(new LogItem { Type = 3, Time = DateTime.Now, Message = e.Message, Place = "ArmWidget.Send" });
+                Database.Instance.SaveLogItem(new LogItem { Type = LogItem.TYPE_ERROR, Time = DateTime.Now, Message = e.Message, Place = "ArmWidget.Send" });
             }
         }
     }

@@ -302,7 +302,7 @@ namespace DraviNor.Droid.Widgets
                         // A failed send is logged, but the dialog stays up until a status, a close
                         // or Cancel dismisses it.
                         try { Con.DisarmZone(mask); }
-                        catch (Exception e) { Database.Instance.SaveLogItem(new LogItem { Type = 3, Time = DateTime.Now, Message = e.Message, Place = "DisarmWidget.DisarmZone" }); }
+                        catch (Exception e) { Database.Instance.SaveLogItem(new LogItem { Type = LogItem.TYPE_ERROR, Time = DateTime.Now, Message = e.Message, Place = "DisarmWidget.DisarmZone" }); }
                         sendTime = DateTime.Now;
                     }
                     else

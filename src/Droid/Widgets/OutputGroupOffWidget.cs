@@ -187,7 +187,7 @@ namespace DraviNor.Droid.Widgets
                 {
                     Place = "OutputGroupOffWidget.OutputsClick",
                     Message = ex.Message,
-                    Type = 3,
+                    Type = LogItem.TYPE_ERROR,
                     Time = DateTime.Now
                 });
             }

@@ -68,7 +68,7 @@ namespace DraviNor.Droid.Widgets
                 {
                     Place = "OutputsWidget.ProcessClick",
                     Message = exc.Message,
-                    Type = 3,
+                    Type = LogItem.TYPE_ERROR,
                     Time = DateTime.Now
                 });
             }

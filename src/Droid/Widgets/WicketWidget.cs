@@ -73,7 +73,7 @@ namespace DraviNor.Droid.Widgets
                 {
                     Place = "WicketWidget.OnClick",
                     Message = ex.Message,
-                    Type = 3,
+                    Type = LogItem.TYPE_ERROR,
                     Time = DateTime.Now
                 });
             }
