@@ -543,7 +543,9 @@ namespace DraviNor
             // grid size is still saved either way.
             if (rowCountC != rowCount || columnCountC != columnCount)
             {
-                var pages = Database.Instance.GetSitePageItems(site.Id);
+                // Only the dashboard (place 0) is relaid out; the SMS panel, the macros' actions and
+                // home-screen widgets keep their rows.
+                var pages = Database.Instance.GetSitePageItems(site.Id).Where(p => p.Place == 0).ToList();
                 var lastPageNo = Database.Instance.GetMenuItemsLastPage(site.Id, 0);
                 List<MenuItem> items = new List<MenuItem>();
                 foreach (var page in pages)
@@ -563,10 +565,16 @@ namespace DraviNor
                     }
                 }
 
-                // Items are collected in memory first, because this delete removes the rows they
+                // Items are collected in memory first, because these deletes remove the rows they
                 // were read from.
-                Database.Instance.DeleteSitePageItems(site.Id);
-                Database.Instance.DeleteSiteMenuItems(site.Id);
+                foreach (var page in pages)
+                {
+                    Database.Instance.DeletePageItem(page.Id);
+                }
+                foreach (var item in Database.Instance.GetMenuItems(site.Id, 0))
+                {
+                    Database.Instance.DeleteMenuItem(item.Id);
+                }
 
                 byte pageNo = 0;
                 int column = 0;
@@ -594,13 +602,19 @@ namespace DraviNor
                         row = 0;
                     }
                     // Resetting Id makes SaveMenuItem insert a new row, since the original rows
-                    // were deleted above.
+                    // were deleted above. A macro's actions are found by its id, so they follow it.
+                    var actions = Database.Instance.GetMenuItems(site.Id, 2, item.Id);
                     item.Id = 0;
                     item.Column = column;
                     item.Row = row;
                     item.PageNo = pageItem.No;
                     pageItem.Items.Add(item);
                     item.Id = Database.Instance.SaveMenuItem(item);
+                    foreach (var action in actions)
+                    {
+                        action.PageNo = item.Id;
+                        Database.Instance.SaveMenuItem(action);
+                    }
 
                     if (column < columnCount - 1)
                     {
@@ -613,7 +627,7 @@ namespace DraviNor
                     }
                 }
 
-                int pageCount = Database.Instance.GetSitePageItems(site.Id).ToList().Count;
+                int pageCount = Database.Instance.GetSitePageItems(site.Id).Count(p => p.Place == 0);
                 // Pads the site to 10 pages, as BuildMenu does. Page numbers are cast to byte.
                 for (int i = pageCount; i < 10; i++)
                 {
@@ -1208,9 +1222,9 @@ namespace DraviNor
                             item.RollerShutterGroupSetId = Database.Instance.SaveRollerShutterGroupSet(groupSet);
                         }
 
-                        // Widget input numbers are 1-based. A stored 0 becomes -1, so 0 in the
-                        // widget gives "no input".
-                        item.InputNo = widget.data[7] - 1;
+                        // Widget input numbers are 1-based and follow the shutter mask. A stored 0
+                        // becomes -1, so 0 in the widget gives "no input".
+                        item.InputNo = widget.data[isNeo64 ? 9 : 7] - 1;
                     }
                     else if (widget.data[4] == 2)
                     {

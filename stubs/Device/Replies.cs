@@ -285,8 +285,8 @@ namespace DraviNor.Device
         }
 
         /// <summary>
-        /// The dashboard: arming tiles for every zone, outputs, inputs, a light, blinds, a macro,
-        /// sensors, the wicket and the service tiles.
+        /// The dashboard: arming tiles for every zone, outputs, inputs, a light, blinds with the
+        /// kitchen window, a macro, sensors, the wicket and the service tiles.
         /// </summary>
         private static List<Widget> Widgets(DeviceState s)
         {
@@ -300,7 +300,7 @@ namespace DraviNor.Device
                 W(4, "Lights", neo64 ? new byte[] { 0x03, 0, 0, 0, 0, 0, 0, 0 } : new byte[] { 0x03, 0, 0, 0, 0, 0 }),
                 W(7, "Inputs", neo64 ? new byte[] { 0xFF, 0xFF, 0, 0, 0, 0, 0, 0 } : new byte[] { 0xFF, 0xFF, 0, 0 }),
                 W(15, s.Outputs[0].Name, 1, 0, 0, 0, 0),
-                W(57, "Blinds", 1, 0, 0, 1, 1, 0x0F, 0, 0, 0),
+                W(57, "Blinds", neo64 ? new byte[] { 1, 0, 0, 1, 1, 0x0F, 0, 0, 0, 4 } : new byte[] { 1, 0, 0, 1, 1, 0x0F, 0, 4 }),
                 W(17, s.MacroNames[0], 0, 1, 0, 0, 2),
                 W(6, "Temperature", neo64 ? new byte[] { 0, 0, 0, 0 } : new byte[] { 0 }),
                 W(9, "Thermostat", 0, 0),

@@ -228,6 +228,8 @@ namespace DraviNor.Tests
         public void ALargerGridRepacksTheTilesAndABadMarginIsOnlyLogged()
         {
             app.LogInToDemo();
+            AddMacro(false, new MenuItem { Type = 33, Var1U = true });
+            app.Do("swipe right").Do("swipe right");
             OpenSettings();
             app.Do("click \"" + AppDriver.Text(Resource.String.card_menu_settings_10) + "\"");
             app.WaitForView("rbGridSize2");
@@ -239,6 +241,8 @@ namespace DraviNor.Tests
             Assert.Equal(1, Database.Instance.GetIntParameter("site." + Demo.Id + ".menu.gridsize", 0));
             Assert.Equal(-1, Database.Instance.GetIntParameter("app.extra.margin", -1));
             Assert.Contains(Database.Instance.GetLogItems(), l => l.Place == "GeneralSettingsActivity.OnSave");
+            // The macro keeps its step.
+            Assert.Single(Database.Instance.GetMenuItems(Demo.Id, 2, Database.Instance.GetMenuItems(Demo.Id, 0).Single(i => i.Name == "Evening").Id));
         }
 
         [Fact]

@@ -84,7 +84,9 @@ namespace DraviNor.Tests
             {
                 State.Shutters[1].Presets = new byte[] { 10, 20, 40 };
             }
-            // The demo dashboard's blinds tile opens the list of blinds 1-4.
+            // The demo dashboard's blinds tile opens the list of blinds 1-4; it shows the kitchen
+            // window, the input given after the Neo64's 32-blind mask.
+            Assert.Equal(3, Database.Instance.GetMenuItems(SiteConnection.Instance.Site.Id, 0).Single(i => i.Name == "Blinds").InputNo);
             app.Do("click Blinds");
             app.WaitForView("list");
             Assert.Equal(4, AndroidHost.Run(() => ((ListView)AndroidHost.FindView("list")).Count));
