@@ -95,18 +95,17 @@ namespace DraviNor.Droid
 		}
 
         /// <summary>
-        /// Each call advances the page by 50 even when not logged in, so a skipped call still moves
-        /// the index.
+        /// Each request advances the page by 50; a call while not logged in leaves the index.
         /// </summary>
         private void LoadEvents()
         {
-            this.loadIdx += 50;
             ListView eventsList = FindViewById<ListView>(Resource.Id.events_list);
 
             if (NeoActivity.Con != null)
             {
                 if (NeoActivity.Con.Logged)
                 {
+                    this.loadIdx += 50;
                     // The request is asynchronous; OnEvents sets eventsLoaded when the reply
                     // arrives.
                     NeoActivity.Con.GetEvents(this.loadIdx, 50, 100);
